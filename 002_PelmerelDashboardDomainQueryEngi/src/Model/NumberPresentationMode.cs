@@ -1,0 +1,11 @@
+namespace Pelmerel.Dashboard.Domain.QueryEngine.QueryService.Model;
+
+public enum NumberPresentationMode
+{
+    /// <summary>
+    /// Same names and numbers as the Dtos NumberPresentationMode, so a cast maps one to the other.
+    /// </summary>
+    Compact = 1,
+    DetailedNoPelmerelNumbers = 2,
+    Detailed = 3,
+}

@@ -1,0 +1,13 @@
+namespace Pelmerel.Dashboard.Domain.QueryEngine.QueryService.Queries;
+
+public enum SortType
+{
+    /// <summary>
+    /// Same numbers as the Dtos SortType, so a cast maps them.
+    /// </summary>
+    ByValueAscending = 0,
+    ByValueDescending = 1,
+    BySortId = 2,
+    ByNameAscending = 3,
+    ByNameDescending = 4,
+}
