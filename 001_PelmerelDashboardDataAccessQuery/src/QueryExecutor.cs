@@ -1,13 +1,14 @@
 using System;
 using System.Threading.Tasks;
 using Pelmerel.Dashboard.Domain.QueryEngine;
-using Pelmerel.Dashboard.Domain.QueryEngine.Common.Tracing;
+using static Pelmerel.Dashboard.Domain.QueryEngine.Common.Tracing;
 using Pelmerel.Dashboard.Domain.QueryEngine.QueryService.Queries;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
 using Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite.Extensions;
 using Pelmerel.Data.SQLitePCL;
+using SQLitePCL;
 using Microsoft.Extensions.Logging;
 using Pelmerel.Dashboard.DataAccess.QueryEngine.Logging;
 

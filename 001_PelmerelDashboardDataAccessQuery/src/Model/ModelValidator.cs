@@ -1,6 +1,5 @@
 using System.Diagnostics;
-using Pelmerel.Dashboard.Domain.QueryEngine.Common.Tracing;
-using ActivitySource = Pelmerel.Dashboard.Domain.QueryEngine.Common.Tracing.ActivitySource;
+using Pelmerel.Dashboard.Domain.QueryEngine.Common;
 using QueryModel = Pelmerel.Dashboard.Domain.QueryEngine.QueryService.Model;
 
 namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite.Model;
@@ -13,7 +12,7 @@ internal static class ModelValidator
     /// </summary>
     internal static (bool Valid, IReadOnlyList<string> Errors) IsModelValid(QueryModel.AnalysisModel? model)
     {
-        using var activity = ActivitySource.StartActivity("ModelValidator.IsModelValid", ActivityKind.Internal);
+        using var activity = Tracing.ActivitySource.StartActivity("ModelValidator.IsModelValid", ActivityKind.Internal);
 
         if (model == null)
         {

@@ -1,5 +1,5 @@
 using System.Diagnostics;
-using Pelmerel.Dashboard.Domain.QueryEngine.Common.Tracing;
+using Pelmerel.Dashboard.Domain.QueryEngine.Common;
 using Pelmerel.Dashboard.Domain.QueryEngine.QueryService.Model;
 using Pelmerel.Data.SQLitePCL;
 using Microsoft.Extensions.Logging;
@@ -22,7 +22,7 @@ public class SqliteModelPreprocessor : IModelPreprocessor, IDisposable
 
     public bool Execute()
     {
-        using var activity = ActivitySource.StartActivity("SqliteModelPreprocessor", ActivityKind.Internal);
+        using var activity = Tracing.ActivitySource.StartActivity("SqliteModelPreprocessor", ActivityKind.Internal);
 
         try
         {
@@ -46,7 +46,7 @@ public class SqliteModelPreprocessor : IModelPreprocessor, IDisposable
 
     private void ReplaceMissingStructureElementNamesByPlaceholder()
     {
-        using var activity = ActivitySource.StartActivity("SqliteModelPreprocessor.ReplaceMissingStructureElementNamesByPlaceholder", ActivityKind.Internal);
+        using var activity = Tracing.ActivitySource.StartActivity("SqliteModelPreprocessor.ReplaceMissingStructureElementNamesByPlaceholder", ActivityKind.Internal);
 
         var kpiRecords = GetKpiTableInfo();
         foreach (var kpiTableInfo in kpiRecords)
@@ -81,14 +81,14 @@ public class SqliteModelPreprocessor : IModelPreprocessor, IDisposable
 
     private List<Records.AppDefDashboardKpisRecord> GetKpiTableInfo()
     {
-        using var activity = ActivitySource.StartActivity("SqliteModelPreprocessor.GetKpiTableInfo", ActivityKind.Internal);
+        using var activity = Tracing.ActivitySource.StartActivity("SqliteModelPreprocessor.GetKpiTableInfo", ActivityKind.Internal);
 
         return _connection.Query<Records.AppDefDashboardKpisRecord>("SELECT DashboardID, KpiID, SourceTable FROM T_APPDEF_DashboardKpis");
     }
 
     private List<Records.AppDefDashboardKpiStructuresRecord> GetStructureRecords(Records.AppDefDashboardKpisRecord kpiRecord)
     {
-        using var activity = ActivitySource.StartActivity("SqliteModelPreprocessor.GetStructureRecords", ActivityKind.Internal);
+        using var activity = Tracing.ActivitySource.StartActivity("SqliteModelPreprocessor.GetStructureRecords", ActivityKind.Internal);
 
         return _connection.Query<Records.AppDefDashboardKpiStructuresRecord>(
             "SELECT Column FROM T_APPDEF_DashboardKpiStructures WHERE [DashboardID]=? AND [KpiID]=?",
@@ -97,7 +97,7 @@ public class SqliteModelPreprocessor : IModelPreprocessor, IDisposable
 
     private void SetPreprocessingExecutedEntry()
     {
-        using var activity = ActivitySource.StartActivity("SqliteModelPreprocessor.SetPreprocessingExecutedEntry", ActivityKind.Internal);
+        using var activity = Tracing.ActivitySource.StartActivity("SqliteModelPreprocessor.SetPreprocessingExecutedEntry", ActivityKind.Internal);
 
         _connection.Query<Records.AppInfoRecord>("INSERT INTO T_APP_Info ('Key', 'Value') VALUES (?, ?)", "PreprocessingExecuted", "true");
     }

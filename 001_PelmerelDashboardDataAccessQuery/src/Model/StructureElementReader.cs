@@ -1,5 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using Pelmerel.Dashboard.Domain.QueryEngine.Common.Tracing;
+using static Pelmerel.Dashboard.Domain.QueryEngine.Common.Tracing;
 using Pelmerel.Dashboard.Domain.QueryEngine.QueryService.Model;
 using Pelmerel.Data.SQLitePCL;
 using Microsoft.Extensions.Logging;

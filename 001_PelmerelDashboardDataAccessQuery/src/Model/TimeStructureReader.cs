@@ -1,7 +1,7 @@
 using Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite.Extensions;
 using Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite.Records;
 using Pelmerel.Dashboard.Domain.QueryEngine.Common.Extensions;
-using Pelmerel.Dashboard.Domain.QueryEngine.Common.Tracing;
+using static Pelmerel.Dashboard.Domain.QueryEngine.Common.Tracing;
 using Pelmerel.Dashboard.Domain.QueryEngine.QueryService.Model;
 using Pelmerel.Data.SQLitePCL;
 using Microsoft.Extensions.Logging;

@@ -9,4 +9,10 @@ public enum ValueType
     Percent = 1,
     PercentagePoint = 2,
     TimeSpan = 3,
+
+    /// <summary>
+    /// The names the app's value formatter uses for the same types.
+    /// </summary>
+    Percentpoint = PercentagePoint,
+    Timespan = TimeSpan,
 }

@@ -2,7 +2,7 @@ namespace Pelmerel.Dashboard.Domain.QueryEngine.QueryService.DataProviders;
 
 using System.Linq;
 
-using Pelmerel.Dashboard.Domain.QueryEngine.Common.Tracing;
+using static Pelmerel.Dashboard.Domain.QueryEngine.Common.Tracing;
 using Pelmerel.Dashboard.Domain.QueryEngine.QueryService.Dtos;
 using Pelmerel.Dashboard.Domain.QueryEngine.QueryService.Dtos.Queries;
 using Pelmerel.Dashboard.Domain.QueryEngine.QueryService.Model;

@@ -59,7 +59,7 @@ public class CurrentDataProvider : DataProviderBase<CurrentDataQuery, CurrentDat
                 continue;
             }
 
-            var columnAlias = kpiValue.GetMeasureColumnNameAndAlias().Alias;
+            var columnAlias = kpiValue.GetMeasureColumnNameAndAlias().MeasureColumnAlias;
 
             // Values with an empty alias, or whose column is missing from the row, keep their
             // previous value.
@@ -123,7 +123,7 @@ public class CurrentDataProvider : DataProviderBase<CurrentDataQuery, CurrentDat
 
             foreach (var kpiValue in kpiValues)
             {
-                var columnAlias = kpiValue.GetMeasureColumnNameAndAlias().Alias;
+                var columnAlias = kpiValue.GetMeasureColumnNameAndAlias().MeasureColumnAlias;
                 if (!string.IsNullOrEmpty(columnAlias) && row.ValuesByColumnName.TryGetValue(columnAlias, out var queryValue))
                 {
                     var valueDto = FindKpiValueDto(drillResultRow.KpiValues, kpiValue);

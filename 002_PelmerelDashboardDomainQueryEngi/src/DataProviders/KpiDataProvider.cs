@@ -95,7 +95,7 @@ namespace Pelmerel.Dashboard.Domain.QueryEngine.QueryService.DataProviders
 
                 foreach (var valueOfInterest in valuesToFill)
                 {
-                    var valueAlias = valueOfInterest.GetMeasureColumnNameAndAlias(true).Alias;
+                    var valueAlias = valueOfInterest.GetMeasureColumnNameAndAlias(true).MeasureColumnAlias;
 
                     // Values without a measure alias are left out of the row, so rows can hold
                     // fewer values than valuesToFill.

@@ -10,4 +10,11 @@ public enum SortType
     BySortId = 2,
     ByNameAscending = 3,
     ByNameDescending = 4,
+
+    /// <summary>
+    /// Other names of the structure sorts 2 to 4.
+    /// </summary>
+    ByStructureSort = BySortId,
+    ByStructureAscending = ByNameAscending,
+    ByStructureDescending = ByNameDescending,
 }

@@ -8,4 +8,12 @@ public enum CaseStructureType
     Inactive = 0,
     Automatic = 1,
     WithExpression = 2,
+
+    /// <summary>
+    /// The converter's names: a snowflake dimension links elements to other KPIs by itself, a
+    /// business case structure works through the values' case and switch expressions.
+    /// </summary>
+    NotACaseStructure = Inactive,
+    SnowflakeDimension = Automatic,
+    BusinessCaseStructure = WithExpression,
 }

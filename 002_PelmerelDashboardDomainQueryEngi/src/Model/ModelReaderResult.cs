@@ -10,4 +10,13 @@ public enum ModelReaderResult
     InvalidModel = 2,
     InvalidStructureElements = 3,
     Unknown = 4,
+
+    /// <summary>
+    /// The names the readers and the app use for the same results.
+    /// </summary>
+    ModelVersionNotSupported = IncompatibleModel,
+    IncompatibleModelVersion = IncompatibleModel,
+    ModelNotCompatible = InvalidModel,
+    ModelStructureElementIsMissing = InvalidStructureElements,
+    UnknownStructureElements = InvalidStructureElements,
 }

@@ -8,4 +8,9 @@ public enum NumberPresentationMode
     Compact = 1,
     DetailedNoPelmerelNumbers = 2,
     Detailed = 3,
+
+    /// <summary>
+    /// The reader's name for the mode a stored 0 stands for: the first mode, Compact.
+    /// </summary>
+    OneKpiPerRowPluralAxis = Compact,
 }

@@ -10,4 +10,17 @@ public enum SortType
     BySortId = 2,
     ByNameAscending = 3,
     ByNameDescending = 4,
+
+    /// <summary>
+    /// Other names of the same five, used by the converter and the sort parameter.
+    /// </summary>
+    ValueAsc = ByValueAscending,
+    ValueDesc = ByValueDescending,
+    SortIdAsc = BySortId,
+    NameAsc = ByNameAscending,
+    NameDesc = ByNameDescending,
+    BySize = ByValueAscending,
+    ByAzsu = ByValueDescending,
+    ByName = ByNameAscending,
+    ByExtern = ByNameDescending,
 }
