@@ -65,7 +65,7 @@ public static class Util
 		 // Get display metrics
 		 Application.Context.ApplicationContext.Resources.DisplayMetrics;
 
-    public static float GetPxFromDp(float dp) =>
+    public static float GetPxFromDp(this float dp) =>
 		// https://developer.android.com/reference/android/util/TypedValue.html#applyDimension(int, float, android.util.DisplayMetrics)
 		TypedValue.ApplyDimension(ComplexUnitType.Dip, dp, DisplayMetrics);
 

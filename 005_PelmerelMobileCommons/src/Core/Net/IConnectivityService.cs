@@ -1,0 +1,6 @@
+namespace Pelmerel.Mobile.Commons.Core.Net;
+
+public interface IConnectivityService
+{
+	NetworkAccess GetCurrentNetworkState();
+}

@@ -1,0 +1,169 @@
+// Stand-in for MvvmCross Binding: fluent binding descriptions
+// (MvvmCross.Binding.BindingContext.MvxFluentBindingDescription, MvxFluentBindingDescriptionSet).
+using System.Linq.Expressions;
+using MvvmCross.Binding.Bindings;
+using MvvmCross.Binding.Bindings.Target.Construction;
+using MvvmCross.Binding.Combiners;
+using MvvmCross.Converters;
+
+namespace MvvmCross.Binding.BindingContext
+{
+    public interface IMvxApplicableBinding
+    {
+        void Apply();
+    }
+
+    public class MvxFluentBindingDescriptionSet<TOwningTarget, TSource> : IMvxApplicableBinding
+        where TOwningTarget : class, IMvxBindingContextOwner
+    {
+        private readonly TOwningTarget _owner;
+        private readonly List<IMvxApplicableBinding> _descriptions = new();
+
+        public MvxFluentBindingDescriptionSet(TOwningTarget owner)
+        {
+            _owner = owner;
+        }
+
+        public MvxFluentBindingDescription<TOwningTarget, TSource> Bind() => Bind(_owner);
+
+        public MvxFluentBindingDescription<TChildTarget, TSource> Bind<TChildTarget>(TChildTarget childTarget)
+            where TChildTarget : class
+        {
+            var description = new MvxFluentBindingDescription<TChildTarget, TSource>(_owner, childTarget);
+            _descriptions.Add(description);
+            return description;
+        }
+
+        /// <summary>Creates every binding described, registers it with the owner and feeds it the current data context.</summary>
+        public void Apply()
+        {
+            foreach (var description in _descriptions)
+                description.Apply();
+            _descriptions.Clear();
+        }
+    }
+
+    public class MvxFluentBindingDescription<TTarget, TSource> : IMvxApplicableBinding
+        where TTarget : class
+    {
+        private readonly IMvxBindingContextOwner _owner;
+        private readonly TTarget _target;
+        private readonly MvxBindingDescription _description = new() { Mode = MvxBindingMode.Default, SourcePath = string.Empty };
+
+        public MvxFluentBindingDescription(IMvxBindingContextOwner owner, TTarget target)
+        {
+            _owner = owner;
+            _target = target;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> For(string targetPropertyName)
+        {
+            _description.TargetName = targetPropertyName;
+            return this;
+        }
+
+        /// <summary>A property of the target (v => v.Text), or a Bind*() name method (v => v.BindClick()).</summary>
+        public MvxFluentBindingDescription<TTarget, TSource> For(Expression<Func<TTarget, object>> targetPropertyPath)
+        {
+            var body = MvxBindingExpressions.StripConvert(targetPropertyPath.Body);
+            _description.TargetName = body is MethodCallExpression call && call.Method.ReturnType == typeof(string)
+                ? (string)targetPropertyPath.Compile()(_target)
+                : MvxBindingExpressions.GetPath(targetPropertyPath);
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> To(string sourcePropertyPath)
+        {
+            _description.SourcePath = sourcePropertyPath ?? string.Empty;
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> To(Expression<Func<TSource, object>> sourceProperty)
+        {
+            _description.SourcePath = MvxBindingExpressions.GetPath(sourceProperty);
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> ByCombining(IMvxValueCombiner combiner, params Expression<Func<TSource, object>>[] properties)
+        {
+            _description.Combiner = combiner;
+            _description.CombinedSourcePaths = properties.Select(MvxBindingExpressions.GetPath).ToList();
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> OneWay() => Mode(MvxBindingMode.OneWay);
+
+        public MvxFluentBindingDescription<TTarget, TSource> TwoWay() => Mode(MvxBindingMode.TwoWay);
+
+        public MvxFluentBindingDescription<TTarget, TSource> OneTime() => Mode(MvxBindingMode.OneTime);
+
+        public MvxFluentBindingDescription<TTarget, TSource> OneWayToSource() => Mode(MvxBindingMode.OneWayToSource);
+
+        public MvxFluentBindingDescription<TTarget, TSource> Mode(MvxBindingMode mode)
+        {
+            _description.Mode = mode;
+            return this;
+        }
+
+        public MvxFluentBindingDescription<TTarget, TSource> WithConversion<TValueConverter>(object converterParameter = null)
+            where TValueConverter : IMvxValueConverter, new()
+            => WithConversion(new TValueConverter(), converterParameter);
+
+        public MvxFluentBindingDescription<TTarget, TSource> WithConversion(IMvxValueConverter converter, object converterParameter = null)
+        {
+            _description.Converter = converter;
+            _description.ConverterParameter = converterParameter;
+            return this;
+        }
+
+        /// <summary>The converter registered under the name (see IMvxValueConverterRegistry).</summary>
+        public MvxFluentBindingDescription<TTarget, TSource> WithConversion(string converterName, object converterParameter = null)
+            => WithConversion(MvxValueConverterRegistry.Current.Find(converterName), converterParameter);
+
+        /// <summary>The target value used while the source path cannot be read.</summary>
+        public MvxFluentBindingDescription<TTarget, TSource> WithFallback(object fallback)
+        {
+            _description.FallbackValue = fallback;
+            return this;
+        }
+
+        public void Apply()
+        {
+            if (string.IsNullOrEmpty(_description.TargetName))
+            {
+                var names = Mvx.IoCProvider != null && Mvx.IoCProvider.TryResolve<IMvxBindingNameRegistry>(out var registered)
+                    ? registered
+                    : MvxBindingNameRegistry.Default;
+                if (names.TryGetDefaultBindingName(_target.GetType(), out var name))
+                    _description.TargetName = name;
+            }
+            _owner.AddBinding(_target, new MvxFullBinding(_target, _description));
+        }
+    }
+
+    internal static class MvxBindingExpressions
+    {
+        public static Expression StripConvert(Expression expression)
+        {
+            while (expression is UnaryExpression { NodeType: ExpressionType.Convert or ExpressionType.ConvertChecked or ExpressionType.TypeAs } unary)
+                expression = unary.Operand;
+            return expression;
+        }
+
+        /// <summary>"A.B.C" for x => ((T)x.A).B.C; empty for x => x.</summary>
+        public static string GetPath(LambdaExpression lambda)
+        {
+            var parts = new List<string>();
+            var current = StripConvert(lambda.Body);
+            while (current is MemberExpression member)
+            {
+                parts.Add(member.Member.Name);
+                current = member.Expression == null ? null : StripConvert(member.Expression);
+            }
+            if (current is not ParameterExpression)
+                throw new ArgumentException($"Unsupported binding expression: {lambda}");
+            parts.Reverse();
+            return string.Join(".", parts);
+        }
+    }
+}
