@@ -166,7 +166,7 @@ namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite
             }
         }
 
-        protected IList<string> ExecuteScalarList(string sql, CancellationToken cancellationToken)
+        protected IList<string> ExecuteScalarList(string sql, CancellationToken cancellationToken, params object[] parameters)
         {
             using (var execActivity = ActivitySource.StartActivity($"{GetType().Name}.ExecuteScalarList", System.Diagnostics.ActivityKind.Internal))
             {
@@ -179,6 +179,7 @@ namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite
                 try
                 {
                     statement = SQLite3.Prepare2(Db.Handle, sql);
+                    Bind(statement, parameters);
                     var columns = SQLite3.ColumnCount(statement);
 
                     if (columns < 1)
@@ -229,6 +230,122 @@ namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite
                     {
                         SQLite3.Finalize(statement);
                     }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Runs a statement with its ? parameters bound in order and returns each row as column name
+        /// (as SQLite reports it, without brackets) to value: double for numbers, string for text,
+        /// null for NULL. Errors are logged and give null.
+        /// </summary>
+        protected List<Dictionary<string, object?>>? ExecuteRows(string sql, IReadOnlyList<object> parameters, CancellationToken cancellationToken)
+        {
+            using (var execActivity = ActivitySource.StartActivity($"{GetType().Name}.ExecuteRows", System.Diagnostics.ActivityKind.Internal))
+            {
+                execActivity?.AddTag("db.query.text", sql);
+                Logger.LogQueryExecution(sql);
+
+                sqlite3_stmt? statement = null;
+                var rows = new List<Dictionary<string, object?>>();
+
+                try
+                {
+                    statement = SQLite3.Prepare2(Db.Handle, sql);
+                    Bind(statement, parameters);
+                    var columns = SQLite3.ColumnCount(statement);
+
+                    while (SQLite3.Step(statement) == SQLite3.Result.Row)
+                    {
+                        cancellationToken.ThrowIfCancellationRequested();
+
+                        var row = new Dictionary<string, object?>(columns, StringComparer.OrdinalIgnoreCase);
+                        for (var i = 0; i < columns; i++)
+                        {
+                            row[SQLite3.ColumnName(statement, i)] = SQLite3.ColumnType(statement, i) switch
+                            {
+                                SQLite3.ColType.Integer or SQLite3.ColType.Float => SQLite3.ColumnDouble(statement, i),
+                                SQLite3.ColType.Null => null,
+                                _ => SQLite3.ColumnText(statement, i)
+                            };
+                        }
+
+                        rows.Add(row);
+                    }
+
+                    Logger.LogQueryResultRows(rows.Count);
+
+                    return rows;
+                }
+                catch (Exception e) when (e is not OperationCanceledException)
+                {
+                    Logger.LogQueryExecutionError(e, typeof(TQuery).Name, sql);
+
+                    return null;
+                }
+                finally
+                {
+                    if (statement != null)
+                    {
+                        SQLite3.Finalize(statement);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Converts the query and runs the SQL; null when it cannot be converted or run (both logged).
+        /// </summary>
+        protected List<Dictionary<string, object?>>? ExecuteRows(QueryToSqlConverter<TQuery> converter, CancellationToken cancellationToken)
+        {
+            var sql = converter.Convert();
+            if (sql == null)
+            {
+                Logger.LogQueryConversionError();
+                return null;
+            }
+
+            return ExecuteRows(sql, converter.Parameters, cancellationToken);
+        }
+
+        /// <summary>
+        /// A row value as text: numbers in invariant culture (5 gives "5"), NULL or a missing column null.
+        /// </summary>
+        protected static string? Text(IReadOnlyDictionary<string, object?> row, string column)
+        {
+            return row.GetValueOrDefault(column) switch
+            {
+                double number => number.ToString(CultureInfo.InvariantCulture),
+                var value => value as string
+            };
+        }
+
+        /// <summary>
+        /// A row value as number; NULL, text or a missing column give null.
+        /// </summary>
+        protected static double? Number(IReadOnlyDictionary<string, object?> row, string column)
+        {
+            return row.GetValueOrDefault(column) as double?;
+        }
+
+        /// <summary>
+        /// Binds the values to the statement's ? parameters, the first value to the first parameter.
+        /// </summary>
+        private static void Bind(sqlite3_stmt statement, IReadOnlyList<object> parameters)
+        {
+            for (var i = 0; i < parameters.Count; i++)
+            {
+                var rc = parameters[i] switch
+                {
+                    null => raw.sqlite3_bind_null(statement, i + 1),
+                    double number => raw.sqlite3_bind_double(statement, i + 1, number),
+                    int number => raw.sqlite3_bind_int64(statement, i + 1, number),
+                    var value => raw.sqlite3_bind_text(statement, i + 1, System.Convert.ToString(value, CultureInfo.InvariantCulture))
+                };
+
+                if (rc != raw.SQLITE_OK)
+                {
+                    throw new InvalidOperationException($"Cannot bind parameter {i + 1} ({rc}).");
                 }
             }
         }

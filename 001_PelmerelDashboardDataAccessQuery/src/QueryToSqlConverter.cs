@@ -58,6 +58,89 @@ namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite
         protected abstract string ConvertInternal();
 
         /// <summary>
+        /// The values for the ? placeholders of the converted SQL, in order. Values that come from
+        /// users (search texts, element ids) go here rather than into the SQL text.
+        /// </summary>
+        public List<object> Parameters { get; } = [];
+
+        /// <summary>
+        /// Adds a value for one placeholder and returns the placeholder.
+        /// </summary>
+        protected string Parameter(object value)
+        {
+            Parameters.Add(value);
+            return "?";
+        }
+
+        /// <summary>
+        /// Adds the values and returns their placeholder list, e.g. "(?,?)"; "()" for none.
+        /// </summary>
+        protected string ParameterList(IEnumerable<object> values)
+        {
+            return "(" + string.Join(",", values.Select(Parameter)) + ")";
+        }
+
+        /// <summary>
+        /// The grouped and aggregated rows of a KPI query (see KpiQueryToSqlConverter), which the other
+        /// converters select from; null when the query asks for nothing.
+        /// </summary>
+        protected string? ConvertKpiQuery(KpiQuery kpiQuery)
+        {
+            var converter = new KpiQueryToSqlConverter(kpiQuery, SqlScalarExecutor, Logger);
+            var sql = converter.Convert();
+            Parameters.AddRange(converter.Parameters);
+            return sql;
+        }
+
+        public const string PeriodAlias = "Period";
+        public const string ValueAlias = "Value";
+
+        /// <summary>
+        /// The value in each of its history periods (GetPeriods), one row per period and, with a
+        /// grouping structure, per element among the allowed ones: Period, [StructureElementId,] Value.
+        /// Null when the value has no history periods.
+        /// </summary>
+        protected string? ConvertHistory(KpiValue value, IReadOnlyList<KpiQueryStructureFilter> structureFilters,
+            int groupByStructureId, IList<string>? allowedStructureElements)
+        {
+            var isGrouped = value.ValueGroup.Kpi.GetStructure(groupByStructureId) != null;
+            var alias = value.GetMeasureColumnNameAndAlias().MeasureColumnAlias;
+            var parts = new List<string>();
+            foreach (var period in value.GetPeriods())
+            {
+                var periodParameter = Parameter(period.Id);
+                var kpiSql = ConvertKpiQuery(new KpiQuery
+                {
+                    Kpi = value.ValueGroup.Kpi,
+                    ValueGroupIds = [value.ValueGroup.Id],
+                    StructureFilters = structureFilters,
+                    GroupByStructureId = groupByStructureId,
+                    SelectedPeriodId = period.Id
+                });
+                if (kpiSql == null)
+                {
+                    return null;
+                }
+
+                var builder = new SqliteSqlBuilder().FromTable($"({kpiSql})")
+                    .WithColumn(periodParameter, alias: PeriodAlias);
+                if (isGrouped)
+                {
+                    builder.WithColumn(KpiQueryToSqlConverter.StructureElementIdAlias);
+                    if (allowedStructureElements != null)
+                    {
+                        builder.WithWhere(KpiQueryToSqlConverter.StructureElementIdAlias, ParameterList(allowedStructureElements),
+                            SqliteComparisonOperator.In, SqliteConditionalLogicalOperator.And, false);
+                    }
+                }
+
+                parts.Add(builder.WithColumn(alias, alias: ValueAlias).Build());
+            }
+
+            return parts.Count == 0 ? null : string.Join(" UNION ALL ", parts);
+        }
+
+        /// <summary>
         /// "table.column", e.g. "[Fact].[Region]".
         /// </summary>
         protected static string Column(string table, string column)

@@ -75,8 +75,9 @@ public class SqliteModelPreprocessor : IModelPreprocessor, IDisposable
 
     private static string QuoteIdentifier(string identifier)
     {
-        // Embedded double quotes are doubled, so a"b becomes "a""b".
-        return "\"" + (identifier ?? string.Empty).Replace("\"", "\"\"") + "\"";
+        // Brackets are dropped as the other readers do, then embedded double quotes are doubled, so
+        // [Fact] becomes "Fact" and a"b becomes "a""b".
+        return "\"" + (identifier ?? string.Empty).Trim('[', ']').Replace("\"", "\"\"") + "\"";
     }
 
     private List<Records.AppDefDashboardKpisRecord> GetKpiTableInfo()

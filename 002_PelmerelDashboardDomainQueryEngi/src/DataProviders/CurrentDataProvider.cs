@@ -59,7 +59,7 @@ public class CurrentDataProvider : DataProviderBase<CurrentDataQuery, CurrentDat
                 continue;
             }
 
-            var columnAlias = kpiValue.GetMeasureColumnNameAndAlias().MeasureColumnAlias;
+            var columnAlias = kpiValue.GetMeasureColumnNameAndAlias(true).MeasureColumnAlias;
 
             // Values with an empty alias, or whose column is missing from the row, keep their
             // previous value.
@@ -123,7 +123,7 @@ public class CurrentDataProvider : DataProviderBase<CurrentDataQuery, CurrentDat
 
             foreach (var kpiValue in kpiValues)
             {
-                var columnAlias = kpiValue.GetMeasureColumnNameAndAlias().MeasureColumnAlias;
+                var columnAlias = kpiValue.GetMeasureColumnNameAndAlias(true).MeasureColumnAlias;
                 if (!string.IsNullOrEmpty(columnAlias) && row.ValuesByColumnName.TryGetValue(columnAlias, out var queryValue))
                 {
                     var valueDto = FindKpiValueDto(drillResultRow.KpiValues, kpiValue);
@@ -142,7 +142,7 @@ public class CurrentDataProvider : DataProviderBase<CurrentDataQuery, CurrentDat
                         // The switch flag is set only when the row carries this value's switch
                         // column. Otherwise it keeps its previous state.
                         if (row.KpiSwitchStatusByColumnName.Count > 0
-                            && row.KpiSwitchStatusByColumnName.TryGetValue(kpiValue.GetSwitchExpressionAlias(), out var switchStatus))
+                            && row.KpiSwitchStatusByColumnName.TryGetValue(kpiValue.GetSwitchExpressionAlias(true), out var switchStatus))
                         {
                             // Only a status of exactly 1 counts as active. Any other value, such
                             // as 0 or 2, sets false.

@@ -490,7 +490,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.ApplicationManagement
 					// password. Cancelling clears the importer queue and stops.
 					case ImportResult.InvalidPassword:
 						var passwordResult = await _dialogService
-							.ShowPasswordDialogAsync(Strings.SettingsImport, Strings.SettingsProtected);
+							.ShowPasswordDialogAsync(Strings.SettingsImport, Strings.SettingsProtected, false, null);
 
 						if (!passwordResult.IsOk)
 						{

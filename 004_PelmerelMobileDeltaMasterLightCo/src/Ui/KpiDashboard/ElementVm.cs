@@ -186,8 +186,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
             
             SelectSparklineBar(SparklineBarSelectedEventArgs.CreateArgs(
                 KpiValueGroupVm.InformationValue.SelectedHistoricDataIndex, 
-                KpiValueGroupVm.TimeStructureType, 
-                isResetting: false));
+                KpiValueGroupVm.TimeStructureType));
         }
 
         private void ValuePropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -330,12 +329,14 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
 
             switch (sortType)
             {
-                case SortType.StructureElement:
+                case SortType.Structure:
                  SetLayoutForStructureSortType();
                  break;
 
-                case SortType.PositiveDeviationValue:
-                case SortType.NegativeDeviationValue:
+                case SortType.PositiveEvaluationValue:
+                case SortType.NegativeEvaluationValue:
+                case SortType.PositiveNavigationValue:
+                case SortType.NegativeNavigationValue:
                  SetLayoutForValueSortType();
                  break;
 
@@ -352,7 +353,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
         {
             if (DeviationValues.Count > 0)
             {
-                InformationValue.UpdateDisplayedValueAndFormat(NumberPresentationMode == NumberPresentationMode.Values
+                InformationValue.UpdateDisplayedValueAndFormat(NumberPresentationMode == NumberPresentationMode.Compact
                     ? NumberFormat.WithoutDecimal
                     : NumberFormat.WithDecimal);
 
@@ -379,7 +380,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
             // one format with decimals.
             if (InformationValue.IsPercent || InformationValue.IsTimeSpan)
             {
-                InformationValue.UpdateDisplayedValueAndFormat(NumberPresentationMode == NumberPresentationMode.Values ? NumberFormat.WithoutDecimal : NumberFormat.WithDecimal);
+                InformationValue.UpdateDisplayedValueAndFormat(NumberPresentationMode == NumberPresentationMode.Compact ? NumberFormat.WithoutDecimal : NumberFormat.WithDecimal);
             }
             else
             {
@@ -416,7 +417,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
             }
             else if (InformationValue.IsPercent || InformationValue.IsTimeSpan)
             {
-                InformationValue.UpdateDisplayedValueAndFormat(NumberPresentationMode == NumberPresentationMode.Values ? NumberFormat.WithoutDecimal : NumberFormat.WithDecimal);
+                InformationValue.UpdateDisplayedValueAndFormat(NumberPresentationMode == NumberPresentationMode.Compact ? NumberFormat.WithoutDecimal : NumberFormat.WithDecimal);
             }
             else
             {
@@ -515,8 +516,8 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
 
         public void LayoutSparkline(SparklineStateChange stateChange, double? absoluteMaxValue, double? absoluteMinValue)
         {
-            // The base line animates only when leaving a non line state and the group asks for it.
-            stateChange.AnimateBaseLine = stateChange.OldState != SparklineState.Line
+            // The base line animates only when leaving an activated state and the group asks for it.
+            stateChange.AnimateBaseLine = stateChange.OldState != SparklineActivationState.Deactivated
                                           && KpiValueGroupVm?.AnimateBaseLine == true;
             DisplayedSparkline.LayoutBars(stateChange, absoluteMaxValue, absoluteMinValue);
             DisplayedSparkline.UpdateColors(false);

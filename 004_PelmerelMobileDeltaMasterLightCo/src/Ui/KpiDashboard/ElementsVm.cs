@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
-using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.DashboardToolkit;
 using MvvmCross.ViewModels;
 
 namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard

@@ -55,9 +55,9 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
 
         /// <summary>
         /// By default the value is shown unscaled, with no sign inversion and no forced plus sign,
-        /// in financial presentation as an information value.
+        /// in compact presentation as an information value.
         /// </summary>
-        protected KpiValueBaseVm(KpiValueDto kpiValue) : this(kpiValue, false, false, 1.0, NumberPresentationMode.Financial, KpiValueType.Information)
+        protected KpiValueBaseVm(KpiValueDto kpiValue) : this(kpiValue, false, false, 1.0, NumberPresentationMode.Compact, KpiValueType.Information)
         {
         }
 

@@ -11,12 +11,10 @@ using Pelmerel.Dashboard.Domain.QueryEngine.QueryService.Dtos;
 using Pelmerel.Dashboard.Domain.QueryEngine.QueryService.Dtos.Queries;
 using Pelmerel.Mobile.Commons.Core.Extensions;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Common;
-using Pelmerel.Mobile.DeltaMasterLight.Core.Converters;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.Dashboard;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.Dashboard.Dtos;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Localization;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Messages;
-using Pelmerel.Mobile.DeltaMasterLight.Core.Presentation;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Editors;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Sparklines;
 using MvvmCross;
@@ -420,7 +418,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
 			// The first DTO is the information value; an empty Values list makes First() throw.
 			var valueDto = ValueGroup.Values.First();
 			ValueClass = new IndicatorValueClass(0);
-			InformationValue = new KpiValueVm(valueDto, isDeviationValue: false, this, KpiValueType.Information)
+			InformationValue = new KpiValueVm(valueDto, formatValueWithPositiveSign: false, this, KpiValueType.Information)
 			{
 				ClickedCommand = InformationValueSelectionCommand
 			};
@@ -429,7 +427,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
 			var deviationValue = new ObservableCollection<KpiValueVm>();
 			foreach (var dtoDeviation in ValueGroup.Values.Skip(1))
 			{
-				var kpiValueDeviation = new KpiValueVm(dtoDeviation, isDeviationValue: true, this, KpiValueType.Deviation)
+				var kpiValueDeviation = new KpiValueVm(dtoDeviation, formatValueWithPositiveSign: true, this, KpiValueType.Deviation)
 				{
 					ClickedCommand = DeviationValueSelectionCommand
 				};
@@ -625,17 +623,17 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
 				switch (SortType)
 				{
 					case SortType.Structure:
-						return SortTypeDto.ByName;
+						return SortTypeDto.ByNameAscending;
 					case SortType.PositiveInformationValue:
 					case SortType.PositiveEvaluationValue:
 					case SortType.PositiveNavigationValue:
 						// Positive sorts map to ascending unless the KPI inverts its sign, which
 						// swaps the direction.
-						return Parent.Kpi.InvertSign ? SortTypeDto.ValueDescending : SortTypeDto.ValueAscending;
+						return Parent.Kpi.InvertSign ? SortTypeDto.ByValueDescending : SortTypeDto.ByValueAscending;
 					case SortType.NegativeInformationValue:
 					case SortType.NegativeEvaluationValue:
 					case SortType.NegativeNavigationValue:
-						return Parent.Kpi.InvertSign ? SortTypeDto.ValueAscending : SortTypeDto.ValueDescending;
+						return Parent.Kpi.InvertSign ? SortTypeDto.ByValueAscending : SortTypeDto.ByValueDescending;
 				}
 
 				throw new ArgumentOutOfRangeException();
@@ -855,9 +853,9 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
 			if (InformationValue.IsPercent || InformationValue.IsTimeSpan)
 			{
 				InformationValue.UpdateDisplayedValueAndFormat(
-					NumberPresentationMode == NumberPresentationMode.Adapted
-						? NumberFormat.Integer
-						: NumberFormat.Percent);
+					NumberPresentationMode == NumberPresentationMode.Compact
+						? NumberFormat.WithoutDecimal
+						: NumberFormat.Detailed);
 			}
 			else
 			{
@@ -879,8 +877,8 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
 
 		private void SetValuesForScaleModeInformation(double maxValue)
 		{
-			// Transport presentation keeps a fixed font height of 13 instead of scaling by value.
-			InformationValue.ScaledFontHeight = NumberPresentationMode == NumberPresentationMode.Transport ? 13 : FontScaling.FontSize(InformationValue.Value, maxValue);
+			// Presentation without Pelmerel numbers keeps a fixed font height of 13 instead of scaling by value.
+			InformationValue.ScaledFontHeight = NumberPresentationMode == NumberPresentationMode.DetailedNoPelmerelNumbers ? 13 : FontScaling.FontSize(InformationValue.Value, maxValue);
 			if (IsInformationValueExcludedFromScaling)
 			{
 				InformationValue.SetUnscaledValues(SortType, false);
@@ -905,12 +903,12 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
 				return;
 			}
 
-			DeviationValues[i].ScaledFontHeight = NumberPresentationMode == NumberPresentationMode.Transport ? 13 : FontScaling.FontSize(DeviationValues[i].Value, maxValue);
+			DeviationValues[i].ScaledFontHeight = NumberPresentationMode == NumberPresentationMode.DetailedNoPelmerelNumbers ? 13 : FontScaling.FontSize(DeviationValues[i].Value, maxValue);
 			// Outliers are greyed out instead of being coloured relative to maxValue.
 			KpiBackgroundColor = DeviationValues[i].BackgroundColor = KpiColor = IsDeviationValueOutlier ? Ui.MidGreyColor : Parent.DetermineColorForValue(DeviationValues[i], maxValue);
 			ValueCaptionBorderTrailingConstant = -155;
 			InformationValue.FontHeight = 13;
-			InformationValue.UpdateDisplayedValueAndFormat(NumberPresentationMode == NumberPresentationMode.Adapted ? NumberFormat.Integer : NumberFormat.Percent);
+			InformationValue.UpdateDisplayedValueAndFormat(NumberPresentationMode == NumberPresentationMode.Compact ? NumberFormat.WithoutDecimal : NumberFormat.Detailed);
 			foreach (var deviationValue in DeviationValues)
 			{
 				if (IsDeviationValueOutlier)

@@ -24,7 +24,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
         }
 
         public KpiValueVm(KpiValueDto kpiValue, bool formatValueWithPositiveSign, KpiValueGroupVm parent, KpiValueType kpiValueType)
-            : base(kpiValue, formatValueWithPositiveSign, parent?.Parent.Kpi.InvertSign ?? false, parent?.Parent.Kpi.ScaleFactor ?? 1, parent?.NumberPresentationMode ?? NumberPresentationMode.Classic, kpiValueType)
+            : base(kpiValue, formatValueWithPositiveSign, parent?.Parent.Kpi.InvertSign ?? false, parent?.Parent.Kpi.ScaleFactor ?? 1, parent?.NumberPresentationMode ?? NumberPresentationMode.Compact, kpiValueType)
         {
             // The base constructor call already runs with defaults for a null parent, so the null
             // check only fires after the base constructor has finished.
@@ -72,13 +72,13 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
         {
             // Evaluation-value sorting shows the full detailed figure; percent and time-span
             // values keep the presentation-mode format.
-            if (sortType == SortType.EvaluationValue && !IsPercent && !IsTimeSpan)
+            if ((sortType == SortType.PositiveEvaluationValue || sortType == SortType.NegativeEvaluationValue) && !IsPercent && !IsTimeSpan)
             {
                 UpdateDisplayedValueAndFormat(NumberFormat.Detailed);
             }
             else
             {
-                UpdateDisplayedValueAndFormat(NumberPresentationMode == NumberPresentationMode.Classic ? NumberFormat.Classic : NumberFormat.NewFriedman);
+                UpdateDisplayedValueAndFormat(NumberPresentationMode == NumberPresentationMode.Compact ? NumberFormat.CompactWithWords : NumberFormat.Detailed);
 
                 if (IsOutlierVisible(sortType, isDeviationValue))
                 {
@@ -97,7 +97,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
         public void SetScaledDeviationValues()
         {
             FontHeight = ScaledFontHeight;
-            UpdateDisplayedValueAndFormat(NumberPresentationMode == NumberPresentationMode.Classic ? NumberFormat.Classic : NumberFormat.NewFriedman);
+            UpdateDisplayedValueAndFormat(NumberPresentationMode == NumberPresentationMode.Compact ? NumberFormat.CompactWithWords : NumberFormat.Detailed);
         }
 
         private bool IsOutlierVisible(SortType sortType, bool isDeviationValue)

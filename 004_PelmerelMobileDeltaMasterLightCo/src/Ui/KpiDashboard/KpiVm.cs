@@ -344,8 +344,8 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
         }
 
         /// <summary>
-        /// Dynamic colouring takes precedence and ignores maxValue. Absolute values are coloured
-        /// against the figure's thresholds and scale factor. All other value types use the
+        /// Dynamic colouring takes precedence and ignores maxValue. Information values are coloured
+        /// against the figure's thresholds and scale factor. Deviation values use the
         /// two-colour overload. In every branch the returned colour is used and the out parameter
         /// is discarded.
         /// </summary>
@@ -357,7 +357,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
                     kpiValue.KpiValue.DynamicColorValue);
             }
 
-            if (kpiValue.KpiValueType == KpiValueType.Absolute)
+            if (kpiValue.KpiValueType == KpiValueType.Information)
             {
                 return BusinessColor.DetermineBusinessColor(Kpi.BiColorThresholds, kpiValue.Value, 0, maxValue,
                     out var color, ColorInterpretation, Kpi.ScaleFactor);

@@ -11,6 +11,7 @@ using Pelmerel.Dashboard.Domain.QueryEngine.QueryService.Dtos;
 using Pelmerel.Dashboard.Domain.QueryEngine.QueryService.Dtos.Queries;
 using Pelmerel.Mobile.Commons.Core.Extensions;
 using Pelmerel.Mobile.Commons.Core.Net;
+using ITimer = Pelmerel.Mobile.Commons.Core.Net.ITimer;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Common.DataStructures;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Common.Mvx;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.Dashboard;
@@ -20,7 +21,6 @@ using Pelmerel.Mobile.DeltaMasterLight.Core.Extensions;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Localization;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Messages;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Management;
-using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Gregor;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Sparklines;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.StructureFilter;
 
@@ -157,7 +157,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
     /// Decides the default drill ordering. It falls back to linear scaling when no selected group
     /// has deviation values.
     /// </summary>
-    private ScaleMode _globalScaleMode = ScaleMode.GlobalPercentileScaling;
+    private ScaleMode _globalScaleMode = ScaleMode.Deviation;
     private bool _isSearchEnabled;
     private SearchVm? _searchVm;
 
@@ -332,7 +332,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
         return;
       }
 
-      _modelChangedSubscription = DashboardEditingService.WeakSubscribe(nameof(DashboardEditingService.ModelChanged), OnModelChanged);
+      _modelChangedSubscription = DashboardEditingService.WeakSubscribe<IDashboardEditingService, ModelChangedEventArgs, Task>(nameof(DashboardEditingService.ModelChanged), OnModelChanged);
       await filterEditing!.BeginTransactionAsync();
       SetToEditing(true);
     }
@@ -601,8 +601,8 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
         case Gesture.Selection:
           return _globalScaleMode switch
           {
-            ScaleMode.GlobalPercentileScaling => OrderType.ByEvaluationValue,
-            ScaleMode.GlobalLinearScaling => OrderType.ByInformationValue,
+            ScaleMode.Deviation => OrderType.ByEvaluationValue,
+            ScaleMode.Information => OrderType.ByInformationValue,
             _ => OrderType.BySortId
           };
         default:
@@ -722,9 +722,9 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
           // otherwise.
           structuresVm.OrderType = _globalScaleMode switch
           {
-            ScaleMode.IndividualScaling => OrderType.BySortId,
-            ScaleMode.GlobalLinearScaling => OrderType.ByInformationValue,
-            ScaleMode.GlobalPercentileScaling => item.GetSelectedKpiValueGroup().IndexOfSelectedDeviationValue == 0
+            ScaleMode.Structure => OrderType.BySortId,
+            ScaleMode.Information => OrderType.ByInformationValue,
+            ScaleMode.Deviation => item.GetSelectedKpiValueGroup().IndexOfSelectedDeviationValue == 0
                                                    ? OrderType.ByNavigationValue
                                                    : OrderType.ByEvaluationValue,
             _ => OrderType.ByEvaluationValue
@@ -1373,10 +1373,10 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
     /// </summary>
     private ScaleMode GetGlobalScaleMode()
     {
-      if (_globalScaleMode == ScaleMode.GlobalPercentileScaling)
+      if (_globalScaleMode == ScaleMode.Deviation)
       {
         var groupHasPercentileScale = GetSelectedKpiValueGroups().Any(g => g.HasDeviationValue);
-        if (!groupHasPercentileScale) return ScaleMode.GlobalLinearScaling;
+        if (!groupHasPercentileScale) return ScaleMode.Information;
       }
 
       return _globalScaleMode;
@@ -1453,7 +1453,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
 
       // Under percentile scaling, a change of activation switches the first KPI to the information
       // value, so scaling applies to a value that sparklines can show.
-      if (stateChange.DoesChangeActivation && _globalScaleMode == ScaleMode.GlobalPercentileScaling)
+      if (stateChange.DoesChangeActivation && _globalScaleMode == ScaleMode.Deviation)
       {
         kpiVms[0].SelectedKpiValueGroup?.InformationValueSelectionCommand?.Execute();
       }
@@ -1491,7 +1491,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
 
         // Replays the remembered bar selections without number animation, so reactivated
         // sparklines show the same periods.
-        foreach (var timeStructureType in _selectedHistoricIndexes.Keys.Where(t => t != TimeStructureType.None))
+        foreach (var timeStructureType in _selectedHistoricIndexes.Keys.Where(t => t != SparklineBarSelectedEventArgs.NoTimeStructure))
         {
           await SelectedSparklineBarChanged(SparklineBarSelectedEventArgs.CreateArgs(_selectedHistoricIndexes[timeStructureType], timeStructureType, false));
         }
@@ -1626,7 +1626,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
       if (!keyFigureColumnContainsSparkline) return false;
 
       var expandedItemExists = VisibleItems.Any(i => i.Expanded);
-      if (expandedItemExists && _globalScaleMode == ScaleMode.GlobalPercentileScaling) return false;
+      if (expandedItemExists && _globalScaleMode == ScaleMode.Deviation) return false;
 
       return true;
     }
@@ -1798,7 +1798,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
     /// </summary>
     private void HandleKpiValueGroupDeviationChangedMessage(KpiValueGroupDeviationChangedMessage msg)
     {
-      if (msg.KpiValueGroup.ScaleMode == ScaleMode.GlobalPercentileScaling)
+      if (msg.KpiValueGroup.ScaleMode == ScaleMode.Deviation)
       {
         CollapseAllKpis();
       }
@@ -1843,13 +1843,13 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
     {
       switch (_globalScaleMode)
       {
-        case ScaleMode.IndividualScaling:
+        case ScaleMode.Structure:
           groups.Apply(g => g.SelectStructure(false));
           break;
-        case ScaleMode.GlobalLinearScaling:
+        case ScaleMode.Information:
           groups.Apply(g => g.SelectInformationValue(false));
           break;
-        case ScaleMode.GlobalPercentileScaling:
+        case ScaleMode.Deviation:
           groups.Apply(g => g.SelectDeviationValue(false));
           break;
         default:
@@ -2170,11 +2170,11 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
 
       return selectedValue >= 0 ?
                isAscending ?
-                 Dashboard.Domain.QueryEngine.QueryService.Dtos.SortType.PositiveValue :
-                 Dashboard.Domain.QueryEngine.QueryService.Dtos.SortType.NegativeValue :
+                 Dashboard.Domain.QueryEngine.QueryService.Dtos.SortType.ByValueAscending :
+                 Dashboard.Domain.QueryEngine.QueryService.Dtos.SortType.ByValueDescending :
                isAscending ?
-                 Dashboard.Domain.QueryEngine.QueryService.Dtos.SortType.NegativeValue :
-                 Dashboard.Domain.QueryEngine.QueryService.Dtos.SortType.PositiveValue;
+                 Dashboard.Domain.QueryEngine.QueryService.Dtos.SortType.ByValueDescending :
+                 Dashboard.Domain.QueryEngine.QueryService.Dtos.SortType.ByValueAscending;
     }
 
     private static bool IsStructureOrderType(OrderType orderType)
@@ -2211,9 +2211,9 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
     {
       return orderType switch
       {
-        OrderType.ByName => Dashboard.Domain.QueryEngine.QueryService.Dtos.SortType.Name,
-        OrderType.ByNameInverted => Dashboard.Domain.QueryEngine.QueryService.Dtos.SortType.NameInverted,
-        _ => Dashboard.Domain.QueryEngine.QueryService.Dtos.SortType.StructureSortId
+        OrderType.ByName => Dashboard.Domain.QueryEngine.QueryService.Dtos.SortType.ByNameAscending,
+        OrderType.ByNameInverted => Dashboard.Domain.QueryEngine.QueryService.Dtos.SortType.ByNameDescending,
+        _ => Dashboard.Domain.QueryEngine.QueryService.Dtos.SortType.BySortId
       };
     }
 

@@ -203,7 +203,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
 
     private async Task SearchElementsMatchAsync(string searchTerm)
     {
-      await SearchElementsAsync(searchTerm, SearchOperator.ExactMatch);
+      await SearchElementsAsync(searchTerm, SearchOperator.Match);
     }
 
     /// <summary>
@@ -231,7 +231,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
         _searchTree = new Tree();
         // The third argument is canSearchMore. Only an exact-match search offers a "search more"
         // entry, which can then widen the search; a contains search does not.
-        AddResultItems(searchResult, searchTerm, searchOperator == SearchOperator.ExactMatch);
+        AddResultItems(searchResult, searchTerm, searchOperator == SearchOperator.Match);
         _searchTree.UpdateVisibleItems();
         // Search results are inserted at the top of the dashboard list, rows 0 to Count-1.
         // RemoveSearchResults relies on this and removes exactly that many rows from index 0, so
@@ -563,18 +563,18 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
       {
         SearchTerm = searchTerm,
         DashboardId = _kpisDashboardVm.DashboardId,
+        // The active dashboard filters are copied into the request so that results respect the
+        // current filtering.
+        ActiveFilters = [.._kpisDashboardVm.GetActiveFiltersForDashboard(_kpisDashboardVm.DashboardId).Select(f => f.FilterDto)],
+        // if searching on only 1 KPI, get the KPI ID and the KPI value group ID and period ID to pass to search result processor (from database).
+        KpiId = _currentKpiIndex == AllKpiIndex ? null : _kpis[_currentKpiIndex].Id,
+        // ToDictionary throws if two selected value groups share a KpiId.
+        SelectedValueGroupIdPerKpi = _kpisDashboardVm.GetSelectedKpiValueGroups().ToDictionary(vg => vg.KpiId, vg => vg.ValuesGroupId),
+        SearchOperator = searchOperator,
+        Limit = limit,
+        Language = _kpisDashboardVm.CurrentLanguage,
+        SelectedPeriodIdPerKpi = _kpisDashboardVm.GetSelectedKpiValueGroups().ToDictionary(vg => vg.KpiId, vg => vg.GetPeriodIdForDrill()),
       };
-      // The active dashboard filters are copied into the request so that results respect the
-      // current filtering.
-      searchParameters.ActiveFilters = [.._kpisDashboardVm.GetActiveFiltersForDashboard(_kpisDashboardVm.DashboardId).Select(f => f.FilterDto)];
-      // if searching on only 1 KPI, get the KPI ID and the KPI value group ID and period ID to pass to search result processor (from database).
-      searchParameters.KpiId = _currentKpiIndex == AllKpiIndex ? null : _kpis[_currentKpiIndex].Id;
-      // ToDictionary throws if two selected value groups share a KpiId.
-      searchParameters.SelectedValueGroupIdPerKpi = _kpisDashboardVm.GetSelectedKpiValueGroups().ToDictionary(vg => vg.KpiId, vg => vg.ValuesGroupId);
-      searchParameters.SearchOperator = searchOperator;
-      searchParameters.Limit = limit;
-      searchParameters.Language = _kpisDashboardVm.CurrentLanguage;
-      searchParameters.SelectedPeriodIdPerKpi = _kpisDashboardVm.GetSelectedKpiValueGroups().ToDictionary(vg => vg.KpiId, vg => vg.GetPeriodIdForDrill());
       return searchParameters;
     }
 

@@ -439,7 +439,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManag
             if (string.Equals(Path.GetExtension(file), DbcFileExtension, StringComparison.InvariantCultureIgnoreCase))
             {
                 var (unzipResult, tempFile) = await ExtractApplicationFromArchiveAsync(file, password);
-                if (unzipResult == UnzipResult.InvalidPassword)
+                if (unzipResult == UnzipResult.InvalidPassword || unzipResult == UnzipResult.PasswordIsEmpty)
                     return (ImportResult.InvalidPassword, default);
                 if (unzipResult == UnzipResult.InvalidFile)
                     return (ImportResult.InvalidFile, default);

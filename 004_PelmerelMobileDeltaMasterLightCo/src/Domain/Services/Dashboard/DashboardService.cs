@@ -11,7 +11,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.Dashboard;
 /// Editing service over the query service; edits go through the reader/writer inside a transaction,
 /// and changed dashboard/KPI pairs are collected until commit or rollback.
 /// </summary>
-public class DashboardService : DashboardQueryService, IDashboardService
+public class DashboardService : DashboardQueryService, IDashboardService, IDashboardEditingService
 {
     private bool _isDisposed;
 

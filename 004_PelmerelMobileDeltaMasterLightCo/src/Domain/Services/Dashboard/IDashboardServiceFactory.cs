@@ -12,9 +12,9 @@ public interface IDashboardServiceFactory
     /// <summary>
     /// cacheId names the cache that is used when useCaching is set.
     /// </summary>
-    Task<(DashboardInitResult, IDashboardService)> CreateServiceAsync(string path, bool useCaching, string cacheId);
+    Task<(DashboardInitResult InitResult, IDashboardService? Service)> CreateServiceAsync(string path, bool useCaching, string cacheId);
     /// <summary>
     /// Opens the database for editing instead of only viewing it.
     /// </summary>
-    Task<(DashboardInitResult, IDashboardEditingService)> CreateServiceForEditingAsync(string path);
+    Task<(DashboardInitResult InitResult, IDashboardEditingService? Service)> CreateServiceForEditingAsync(string path);
 }

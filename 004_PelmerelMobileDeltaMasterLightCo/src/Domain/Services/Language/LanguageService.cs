@@ -57,13 +57,13 @@ public abstract class LanguageService : ILanguageSettingsService, IDataCultureSe
         PreferredDataLocaleChanged?.Invoke(this, EventArgs.Empty);
     }
 
-    public virtual IEnumerable<(string Code, string Name)> GetAvailableLanguages()
+    public virtual IEnumerable<(string Language, string Description)> GetAvailableLanguages()
     {
         yield return ("systemlocale", Strings.AppLanguage);
         yield return ("filelocale", Strings.FileDefaultLanguage);
     }
 
-    public virtual IEnumerable<(string Code, string Name)> GetAvailableRegionsForLanguage(string language)
+    public virtual IEnumerable<(string Region, string Description)> GetAvailableRegionsForLanguage(string language)
     {
         yield return ("emptyregion", Strings.NoRegion);
     }

@@ -9,9 +9,13 @@ public class SparklineBarSelectedEventArgs : EventArgs
     public TimeStructureType TimeStructureType { get; }
     public bool AnimateNumbersUpdate { get; }
     /// <summary>
-    /// Reset is signalled only by TimeStructureType.None, as produced by CreateResetArgs.
+    /// Stands for no time structure; no time structure of a model has this value.
     /// </summary>
-    public bool IsResetting => TimeStructureType == TimeStructureType.None;
+    public const TimeStructureType NoTimeStructure = (TimeStructureType)(-1);
+    /// <summary>
+    /// Reset is signalled only by NoTimeStructure, as produced by CreateResetArgs.
+    /// </summary>
+    public bool IsResetting => TimeStructureType == NoTimeStructure;
 
     private SparklineBarSelectedEventArgs(int selectedIndex, TimeStructureType timeStructureType, bool animateNumbersUpdate)
     {
@@ -32,6 +36,6 @@ public class SparklineBarSelectedEventArgs : EventArgs
     {
         // -1 marks no selected bar; consumers should check IsResetting before using SelectedIndex
         // as an index.
-        return new SparklineBarSelectedEventArgs(-1, TimeStructureType.None, false);
+        return new SparklineBarSelectedEventArgs(-1, NoTimeStructure, false);
     }
 }

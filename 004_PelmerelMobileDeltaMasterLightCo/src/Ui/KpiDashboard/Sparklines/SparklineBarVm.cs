@@ -164,19 +164,17 @@ public class SparklineBarVm : MvxViewModel
     {
         if (IsDynamicColorActive)
         {
-            return Common.BusinessColor.DetermineBusinessColorForDynamicValue(_dynamicColorValue);
+            return Core.Common.BusinessColor.DetermineBusinessColorForDynamicValue(_dynamicColorValue);
         }
 
-        return Common.BusinessColor.DetermineBusinessColor(
+        return Core.Common.BusinessColor.DetermineBusinessColor(
             _parent.BiColorThresholds,
             Value != 0 ? Value : null,
             0,
             ExternalAbsoluteMaxValue ?? _parent.InternalAbsoluteMaxValue,
             out _,
             _parent.ColorInterpretation,
-            scaleFactor: _scaleFactor,
-            numberOfDecimals: 0,
-            summaryIndicatorColorIfValueIsZeroOrNull: true
+            _scaleFactor
         );
     }
 

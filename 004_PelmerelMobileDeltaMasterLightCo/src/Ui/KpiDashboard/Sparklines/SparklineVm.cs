@@ -458,7 +458,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Sparklines
             AverageValueColor = isExcludedFromScaling
                 ? Ui.MidGreyColor
                 : BusinessColor.DetermineBusinessColor(BiColorThresholds, AverageValue, 0,
-                    ExternalAbsoluteMaxValue ?? InternalAbsoluteMaxValue, out var _, ColorInterpretation, ParentValue.ScaleFactor, applyColorInterpretation: true);
+                    ExternalAbsoluteMaxValue ?? InternalAbsoluteMaxValue, out var _, ColorInterpretation, ParentValue.ScaleFactor);
 
             foreach (var bar in Bars)
             {

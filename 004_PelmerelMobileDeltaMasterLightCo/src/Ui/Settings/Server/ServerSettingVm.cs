@@ -1,6 +1,7 @@
 using Ardalis.GuardClauses;
 using Acr.UserDialogs;
 using Pelmerel.Mobile.Commons.Core.Net;
+using ITimer = Pelmerel.Mobile.Commons.Core.Net.ITimer;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManagement;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManagement.Dtos;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Extensions;

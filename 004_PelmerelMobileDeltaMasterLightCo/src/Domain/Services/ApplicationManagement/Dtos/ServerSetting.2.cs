@@ -51,5 +51,10 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManag
 
         public string System { get; set; } 
 
+        public ServerSetting()
+        {
+
+        }
+
     }
 }

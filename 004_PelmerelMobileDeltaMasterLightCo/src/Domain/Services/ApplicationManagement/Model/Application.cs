@@ -1,3 +1,6 @@
+// The database model was made with nullable reference types off: strings stay optional columns.
+#nullable disable
+
 using System;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManagement.Dtos;
 

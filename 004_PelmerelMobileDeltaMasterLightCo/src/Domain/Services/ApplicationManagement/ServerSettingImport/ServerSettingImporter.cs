@@ -65,7 +65,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManag
         /// The extension is checked before existence, so a missing file with the wrong extension
         /// reports InvalidFile rather than NothingToImport.
         /// </summary>
-        public async Task<(ImportResult ImportResult, IReadOnlyList<Guid> ImportedServerSetting)> ImportSettingAsync(string archivePassword = null)
+        public async Task<(ImportResult result, IReadOnlyList<Guid> serverIds)> ImportSettingAsync(string archivePassword = null)
         {
             if (!string.Equals(Path.GetExtension(_fileToImport), SettingsFileExtension, StringComparison.InvariantCultureIgnoreCase))
             {
@@ -88,7 +88,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManag
                 if (_fileStore.IsArchive(settingFile))
                 {
                     (var unzipResult, settingFile) = await ExtractSettingsFromArchiveAsync(settingFile, archivePassword);
-                    if (unzipResult == UnzipResult.PasswordIsEmpty)
+                    if (unzipResult == UnzipResult.PasswordIsEmpty || unzipResult == UnzipResult.InvalidPassword)
                         return (ImportResult.InvalidPassword, Array.Empty<Guid>());
 
                     if (unzipResult == UnzipResult.ExtractStreamFailed)

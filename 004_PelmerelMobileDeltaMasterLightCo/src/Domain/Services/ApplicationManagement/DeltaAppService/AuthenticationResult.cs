@@ -1,0 +1,9 @@
+namespace Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManagement.DeltaAppService
+{
+    public enum AuthenticationResult
+    {
+        Ok,
+        PasswordResetRequired,
+        InvalidCredentials
+    }
+}

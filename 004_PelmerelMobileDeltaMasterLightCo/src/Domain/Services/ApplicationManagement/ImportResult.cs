@@ -1,0 +1,11 @@
+namespace Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManagement
+{
+    public enum ImportResult
+    {
+        Ok,
+        InvalidFile,
+        InvalidPassword,
+        NotDownloadable,
+        NothingToImport
+    }
+}

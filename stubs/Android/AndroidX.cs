@@ -1,0 +1,1213 @@
+// Stand-in for the AndroidX libraries the app uses (Xamarin.AndroidX.Activity, .Fragment, .AppCompat,
+// .ConstraintLayout, .Core, .CursorAdapter, .SwipeRefreshLayout, .CoordinatorLayout, .DrawerLayout),
+// Xamarin.Google.Android.Material and Xamarin.Android.Net's AndroidMessageHandler. RecyclerView is in
+// AndroidX.RecyclerView.cs.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace AndroidX.Activity
+{
+    using Android.Runtime;
+
+    public abstract class OnBackPressedCallback : Java.Lang.Object
+    {
+        protected OnBackPressedCallback(bool enabled)
+        {
+            Enabled = enabled;
+        }
+
+        public bool Enabled { get; set; }
+
+        public abstract void HandleOnBackPressed();
+    }
+
+    /// <summary>Gives Back to the newest enabled callback, else to the activity's own Back (finish).</summary>
+    public class OnBackPressedDispatcher : Java.Lang.Object
+    {
+        private readonly Action _fallback;
+        private readonly List<OnBackPressedCallback> _callbacks = new List<OnBackPressedCallback>();
+
+        public OnBackPressedDispatcher(Action fallbackOnBackPressed)
+        {
+            _fallback = fallbackOnBackPressed;
+        }
+
+        public void AddCallback(OnBackPressedCallback onBackPressedCallback) => _callbacks.Add(onBackPressedCallback);
+
+        public bool HasEnabledCallbacks() => _callbacks.Any(c => c.Enabled);
+
+        public void OnBackPressed()
+        {
+            var callback = _callbacks.LastOrDefault(c => c.Enabled);
+            if (callback != null)
+            {
+                callback.HandleOnBackPressed();
+            }
+            else
+            {
+                _fallback?.Invoke();
+            }
+        }
+    }
+
+    public class ComponentActivity : Android.App.Activity
+    {
+        private OnBackPressedDispatcher _dispatcher;
+
+        public ComponentActivity()
+        {
+        }
+
+        protected ComponentActivity(nint javaReference, JniHandleOwnership transfer)
+            : base(javaReference, transfer)
+        {
+        }
+
+        public OnBackPressedDispatcher OnBackPressedDispatcher => _dispatcher ??= new OnBackPressedDispatcher(Finish);
+
+        public override void OnBackPressed() => OnBackPressedDispatcher.OnBackPressed();
+    }
+}
+
+namespace AndroidX.Fragment.App
+{
+    using Android.App;
+    using Android.Content;
+    using Android.OS;
+    using Android.Runtime;
+    using Android.Views;
+    using AndroidX.Activity;
+    using View = Android.Views.View;
+
+    public class Fragment : Java.Lang.Object
+    {
+        public Fragment()
+        {
+        }
+
+        protected Fragment(nint javaReference, JniHandleOwnership transfer)
+            : base(javaReference, transfer)
+        {
+        }
+
+        public View View { get; internal set; }
+        public FragmentActivity Activity { get; internal set; }
+        public Context Context => Activity;
+        public FragmentManager ParentFragmentManager { get; internal set; }
+        public Bundle Arguments { get; set; }
+        public string Tag { get; internal set; }
+        /// <summary>The container view id the fragment was added to (0 if none).</summary>
+        public int Id { get; internal set; }
+        public bool IsAdded => ParentFragmentManager != null;
+        public bool IsResumed { get; internal set; }
+        public bool IsVisible => IsAdded && View != null && View.IsAttachedToWindow && View.Visibility == ViewStates.Visible;
+        public LayoutInflater LayoutInflater => Activity?.LayoutInflater;
+
+        public FragmentActivity RequireActivity() => Activity ?? throw new InvalidOperationException($"Fragment {this} not attached to an activity.");
+        public Context RequireContext() => RequireActivity();
+
+        public virtual void OnAttach(Context context)
+        {
+        }
+
+        public virtual void OnCreate(Bundle savedInstanceState)
+        {
+        }
+
+        public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
+
+        public virtual void OnViewCreated(View view, Bundle savedInstanceState)
+        {
+        }
+
+        public virtual void OnStart()
+        {
+        }
+
+        public virtual void OnResume()
+        {
+        }
+
+        public virtual void OnPause()
+        {
+        }
+
+        public virtual void OnStop()
+        {
+        }
+
+        public virtual void OnDestroyView()
+        {
+        }
+
+        public virtual void OnDestroy()
+        {
+        }
+
+        public virtual void OnDetach()
+        {
+        }
+
+        public virtual void OnSaveInstanceState(Bundle outState)
+        {
+        }
+
+        public void StartActivity(Intent intent) => RequireContext().StartActivity(intent);
+    }
+
+    public class DialogFragment : Fragment, IDialogInterfaceOnCancelListener
+    {
+        public DialogFragment()
+        {
+        }
+
+        protected DialogFragment(nint javaReference, JniHandleOwnership transfer)
+            : base(javaReference, transfer)
+        {
+        }
+
+        public Dialog Dialog { get; private set; }
+        public bool Cancelable { get; set; } = true;
+
+        public virtual Dialog OnCreateDialog(Bundle savedInstanceState) => new Dialog(RequireContext());
+
+        public virtual void Show(FragmentManager manager, string tag) => manager.BeginTransaction().Add(this, tag).Commit();
+
+        public virtual void Dismiss()
+        {
+            if (IsAdded)
+            {
+                ParentFragmentManager.BeginTransaction().Remove(this).CommitAllowingStateLoss();
+            }
+        }
+
+        public virtual void OnCancel(IDialogInterface dialog)
+        {
+        }
+
+        public virtual void OnDismiss(IDialogInterface dialog)
+        {
+        }
+
+        internal void CreateDialog()
+        {
+            Dialog = OnCreateDialog(null);
+            Dialog.SetCancelable(Cancelable);
+            if (View != null)
+            {
+                Dialog.SetContentView(View);
+            }
+            Dialog.CancelEvent += (s, e) => OnCancel(Dialog);
+        }
+
+        internal void ShowDialog() => Dialog?.Show();
+
+        internal void DismissDialog()
+        {
+            if (Dialog != null)
+            {
+                Dialog.Dismiss();
+                OnDismiss(Dialog);
+            }
+        }
+    }
+
+    public abstract class FragmentTransaction : Java.Lang.Object
+    {
+        public abstract FragmentTransaction Add(int containerViewId, Fragment fragment, string tag);
+        public abstract FragmentTransaction Add(int containerViewId, Fragment fragment);
+        public abstract FragmentTransaction Add(Fragment fragment, string tag);
+        public abstract FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag);
+        public abstract FragmentTransaction Replace(int containerViewId, Fragment fragment);
+        public abstract FragmentTransaction Remove(Fragment fragment);
+        public abstract FragmentTransaction AddToBackStack(string name);
+        public abstract FragmentTransaction SetCustomAnimations(int enter, int exit, int popEnter, int popExit);
+        public abstract FragmentTransaction SetReorderingAllowed(bool reorderingAllowed);
+        public abstract int Commit();
+        public abstract int CommitAllowingStateLoss();
+        public abstract void CommitNow();
+        public abstract void CommitNowAllowingStateLoss();
+    }
+
+    public abstract class FragmentManager : Java.Lang.Object
+    {
+        public virtual IList<Fragment> Fragments => new List<Fragment>();
+        public abstract int BackStackEntryCount { get; }
+        public abstract Fragment FindFragmentById(int id);
+        public abstract Fragment FindFragmentByTag(string tag);
+        public abstract FragmentTransaction BeginTransaction();
+        public abstract void PopBackStack();
+        public abstract bool PopBackStackImmediate();
+        public abstract bool ExecutePendingTransactions();
+    }
+
+    /// <summary>
+    /// Keeps the added fragments of an activity and takes them through their lifecycle: an added fragment
+    /// is attached and created, its view made by OnCreateView and put into its container view, then
+    /// started and resumed as far as the activity is.
+    /// </summary>
+    internal sealed class FragmentManagerImpl : FragmentManager
+    {
+        private readonly FragmentActivity _activity;
+        private readonly List<Fragment> _added = new List<Fragment>();
+        private readonly List<List<Op>> _backStack = new List<List<Op>>();
+        private readonly Queue<Action> _pending = new Queue<Action>();
+
+        public FragmentManagerImpl(FragmentActivity activity)
+        {
+            _activity = activity;
+        }
+
+        private enum OpKind
+        {
+            Add,
+            Remove,
+        }
+
+        private sealed record Op(OpKind Kind, Fragment Fragment, int ContainerId, string Tag);
+
+        public override IList<Fragment> Fragments => _added.ToList();
+
+        public override int BackStackEntryCount => _backStack.Count;
+
+        public override Fragment FindFragmentById(int id)
+        {
+            for (var i = _added.Count - 1; i >= 0; i--)
+            {
+                var fragment = _added[i];
+                if (fragment.Id == id || fragment.View?.Id == id)
+                {
+                    return fragment;
+                }
+                for (var parent = fragment.View?.Parent as View; parent != null; parent = parent.Parent as View)
+                {
+                    if (parent.Id == id)
+                    {
+                        return fragment;
+                    }
+                }
+            }
+            return null;
+        }
+
+        public override Fragment FindFragmentByTag(string tag) => _added.LastOrDefault(f => f.Tag == tag);
+
+        public override FragmentTransaction BeginTransaction() => new Transaction(this);
+
+        public override void PopBackStack() => Looper.MainLooper.Post(() => PopBackStackImmediate());
+
+        public override bool PopBackStackImmediate()
+        {
+            ExecutePendingTransactions();
+            if (_backStack.Count == 0)
+            {
+                return false;
+            }
+            var ops = _backStack[^1];
+            _backStack.RemoveAt(_backStack.Count - 1);
+            foreach (var op in Enumerable.Reverse(ops))
+            {
+                if (op.Kind == OpKind.Add)
+                {
+                    RemoveFragment(op.Fragment);
+                }
+                else
+                {
+                    AddFragment(op.Fragment, op.ContainerId, op.Tag);
+                }
+            }
+            return true;
+        }
+
+        public override bool ExecutePendingTransactions()
+        {
+            var any = false;
+            while (_pending.Count > 0)
+            {
+                _pending.Dequeue()();
+                any = true;
+            }
+            return any;
+        }
+
+        private void Run(List<Op> ops, bool addToBackStack)
+        {
+            var executed = new List<Op>();
+            foreach (var op in ops)
+            {
+                if (op.Kind == OpKind.Add)
+                {
+                    AddFragment(op.Fragment, op.ContainerId, op.Tag);
+                    executed.Add(op);
+                }
+                else if (_added.Contains(op.Fragment))
+                {
+                    executed.Add(op with { ContainerId = op.Fragment.Id, Tag = op.Fragment.Tag });
+                    RemoveFragment(op.Fragment);
+                }
+            }
+            if (addToBackStack)
+            {
+                _backStack.Add(executed);
+            }
+        }
+
+        private void AddFragment(Fragment fragment, int containerId, string tag)
+        {
+            fragment.ParentFragmentManager = this;
+            fragment.Activity = _activity;
+            fragment.Id = containerId;
+            fragment.Tag = tag;
+            _added.Add(fragment);
+            fragment.OnAttach(_activity);
+            fragment.OnCreate(null);
+            var container = containerId == 0 ? null : _activity.FindViewById(containerId) as ViewGroup;
+            if (containerId != 0 && container == null)
+            {
+                throw new InvalidOperationException($"No view found for id 0x{containerId:x} for fragment {fragment.GetType().Name}");
+            }
+            var view = fragment.OnCreateView(_activity.LayoutInflater, container, null);
+            fragment.View = view;
+            if (view != null)
+            {
+                container?.AddView(view);
+                fragment.OnViewCreated(view, null);
+            }
+            var dialogFragment = fragment as DialogFragment;
+            dialogFragment?.CreateDialog();
+            if (_activity.State is LifecycleState.Started or LifecycleState.Resumed or LifecycleState.Paused)
+            {
+                fragment.OnStart();
+                dialogFragment?.ShowDialog();
+            }
+            if (_activity.State == LifecycleState.Resumed)
+            {
+                fragment.OnResume();
+                fragment.IsResumed = true;
+            }
+        }
+
+        private void RemoveFragment(Fragment fragment)
+        {
+            if (fragment.IsResumed)
+            {
+                fragment.OnPause();
+                fragment.IsResumed = false;
+            }
+            fragment.OnStop();
+            (fragment as DialogFragment)?.DismissDialog();
+            if (fragment.View != null)
+            {
+                fragment.OnDestroyView();
+                (fragment.View.Parent as ViewGroup)?.RemoveView(fragment.View);
+                fragment.View = null;
+            }
+            fragment.OnDestroy();
+            fragment.OnDetach();
+            _added.Remove(fragment);
+            fragment.ParentFragmentManager = null;
+        }
+
+        internal void DispatchStart() => _added.ToList().ForEach(f =>
+        {
+            f.OnStart();
+            (f as DialogFragment)?.ShowDialog();
+        });
+
+        internal void DispatchResume() => _added.ToList().ForEach(f =>
+        {
+            f.OnResume();
+            f.IsResumed = true;
+        });
+
+        internal void DispatchPause() => _added.Where(f => f.IsResumed).ToList().ForEach(f =>
+        {
+            f.OnPause();
+            f.IsResumed = false;
+        });
+
+        internal void DispatchStop() => _added.ToList().ForEach(f => f.OnStop());
+
+        internal void DispatchDestroy()
+        {
+            foreach (var fragment in Enumerable.Reverse(_added.ToList()))
+            {
+                RemoveFragment(fragment);
+            }
+            _backStack.Clear();
+        }
+
+        private sealed class Transaction : FragmentTransaction
+        {
+            private readonly FragmentManagerImpl _manager;
+            private readonly List<Op> _ops = new List<Op>();
+            private bool _addToBackStack;
+            private bool _committed;
+
+            public Transaction(FragmentManagerImpl manager)
+            {
+                _manager = manager;
+            }
+
+            public override FragmentTransaction Add(int containerViewId, Fragment fragment, string tag)
+            {
+                _ops.Add(new Op(OpKind.Add, fragment, containerViewId, tag));
+                return this;
+            }
+
+            public override FragmentTransaction Add(int containerViewId, Fragment fragment) => Add(containerViewId, fragment, null);
+
+            public override FragmentTransaction Add(Fragment fragment, string tag) => Add(0, fragment, tag);
+
+            public override FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag)
+            {
+                foreach (var old in _manager._added.Where(f => f.Id == containerViewId && containerViewId != 0))
+                {
+                    _ops.Add(new Op(OpKind.Remove, old, 0, null));
+                }
+                return Add(containerViewId, fragment, tag);
+            }
+
+            public override FragmentTransaction Replace(int containerViewId, Fragment fragment) => Replace(containerViewId, fragment, null);
+
+            public override FragmentTransaction Remove(Fragment fragment)
+            {
+                _ops.Add(new Op(OpKind.Remove, fragment, 0, null));
+                return this;
+            }
+
+            public override FragmentTransaction AddToBackStack(string name)
+            {
+                _addToBackStack = true;
+                return this;
+            }
+
+            public override FragmentTransaction SetCustomAnimations(int enter, int exit, int popEnter, int popExit) => this;
+
+            public override FragmentTransaction SetReorderingAllowed(bool reorderingAllowed) => this;
+
+            /// <summary>Runs on the next turn of the main-thread queue (or at ExecutePendingTransactions).</summary>
+            public override int Commit()
+            {
+                Seal();
+                var action = new Action(() => _manager.Run(_ops, _addToBackStack));
+                _manager._pending.Enqueue(action);
+                Looper.MainLooper.Post(() => _manager.ExecutePendingTransactions());
+                return _manager._backStack.Count;
+            }
+
+            public override int CommitAllowingStateLoss() => Commit();
+
+            public override void CommitNow()
+            {
+                Seal();
+                _manager.Run(_ops, _addToBackStack);
+            }
+
+            public override void CommitNowAllowingStateLoss() => CommitNow();
+
+            private void Seal()
+            {
+                if (_committed)
+                {
+                    throw new InvalidOperationException("commit already called");
+                }
+                _committed = true;
+            }
+        }
+    }
+
+    public class FragmentActivity : ComponentActivity
+    {
+        private FragmentManagerImpl _fragmentManager;
+
+        public FragmentActivity()
+        {
+        }
+
+        protected FragmentActivity(nint javaReference, JniHandleOwnership transfer)
+            : base(javaReference, transfer)
+        {
+        }
+
+        public virtual FragmentManager SupportFragmentManager => Manager;
+
+        private FragmentManagerImpl Manager => _fragmentManager ??= new FragmentManagerImpl(this);
+
+        protected override void OnStart()
+        {
+            base.OnStart();
+            Manager.DispatchStart();
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            Manager.DispatchResume();
+        }
+
+        protected override void OnPause()
+        {
+            Manager.DispatchPause();
+            base.OnPause();
+        }
+
+        protected override void OnStop()
+        {
+            Manager.DispatchStop();
+            base.OnStop();
+        }
+
+        protected override void OnDestroy()
+        {
+            Manager.DispatchDestroy();
+            base.OnDestroy();
+        }
+
+        /// <summary>Back pops the fragment back stack first.</summary>
+        public override void OnBackPressed()
+        {
+            if (OnBackPressedDispatcher.HasEnabledCallbacks() || !Manager.PopBackStackImmediate())
+            {
+                base.OnBackPressed();
+            }
+        }
+    }
+}
+
+namespace AndroidX.AppCompat.App
+{
+    using Android.Runtime;
+    using AndroidX.Fragment.App;
+
+    public class AppCompatActivity : FragmentActivity
+    {
+        public AppCompatActivity()
+        {
+        }
+
+        protected AppCompatActivity(nint javaReference, JniHandleOwnership transfer)
+            : base(javaReference, transfer)
+        {
+        }
+    }
+
+    public class AppCompatDialogFragment : DialogFragment
+    {
+        public AppCompatDialogFragment()
+        {
+        }
+
+        protected AppCompatDialogFragment(nint javaReference, JniHandleOwnership transfer)
+            : base(javaReference, transfer)
+        {
+        }
+    }
+}
+
+namespace AndroidX.AppCompat.View.Menu
+{
+    /// <summary>Imported by the app; nothing in it is used.</summary>
+    public class MenuBuilder : Java.Lang.Object
+    {
+    }
+}
+
+namespace AndroidX.AppCompat.Widget
+{
+    using Android.Content;
+    using Android.Content.Res;
+    using Android.Runtime;
+    using Android.Util;
+    using Android.Views;
+    using Android.Widget;
+    using AndroidX.CursorAdapter.Widget;
+    using View = Android.Views.View;
+
+    public class AppCompatEditText : EditText
+    {
+        public AppCompatEditText(Context context) : base(context) { }
+        public AppCompatEditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public AppCompatEditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        protected AppCompatEditText(nint javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    public class AppCompatSpinner : Spinner
+    {
+        public AppCompatSpinner(Context context) : base(context) { }
+        public AppCompatSpinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public AppCompatSpinner(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        protected AppCompatSpinner(nint javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    public class LinearLayoutCompat : ViewGroup
+    {
+        public LinearLayoutCompat(Context context) : base(context) { }
+        public LinearLayoutCompat(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public LinearLayoutCompat(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        protected LinearLayoutCompat(nint javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    public class SwitchCompat : CompoundButton
+    {
+        public SwitchCompat(Context context) : base(context) { }
+        public SwitchCompat(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public SwitchCompat(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        protected SwitchCompat(nint javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+
+    /// <summary>
+    /// A search field: its text view (id search_src_text from the app's R.txt) carries the query; typing
+    /// tells the query-text listener, the editor action submits.
+    /// </summary>
+    public class SearchView : LinearLayoutCompat
+    {
+        private AutoCompleteTextView _searchText;
+        private IOnQueryTextListener _queryTextListener;
+        private IOnSuggestionListener _suggestionListener;
+
+        public SearchView(Context context) : base(context) => Init(context);
+        public SearchView(Context context, IAttributeSet attrs) : base(context, attrs) => Init(context);
+        public SearchView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) => Init(context);
+        protected SearchView(nint javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        private void Init(Context context)
+        {
+            _searchText = new AutoCompleteTextView(context);
+            var id = ResourceTable.GetId("id", "search_src_text");
+            _searchText.Id = id == 0 ? -1 : id;
+            _searchText.TextChanged += (s, e) => _queryTextListener?.OnQueryTextChange(e.Text);
+            _searchText.EditorAction += (s, e) => e.Handled = Submit();
+            AddView(_searchText);
+        }
+
+        public string Query => _searchText?.Text;
+
+        public string QueryHint
+        {
+            get => _searchText?.Hint;
+            set => _searchText.Hint = value;
+        }
+
+        public virtual CursorAdapter SuggestionsAdapter { get; set; }
+
+        public virtual void SetOnQueryTextListener(IOnQueryTextListener listener) => _queryTextListener = listener;
+
+        public virtual void SetOnSuggestionListener(IOnSuggestionListener listener) => _suggestionListener = listener;
+
+        public void SetQuery(string query, bool submit)
+        {
+            _searchText.Text = query;
+            if (submit)
+            {
+                Submit();
+            }
+        }
+
+        private bool Submit() => _queryTextListener?.OnQueryTextSubmit(Query) ?? false;
+
+        /// <summary>What a tap on a shown suggestion does.</summary>
+        public bool PerformSuggestionClick(int position) => _suggestionListener?.OnSuggestionClick(position) ?? false;
+
+        public interface IOnQueryTextListener
+        {
+            bool OnQueryTextChange(string newText);
+            bool OnQueryTextSubmit(string query);
+        }
+
+        public interface IOnSuggestionListener
+        {
+            bool OnSuggestionClick(int position);
+            bool OnSuggestionSelect(int position);
+        }
+    }
+}
+
+namespace AndroidX.ConstraintLayout.Widget
+{
+    using Android.Content;
+    using Android.Runtime;
+    using Android.Util;
+    using Android.Views;
+
+    public class ConstraintLayout : ViewGroup
+    {
+        public ConstraintLayout(Context context) : base(context) { }
+        public ConstraintLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        public ConstraintLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
+        protected ConstraintLayout(nint javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+    }
+}
+
+namespace AndroidX.CoordinatorLayout.Widget
+{
+    using Android.Content;
+    using Android.Util;
+    using Android.Views;
+
+    /// <summary>Imported by the app; nothing in it is used.</summary>
+    public class CoordinatorLayout : ViewGroup
+    {
+        public CoordinatorLayout(Context context) : base(context) { }
+        public CoordinatorLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+}
+
+namespace AndroidX.DrawerLayout.Widget
+{
+    using Android.Content;
+    using Android.Util;
+    using Android.Views;
+
+    /// <summary>Imported by the app; nothing in it is used.</summary>
+    public class DrawerLayout : ViewGroup
+    {
+        public DrawerLayout(Context context) : base(context) { }
+        public DrawerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+}
+
+namespace AndroidX.Core.Widget
+{
+    using Android.Content;
+    using Android.Util;
+    using Android.Widget;
+
+    /// <summary>Imported by the app; nothing in it is used.</summary>
+    public class NestedScrollView : FrameLayout
+    {
+        public NestedScrollView(Context context) : base(context) { }
+        public NestedScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+}
+
+namespace AndroidX.Core.Content
+{
+    using Android.Content;
+    using Android.Content.PM;
+    using Android.Content.Res;
+    using Android.Graphics;
+    using Android.Graphics.Drawables;
+
+    public static class ContextCompat
+    {
+        public static int GetColor(Context context, int id) => context.Resources.GetColor(id, null);
+
+        /// <summary>A colour resource becomes a ColorDrawable; any other drawable is kept by id.</summary>
+        public static Drawable GetDrawable(Context context, int id) =>
+            ResourceTable.GetName(id) switch
+            {
+                null => throw new Resources.NotFoundException(id),
+                { Type: "color" } => new ColorDrawable(new Color(GetColor(context, id))),
+                _ => new ResourceDrawable(id),
+            };
+
+        /// <summary>A plain colour, or a res/color/&lt;name&gt;.xml selector of state items.</summary>
+        public static ColorStateList GetColorStateList(Context context, int id)
+        {
+            if (ResourceTable.GetValue(id) is { } value)
+            {
+                return ColorStateList.ValueOf(new Color(ResourceTable.ParseColor(value)));
+            }
+            var name = ResourceTable.GetName(id) ?? throw new Resources.NotFoundException(id);
+            var file = System.IO.Path.Combine(ResourceTable.Directory, "color", name.Name + ".xml");
+            var items = XDocument.Load(file).Root.Elements("item").ToList();
+            var android = ResourceTable.AndroidNs;
+            return new ColorStateList(
+                items.Select(item => item.Attributes()
+                    .Where(a => a.Name.Namespace == android && a.Name.LocalName.StartsWith("state_", StringComparison.Ordinal))
+                    .Select(a => (ResourceTable.ResolveReference("@android:attr/" + a.Name.LocalName) is var attr && a.Value == "false") ? -attr : ResourceTable.ResolveReference("@android:attr/" + a.Name.LocalName))
+                    .ToArray()).ToArray(),
+                items.Select(item => (string)item.Attribute(android + "color") is { } color && color.StartsWith("@", StringComparison.Ordinal)
+                    ? ResourceTable.ParseColor(ResourceTable.GetValue(ResourceTable.ResolveReference(color)))
+                    : ResourceTable.ParseColor((string)item.Attribute(android + "color"))).ToArray());
+        }
+
+        /// <summary>The host has no permission system: every permission is granted.</summary>
+        public static Permission CheckSelfPermission(Context context, string permission) => Permission.Granted;
+    }
+}
+
+namespace AndroidX.Core.App
+{
+    using Android.App;
+    using Android.Content;
+    using Android.Content.PM;
+    using Android.OS;
+
+    public static class ActivityCompat
+    {
+        /// <summary>Every permission is granted; the result reaches the activity on the main-thread queue.</summary>
+        public static void RequestPermissions(Activity activity, string[] permissions, int requestCode) =>
+            Looper.MainLooper.Post(() => activity.OnRequestPermissionsResult(
+                requestCode, permissions, permissions.Select(_ => Permission.Granted).ToArray()));
+    }
+
+    public class NotificationCompat : Java.Lang.Object
+    {
+        public const int PriorityDefault = 0;
+        public const int PriorityHigh = 1;
+
+        public class Builder : Java.Lang.Object
+        {
+            private readonly Notification _notification = new Notification();
+
+            public Builder(Context context, string channelId)
+            {
+                _notification.ChannelId = channelId;
+            }
+
+            public Builder SetContentTitle(string title)
+            {
+                _notification.ContentTitle = title;
+                return this;
+            }
+
+            public Builder SetContentText(string text)
+            {
+                _notification.ContentText = text;
+                return this;
+            }
+
+            public Builder SetSmallIcon(int icon)
+            {
+                _notification.SmallIcon = icon;
+                return this;
+            }
+
+            public Builder SetAutoCancel(bool autoCancel)
+            {
+                _notification.AutoCancel = autoCancel;
+                return this;
+            }
+
+            public Builder SetPriority(int pri) => this;
+
+            public Notification Build() => _notification;
+        }
+    }
+
+    public class NotificationManagerCompat : Java.Lang.Object
+    {
+        private readonly NotificationManager _manager;
+
+        private NotificationManagerCompat(NotificationManager manager)
+        {
+            _manager = manager;
+        }
+
+        public static NotificationManagerCompat From(Context context) =>
+            new NotificationManagerCompat((NotificationManager)context.GetSystemService(Context.NotificationService));
+
+        public bool AreNotificationsEnabled() => _manager.AreNotificationsEnabled();
+
+        public void Notify(int id, Notification notification) => _manager.Notify(id, notification);
+
+        public void Cancel(int id) => _manager.Cancel(id);
+    }
+}
+
+namespace AndroidX.Core.Graphics
+{
+    public class Insets : Java.Lang.Object
+    {
+        private Insets(int left, int top, int right, int bottom)
+        {
+            Left = left;
+            Top = top;
+            Right = right;
+            Bottom = bottom;
+        }
+
+        public static Insets None { get; } = new Insets(0, 0, 0, 0);
+
+        public static Insets Of(int left, int top, int right, int bottom) => new Insets(left, top, right, bottom);
+
+        public int Left { get; }
+        public int Top { get; }
+        public int Right { get; }
+        public int Bottom { get; }
+    }
+}
+
+namespace AndroidX.Core.View
+{
+    using Android.Content;
+    using Android.OS;
+    using Android.Views;
+    using AndroidX.Core.Graphics;
+    using Java.Lang;
+    using View = Android.Views.View;
+
+    public class GestureDetectorCompat : Java.Lang.Object
+    {
+        private readonly GestureDetector _detector;
+
+        public GestureDetectorCompat(Context context, GestureDetector.IOnGestureListener listener)
+        {
+            _detector = new GestureDetector(context, listener);
+        }
+
+        public bool OnTouchEvent(MotionEvent e) => _detector.OnTouchEvent(e);
+    }
+
+    public interface IOnApplyWindowInsetsListener
+    {
+        WindowInsetsCompat OnApplyWindowInsets(View v, WindowInsetsCompat insets);
+    }
+
+    /// <summary>The window's insets: the host window has no system bars, so all are 0.</summary>
+    public class WindowInsetsCompat : Java.Lang.Object
+    {
+        public static WindowInsetsCompat Consumed { get; } = new WindowInsetsCompat();
+
+        public Insets GetInsets(int typeMask) => Insets.None;
+        public int SystemWindowInsetLeft => 0;
+        public int SystemWindowInsetTop => 0;
+        public int SystemWindowInsetRight => 0;
+        public int SystemWindowInsetBottom => 0;
+    }
+
+    public class OneShotPreDrawListener : Java.Lang.Object
+    {
+        private OneShotPreDrawListener()
+        {
+        }
+
+        /// <summary>Runs the action once, before the next "draw": the next turn of the main-thread queue.</summary>
+        public static OneShotPreDrawListener Add(View view, IRunnable runnable)
+        {
+            view.Post(runnable.Run);
+            return new OneShotPreDrawListener();
+        }
+    }
+
+    public class ViewCompat : Java.Lang.Object
+    {
+        /// <summary>The listener gets the window's insets once the view is attached (on the main-thread queue).</summary>
+        public static void SetOnApplyWindowInsetsListener(View v, IOnApplyWindowInsetsListener listener)
+        {
+            if (listener == null)
+            {
+                return;
+            }
+            void Dispatch() => v.Post(() => listener.OnApplyWindowInsets(v, new WindowInsetsCompat()));
+            if (v.IsAttachedToWindow)
+            {
+                Dispatch();
+                return;
+            }
+            EventHandler<View.ViewAttachedToWindowEventArgs> onAttached = null;
+            onAttached = (s, e) =>
+            {
+                v.ViewAttachedToWindow -= onAttached;
+                Dispatch();
+            };
+            v.ViewAttachedToWindow += onAttached;
+        }
+    }
+}
+
+namespace AndroidX.CursorAdapter.Widget
+{
+    using Android.Content;
+    using Android.Database;
+
+    public abstract class CursorAdapter : Java.Lang.Object
+    {
+        public const int FlagAutoRequery = 1;
+        public const int FlagRegisterContentObserver = 2;
+
+        protected CursorAdapter(Context context, ICursor c, int flags)
+        {
+            Cursor = c;
+        }
+
+        public ICursor Cursor { get; private set; }
+
+        public int Count => Cursor?.Count ?? 0;
+
+        public virtual void ChangeCursor(ICursor cursor)
+        {
+            var old = Cursor;
+            Cursor = cursor;
+            if (old != null && old != cursor)
+            {
+                old.Close();
+            }
+        }
+
+        /// <summary>The cursor, moved to the row.</summary>
+        public virtual Java.Lang.Object GetItem(int position) =>
+            Cursor != null && Cursor.MoveToPosition(position) ? Cursor as Java.Lang.Object : null;
+    }
+
+    public abstract class ResourceCursorAdapter : CursorAdapter
+    {
+        protected ResourceCursorAdapter(Context context, int layout, ICursor c, int flags)
+            : base(context, c, flags)
+        {
+            Layout = layout;
+        }
+
+        public int Layout { get; }
+    }
+
+    public class SimpleCursorAdapter : ResourceCursorAdapter
+    {
+        public SimpleCursorAdapter(Context context, int layout, ICursor c, string[] from, int[] to, int flags)
+            : base(context, layout, c, flags)
+        {
+            From = from;
+            To = to;
+        }
+
+        public string[] From { get; }
+        public int[] To { get; }
+    }
+}
+
+namespace AndroidX.SwipeRefreshLayout.Widget
+{
+    using Android.Content;
+    using Android.Runtime;
+    using Android.Util;
+    using Android.Views;
+
+    public class SwipeRefreshLayout : ViewGroup
+    {
+        private IOnRefreshListener _listener;
+
+        public SwipeRefreshLayout(Context context) : base(context) { }
+        public SwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+        protected SwipeRefreshLayout(nint javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
+
+        public virtual bool Refreshing { get; set; }
+
+        public event EventHandler Refresh;
+
+        public virtual void SetOnRefreshListener(IOnRefreshListener listener) => _listener = listener;
+
+        /// <summary>What the pull-down gesture does (when enabled): shows refreshing and tells the listeners.</summary>
+        public void PerformRefresh()
+        {
+            if (!Enabled)
+            {
+                return;
+            }
+            Refreshing = true;
+            _listener?.OnRefresh();
+            Refresh?.Invoke(this, EventArgs.Empty);
+        }
+
+        public interface IOnRefreshListener
+        {
+            void OnRefresh();
+        }
+    }
+}
+
+namespace Google.Android.Material.AppBar
+{
+    using global::Android.Content;
+    using global::Android.Util;
+    using global::Android.Widget;
+
+    public class AppBarLayout : LinearLayout
+    {
+        public AppBarLayout(Context context) : base(context) { }
+        public AppBarLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public bool Expanded { get; private set; } = true;
+
+        public virtual void SetExpanded(bool expanded) => Expanded = expanded;
+
+        public virtual void SetExpanded(bool expanded, bool animate) => Expanded = expanded;
+    }
+}
+
+namespace Google.Android.Material.Snackbar
+{
+    using global::Android.Views;
+
+    /// <summary>Prints the message when shown.</summary>
+    public class Snackbar : Java.Lang.Object
+    {
+        public const int LengthIndefinite = -2;
+        public const int LengthShort = -1;
+        public const int LengthLong = 0;
+
+        private Snackbar(View view, string text, int duration)
+        {
+            View = view;
+            Text = text;
+            Duration = duration;
+        }
+
+        public View View { get; }
+        public string Text { get; }
+        public int Duration { get; }
+        public bool IsShown { get; private set; }
+
+        public static Snackbar Make(View view, string text, int duration) => new Snackbar(view, text, duration);
+
+        public void Show()
+        {
+            IsShown = true;
+            Console.WriteLine($"[Android] snackbar: {Text}");
+        }
+
+        public void Dismiss() => IsShown = false;
+    }
+}
+
+namespace Google.Android.Material.Button
+{
+    using global::Android.Content;
+    using global::Android.Util;
+
+    /// <summary>Imported by the app; nothing in it is used.</summary>
+    public class MaterialButton : global::Android.Widget.Button
+    {
+        public MaterialButton(Context context) : base(context) { }
+        public MaterialButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+}
+
+namespace Google.Android.Material.Tabs
+{
+    using global::Android.Content;
+    using global::Android.Util;
+
+    /// <summary>Imported by the app; nothing in it is used.</summary>
+    public class TabLayout : global::Android.Widget.FrameLayout
+    {
+        public TabLayout(Context context) : base(context) { }
+        public TabLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+}
+
+namespace Google.Android.Material.TextField
+{
+    using global::Android.Content;
+    using global::Android.Util;
+
+    /// <summary>Imported by the app; nothing in it is used.</summary>
+    public class TextInputLayout : global::Android.Widget.LinearLayout
+    {
+        public TextInputLayout(Context context) : base(context) { }
+        public TextInputLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+}
+
+namespace Xamarin.Android.Net
+{
+    using System.Net.Http;
+
+    /// <summary>The platform HTTP handler: here the plain .NET one (AutomaticDecompression, SendAsync).</summary>
+    public class AndroidMessageHandler : HttpClientHandler
+    {
+    }
+}
