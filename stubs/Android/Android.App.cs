@@ -731,6 +731,8 @@ namespace Android.Content
             }
         }
 
+        public void StartActivity(Type type) => StartActivity(new Intent(this, type));
+
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
             lock (Receivers)
