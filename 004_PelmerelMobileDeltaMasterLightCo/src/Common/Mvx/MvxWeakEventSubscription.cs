@@ -7,7 +7,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Common.Mvx;
 /// Subscribes to the event named eventName of source, for events whose handler is a
 /// Func&lt;TSource, TEventArgs, TResult&gt;. Only a weak reference to the handler's target is kept,
 /// so the subscription does not keep the subscriber alive; once the target is collected, the next
-/// event removes the subscription and returns default. Dispose removes it at once.
+/// event removes the subscription and returns default (a completed task for Task results). Dispose removes it at once.
 /// </summary>
 public class MvxWeakEventSubscription<TSource, TEventArgs, TResult> : IDisposable where TSource : class
 {
@@ -44,7 +44,8 @@ public class MvxWeakEventSubscription<TSource, TEventArgs, TResult> : IDisposabl
             if (target == null)
             {
                 Dispose();
-                return default!;
+                // Task-returning events await the result, so they get a completed task.
+                return Task.CompletedTask is TResult completed ? completed : default!;
             }
         }
 

@@ -48,7 +48,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.DataAccess.ApplicationManagement
             _authenticator.TokensChanged += OnAuthenticatorTokensChanged;
         }
 
-        private void OnAuthenticatorTokensChanged(object sender, EventArgs e) => TokensChanged?.Invoke(this, e);
+        private void OnAuthenticatorTokensChanged(object? sender, EventArgs e) => TokensChanged?.Invoke(this, e);
 
         private bool HasNetwork => _connectivityService.GetCurrentNetworkState() != NetworkAccess.None;
 
