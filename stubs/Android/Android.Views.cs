@@ -307,6 +307,8 @@ namespace Android.Views
         public abstract void ClearFlags(WindowManagerFlags flags);
         public abstract void AddFlags(WindowManagerFlags flags);
         public abstract void SetSoftInputMode(SoftInput mode);
+        public abstract int StatusBarColor { get; }
+        public abstract void SetStatusBarColor(Android.Graphics.Color color);
     }
 
     internal sealed class PhoneWindow : Window, IWindowInsetsController
@@ -315,6 +317,7 @@ namespace Android.Views
         private WindowManagerFlags _flags = WindowManagerFlags.DimBehind;
         private int _background;
         private int _appearance;
+        private int _statusBarColor;
 
         public PhoneWindow(Context context)
         {
@@ -333,6 +336,8 @@ namespace Android.Views
         public override void ClearFlags(WindowManagerFlags flags) => _flags &= ~flags;
         public override void AddFlags(WindowManagerFlags flags) => _flags |= flags;
         public override void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
+        public override int StatusBarColor => _statusBarColor;
+        public override void SetStatusBarColor(Android.Graphics.Color color) => _statusBarColor = color;
         public int SystemBarsAppearance => _appearance;
         public void SetSystemBarsAppearance(int appearance, int mask) => _appearance = (_appearance & ~mask) | (appearance & mask);
     }
