@@ -705,8 +705,8 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui
 
             bindingSet.Apply();
 
-            // Buffers VisibleItems through an animation binding: a full replace of all rows plus
-            // an unspecified header change. The reset callback points the list straight at
+            // Buffers VisibleItems through an animation binding: a direct set of all rows plus
+            // the table collapse, in any animation. The reset callback points the list straight at
             // VisibleItems.
             _animatableGroupBinding = new AnimatableCollectionBinding<KpisDashboardVm, TreeItem>(
                 ViewModel.KpisDashboardVm,
@@ -715,15 +715,15 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui
                 {
                     new Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Management.AnimationData
                     {
-                        AnimationType = Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Management.AnimationType.Replace,
+                        AnimationType = Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Management.AnimationType.All,
                         AnimationPartType =
-                            Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Management.AnimationPartType.All
+                            Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Management.AnimationPartType.DirectSetAnimation
                     },
                     new Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Management.AnimationData
                     {
-                        AnimationType = Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Management.AnimationType.Unspecified,
+                        AnimationType = Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Management.AnimationType.All,
                         AnimationPartType =
-                            Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Management.AnimationPartType.Header
+                            Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Management.AnimationPartType.TableViewCollapse
                     }
                 },
                 () => Task.CompletedTask,

@@ -10,7 +10,6 @@ using Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Controls;
 using Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Converters;
 using Pelmerel.Mobile.DeltaMasterLight.Ui.CommonViews;
 using Android.Views;
-using PelmerelMobile.Core.Ui;
 using MvvmCross.Base;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Binding;

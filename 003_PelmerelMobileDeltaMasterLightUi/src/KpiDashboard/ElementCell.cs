@@ -29,7 +29,6 @@ using MvvmCross.Platforms.Android.Binding;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Plugin.Color.Platforms.Android.Binding;
 using MvvmCross.Plugin.Messenger;
-using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.Controls;
 using System;
 using System.Drawing;
 using System.Windows.Input;

@@ -213,12 +213,6 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard
 
         public override void ParentCalledCreateBindings()
         {
-            // Save current TreeItem before calling CreateBindings which set the property still to null to reset the cell
-            var wrapperTreeItem = LastKnownDataContext;
-            // The base call can reset LastKnownDataContext; the tree level below is read after the
-            // rebinding.
-            base.ParentCalledCreateBindings();
-
             (LastKnownDataContext.ModelObject as StructuresVm)?.UpdateTreeLevelForAllStructures(LastKnownDataContext.Level);
         }
     }

@@ -6,7 +6,6 @@ using MvvmCross.Platforms.Android.Binding;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Plugin.Color.Platforms.Android.Binding;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui;
-using Pelmerel.Mobile.DeltaMasterLight.Core.Util;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard;
 using Pelmerel.Mobile.DeltaMasterLight.Ui.Common;
 using Android.Views;

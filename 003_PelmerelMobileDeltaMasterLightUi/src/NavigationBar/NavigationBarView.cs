@@ -389,9 +389,9 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.NavigationBar
                 return;
             }
 
-            // In SelectionAvailable the button is partly dimmed at 0.6. Every other state shows it
+            // In Deactivated the button is partly dimmed at 0.6. Every other state shows it
             // fully opaque.
-            if( SparklineActivationState == SparklineActivationState.SelectionAvailable )
+            if( SparklineActivationState == SparklineActivationState.Deactivated )
             {
                 _sparklinesButton.Alpha = 0.6f;
                 return;

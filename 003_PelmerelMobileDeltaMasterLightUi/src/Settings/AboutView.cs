@@ -52,7 +52,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Settings
             
             _aboutVersionDetails = FindViewById<DeltaTextView>(Resource.Id.AboutVersionDetails);
             // Date is formatted with the short date pattern "d" of the current culture.
-            _aboutVersionDetails.Text = $"{Diagnostics.Version.LongVersionDescription} ({SourceControlInfo.DateTimeValue.ToString("d")})";
+            _aboutVersionDetails.Text = $"{DeltaMasterLight.Diagnostics.Version.LongVersionDescription} ({SourceControlInfo.DateTimeValue.ToString("d")})";
             _aboutVersionDetails.Typeface = CommonViews.Ui.MediumTypeFace;
             
             _aboutCopyrightLabel = FindViewById<DeltaTextView>(Resource.Id.view_settings_about_copyright);

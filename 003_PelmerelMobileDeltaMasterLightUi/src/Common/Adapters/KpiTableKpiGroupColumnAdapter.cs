@@ -205,7 +205,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Adapters
             {
                 // A size that fails to measure is only logged, never cached. Later lookups for
                 // that size take the min or max fallback.
-                Mvx.IoCProvider.Resolve<ILoggerFactory>().CreateLogger<KpiTableKpiGroupColumnAdapter>().LogError(e, e.ToString());
+                MvvmCross.Mvx.IoCProvider.Resolve<ILoggerFactory>().CreateLogger<KpiTableKpiGroupColumnAdapter>().LogError(e, e.ToString());
             }
         }
 

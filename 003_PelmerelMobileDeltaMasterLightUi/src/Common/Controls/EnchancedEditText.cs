@@ -55,7 +55,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Controls
             DashboardsView activity = null;
             try
             {
-                activity = Mvx.IoCProvider.Resolve<IMvxAndroidCurrentTopActivity>()?.Activity as DashboardsView;
+                activity = MvvmCross.Mvx.IoCProvider.Resolve<IMvxAndroidCurrentTopActivity>()?.Activity as DashboardsView;
                 // A missing activity or a fragment with a null View throws here, and the catch
                 // falls back to the activity's keyboard hiding.
                 var fragment = activity.SupportFragmentManager.Fragments.FirstOrDefault(w => w.View.HasFocus);
@@ -78,7 +78,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Controls
 
         private void EnchancedEditText_EditorAction(object sender, TextView.EditorActionEventArgs e)
         {
-            (Mvx.IoCProvider.Resolve<IMvxAndroidCurrentTopActivity>()?.Activity as DashboardsView)?.HideSoftKeyboard(WindowToken);
+            (MvvmCross.Mvx.IoCProvider.Resolve<IMvxAndroidCurrentTopActivity>()?.Activity as DashboardsView)?.HideSoftKeyboard(WindowToken);
             ClearFocus();
         }
 

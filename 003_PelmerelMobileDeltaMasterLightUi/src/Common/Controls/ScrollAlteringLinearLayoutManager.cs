@@ -1,7 +1,7 @@
 using Android.Content;
 using Android.Util;
 using AndroidX.RecyclerView.Widget;
-using Pelmerel.Mobile.DeltaMasterLight.Ui.CommonViews.Ui;
+using static Pelmerel.Mobile.DeltaMasterLight.Ui.CommonViews.Ui;
 using System;
 
 namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Controls;

@@ -1,6 +1,5 @@
 using Android.Views;
 using Android.Widget;
-using Pelmerel.Mobile.DeltaMasterLight.Core.Interfaces;
 using System;
 using Android.App;
 using Android.Content;
@@ -8,7 +7,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Util;
 using Android.Views.InputMethods;
-using Pelmerel.Mobile.DeltaMasterLight.Core.Logging;
 using Console = System.Console;
 using Exception = System.Exception;
 using StringBuilder = System.Text.StringBuilder;

@@ -258,18 +258,18 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard.Sparklines
             // OnDataContextChanged later points it at each new one.
             _animatableVisibilityBinding = new AnimatableBinding<SparklineVm>(
                 ViewModel,
-                setAction: () =>
+                instantValueSetter: () =>
                 {
                     // Without animation, alpha and visibility are set together, matching the end
                     // state of the fade.
                     Alpha = ViewModel.IsVisible ? 1f : 0f;
                     Visibility = ViewModel.IsVisible ? ViewStates.Visible : ViewStates.Gone;
                 },
-                createAnimations: () => new List<AnimationData>
+                animationDataGetter: () => new List<AnimationData>
                 {
                     SparklineAnimation.CreateSparklineVisibilityAnimation(this, () => ViewModel?.IsVisible)
                 },
-                observedPropertyNames: new[] { nameof(SparklineVm.IsVisible) });
+                propertiesToObserve: new[] { nameof(SparklineVm.IsVisible) });
         }
 
         void OnDataContextChanged(object sender, System.EventArgs e)

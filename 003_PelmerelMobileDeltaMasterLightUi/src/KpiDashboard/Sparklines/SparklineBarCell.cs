@@ -1,6 +1,5 @@
 using Android.Views;
 using Android.Widget;
-using Pelmerel.Mobile.DeltaMasterLight.BindableProperties;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Bindings;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Sparklines;
 using Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Controls;

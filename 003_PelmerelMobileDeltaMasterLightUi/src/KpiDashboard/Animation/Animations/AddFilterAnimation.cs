@@ -12,12 +12,12 @@ using System;
 namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard.Animation.Animations;
 
 /// <summary>
-/// Builds animation steps tagged with the Filter animation type for revealing newly added filters
+/// Builds animation steps tagged with the AddFilterCaptions animation type for revealing newly added filters
 /// on tiles.
 /// </summary>
 public static class AddFilterAnimation
 {
-    private const AnimationType MainAnimationType = AnimationType.Filter;
+    private const AnimationType MainAnimationType = AnimationType.AddFilterCaptions;
 
     /// <summary>
     /// Sets the text and font size in one step with no delay; the cancellation token is not used.
@@ -26,7 +26,7 @@ public static class AddFilterAnimation
     {
         var data = new AnimationData();
         data.AnimationType = MainAnimationType;
-        data.AnimationPartType = AnimationPartType.KpiValueSetter;
+        data.AnimationPartType = AnimationPartType.KpiValueDirectSet;
         data.AnimationExecutor = new DelegateAnimationExecutor(cancellationToken =>
         {
             textView.Text = getText();
@@ -41,7 +41,7 @@ public static class AddFilterAnimation
     {
 	    var data = new AnimationData();
 	    data.AnimationType = MainAnimationType;
-	    data.AnimationPartType = AnimationPartType.KpiValueSetter;
+	    data.AnimationPartType = AnimationPartType.KpiValueDirectSet;
 	    data.AnimationExecutor = new DelegateAnimationExecutor(cancellationToken =>
 	    {
 		    textView.Text = getText();
@@ -59,7 +59,7 @@ public static class AddFilterAnimation
     {
         var data = new AnimationData();
         data.AnimationType = MainAnimationType;
-        data.AnimationPartType = AnimationPartType.FilterCaption;
+        data.AnimationPartType = AnimationPartType.FilterFlashing;
         data.AnimationExecutor = new DelegateAnimationExecutor(async cancellationToken =>
         {
             var oldText = titleTextView.Text ?? string.Empty;
@@ -121,7 +121,7 @@ public static class AddFilterAnimation
     {
         var data = new AnimationData();
         data.AnimationType = MainAnimationType;
-        data.AnimationPartType = AnimationPartType.KpiValueSetter;
+        data.AnimationPartType = AnimationPartType.KpiValueDirectSet;
         data.AnimationExecutor = new DelegateAnimationExecutor(cancellationToken =>
         {
 	        var graphicsColor = new ColorToColorConverter().Convert(getColor(),

@@ -5,7 +5,6 @@ using Android.Views;
 using Android.Widget;
 using Pelmerel.Mobile.Commons;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Management;
-using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Kpis;
 using Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Controls;
 using Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Converters;
 
@@ -13,12 +12,12 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard.Animation.Animations;
 
 /// <summary>
 /// Builds steps that apply their change at once, without an animator, and all are tagged with the
-/// All kind and the Value part.
+/// All kind and the DirectSetAnimation part.
 /// </summary>
 public static class DirectSetAnimation
 {
     private const AnimationType MainAnimationType = AnimationType.All;
-    private const AnimationPartType SubAnimationType = AnimationPartType.Value;
+    private const AnimationPartType SubAnimationType = AnimationPartType.DirectSetAnimation;
 
     public static AnimationData CreateAnimation(TextView textView, Func<string> getText, Func<int> getFontHeight)
     {

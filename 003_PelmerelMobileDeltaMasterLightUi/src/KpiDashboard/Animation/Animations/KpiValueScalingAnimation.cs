@@ -13,12 +13,12 @@ using Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard.Animation.Animations.List
 namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard.Animation.Animations;
 
 /// <summary>
-/// Steps for the Value kind. Most are tagged ValueFormat, and the column-size step is tagged
-/// ViewMargin.
+/// Steps for the KpiValueScaling kind. Most are tagged KpiValueFontScaling, and the column-size step is tagged
+/// ChangeLayoutWidth.
 /// </summary>
 public static class KpiValueScalingAnimation
 {
-    private const AnimationType MainAnimationType = AnimationType.Value;
+    private const AnimationType MainAnimationType = AnimationType.KpiValueScaling;
     private const double ScaleUpDurationInSeconds = 0.25;
     /// <summary>
     /// Each point of font size contributes 5/90 of the base duration.
@@ -31,7 +31,7 @@ public static class KpiValueScalingAnimation
         return new AnimationData
         {
             AnimationType = MainAnimationType,
-            AnimationPartType = AnimationPartType.ValueFormat,
+            AnimationPartType = AnimationPartType.KpiValueFontScaling,
             AnimationExecutor =
                 new DelegateAnimationExecutor(cancellationToken =>
                 {
@@ -89,7 +89,7 @@ public static class KpiValueScalingAnimation
         return new AnimationData
         {
             AnimationType = MainAnimationType,
-            AnimationPartType = AnimationPartType.ValueFormat,
+            AnimationPartType = AnimationPartType.KpiValueFontScaling,
             AnimationExecutor =
                 new DelegateAnimationExecutor(cancellationToken =>
                 {
@@ -105,7 +105,7 @@ public static class KpiValueScalingAnimation
         return new AnimationData
         {
             AnimationType = MainAnimationType,
-            AnimationPartType = AnimationPartType.ValueFormat,
+            AnimationPartType = AnimationPartType.KpiValueFontScaling,
             AnimationExecutor = new DelegateAnimationExecutor(cancellationToken =>
             {
                 Color placeholderColor =
@@ -142,7 +142,7 @@ public static class KpiValueScalingAnimation
         return new AnimationData
         {
             AnimationType = MainAnimationType,
-            AnimationPartType = AnimationPartType.ViewMargin,
+            AnimationPartType = AnimationPartType.ChangeLayoutWidth,
             AnimationExecutor =
                 new DelegateAnimationExecutor(cancellationToken =>
                 {
@@ -157,7 +157,7 @@ public static class KpiValueScalingAnimation
         // The shared sparkline step is reused and retagged so that it runs with the value steps.
         AnimationData animationData = SparklineAnimation.CreateSparklineColorAnimation(bar, getViewModel);
         animationData.AnimationType = MainAnimationType;
-        animationData.AnimationPartType = AnimationPartType.ValueFormat;
+        animationData.AnimationPartType = AnimationPartType.KpiValueFontScaling;
         return animationData;
     }
 }

@@ -22,7 +22,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard.Animation.Animations
     /// </summary>
     public static class SparklineAnimation
     {
-        private const AnimationType MainAnimationType = AnimationType.KpiAnimation;
+        private const AnimationType MainAnimationType = AnimationType.All;
 
         /// <summary>
         /// Duration in seconds of the step that brings a bar to the average height. The colour step
@@ -45,7 +45,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard.Animation.Animations
             return new AnimationData
             {
                 AnimationType = MainAnimationType,
-                AnimationPartType = AnimationPartType.Sparkline,
+                AnimationPartType = AnimationPartType.SparklineState,
                 AnimationExecutor = new DelegateAnimationExecutor(async _ =>
                 {
                     //get the viewmodel from the latest state
@@ -58,7 +58,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard.Animation.Animations
                     // A filter change always uses the individual-scaling path, whatever the
                     // current state is.
                     var sparklineState = viewModel.IsFilterChange
-                        ? SparklineActivationState.IndividuallyScaled
+                        ? SparklineActivationState.ActivatedWithIndividualScaling
                         : viewModel.CurrentState;
 
                     //Anmerkung: Diese Unterscheidung ist notwendig, da der Balken im Standard-Fall erst vertikal nach 'oben' oder 'unten' animiert werden muss (Level AutoScaled),
@@ -66,13 +66,13 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard.Animation.Animations
                     // über eine Animation erreichen.
                     switch (sparklineState)
                     {
-                        case SparklineActivationState.AllBarsSameSize:
+                        case SparklineActivationState.ActivatedWithLevelScaling:
                             //Wenn alle Balken gleich groß skaliert sind, wird in der aktuellen Width-Animation immer die Anzahl der möglichen Balken betrachtet, sodass balken, die einem anderen Wert
                             //zugewiesen sind, verschoben werden müssen. Dazu wird zuerst immer eine vertikale animation nach oben oder unten (abhängig von Wert des Balkens) ausgeführt.
                             await CreateSparklineHeightAnimationForLevelScaling(viewModel, bar);
                             break;
 
-                        case SparklineActivationState.IndividuallyScaled:
+                        case SparklineActivationState.ActivatedWithIndividualScaling:
                             //im Filter-Fall muss der Balken eine angenommene Baseline nicht vertikal verschoben werden
                             await CreateSparklineHeightAnimationForIndividualScaling(viewModel, bar);
                             break;
@@ -334,7 +334,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard.Animation.Animations
             return new AnimationData
             {
                 AnimationType = MainAnimationType,
-                AnimationPartType = AnimationPartType.Sparkline,
+                AnimationPartType = AnimationPartType.SparklineState,
                 AnimationExecutor = new DelegateAnimationExecutor(_ =>
                 {
                     var viewModel = getViewModel();
@@ -407,7 +407,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard.Animation.Animations
             return new AnimationData
             {
                 AnimationType = MainAnimationType,
-                AnimationPartType = AnimationPartType.Sparkline,
+                AnimationPartType = AnimationPartType.SparklineState,
                 AnimationExecutor = new DelegateAnimationExecutor(_ =>
                 {
                     // Assigns ScrollState to itself on purpose. This runs whatever the visibility

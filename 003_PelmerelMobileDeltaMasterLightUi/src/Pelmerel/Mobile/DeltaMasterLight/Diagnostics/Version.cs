@@ -21,17 +21,17 @@ internal static class Version
     /// are used for creating version information strings.
     /// </summary>
     /// <param name="profile">The profile to create short version for.</param>
-    /// <returns>A string like "AdHoc" (for profile == Profile.AdHoc)
-    /// or "Dev" (for Profile.Dev) etc.</returns>
+    /// <returns>A string like "AdHoc" (for profile == Profile.AdHocDistribution)
+    /// or "Dev" (for Profile.Development) etc.</returns>
     private static string ShortProfileString(Profile profile)
     {
         // Any profile not listed throws, so adding a new profile needs a matching entry here or
         // the version text fails.
         return profile switch
         {
-            Profile.Dev => "Dev",
-            Profile.AdHoc => "AdHoc",
-            Profile.Store => "Store",
+            Profile.Development => "Dev",
+            Profile.AdHocDistribution => "AdHoc",
+            Profile.AppStoreDistribution => "Store",
             _ => throw new InvalidOperationException(),
         };
     }

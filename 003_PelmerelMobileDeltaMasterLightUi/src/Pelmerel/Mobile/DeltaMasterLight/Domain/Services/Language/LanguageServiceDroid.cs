@@ -12,7 +12,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Domain.Services.Language;
 public class LanguageServiceDroid(IUserSettingsService userSettingsService)
     : LanguageService(userSettingsService)
 {
-    public override IEnumerable<(string Identifier, string LanguageDescription)> GetAvailableLanguages()
+    public override IEnumerable<(string Language, string Description)> GetAvailableLanguages()
     {
         // Entries from the base service come first, then the supported languages sorted by display
         // name.
@@ -22,7 +22,7 @@ public class LanguageServiceDroid(IUserSettingsService userSettingsService)
                 .OrderBy(l => l.Item2));
     }
 
-    public override IEnumerable<(string Identifier, string LanguageDescription)> GetAvailableRegionsForLanguage(
+    public override IEnumerable<(string Region, string Description)> GetAvailableRegionsForLanguage(
         string language)
     {
         // Empty and the special "systemlocale" and "filelocale" entries have no regional variants,
