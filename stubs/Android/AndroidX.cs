@@ -195,10 +195,6 @@ namespace AndroidX.Fragment.App
         {
             Dialog = OnCreateDialog(null);
             Dialog.SetCancelable(Cancelable);
-            if (View != null)
-            {
-                Dialog.SetContentView(View);
-            }
             Dialog.CancelEvent += (s, e) => OnCancel(Dialog);
         }
 
@@ -368,15 +364,17 @@ namespace AndroidX.Fragment.App
             {
                 throw new InvalidOperationException($"No view found for id 0x{containerId:x} for fragment {fragment.GetType().Name}");
             }
+            // A dialog fragment has its dialog before its view is created, as on Android.
+            var dialogFragment = fragment as DialogFragment;
+            dialogFragment?.CreateDialog();
             var view = fragment.OnCreateView(_activity.LayoutInflater, container, null);
             fragment.View = view;
             if (view != null)
             {
                 container?.AddView(view);
+                dialogFragment?.Dialog.SetContentView(view);
                 fragment.OnViewCreated(view, null);
             }
-            var dialogFragment = fragment as DialogFragment;
-            dialogFragment?.CreateDialog();
             if (_activity.State is LifecycleState.Started or LifecycleState.Resumed or LifecycleState.Paused)
             {
                 fragment.OnStart();
