@@ -5,8 +5,6 @@ public interface IUserDialogs
 {
     IDisposable Alert(string message, string title = null, string okText = null);
 
-    IDisposable Alert(AlertConfig config);
-
     Task AlertAsync(string message, string title = null, string okText = null, CancellationToken? cancelToken = null);
 
     Task<bool> ConfirmAsync(string message, string title = null, string okText = null, string cancelText = null, CancellationToken? cancelToken = null);

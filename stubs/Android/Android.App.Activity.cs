@@ -14,7 +14,6 @@ namespace Android.App
     using Android.OS;
     using Android.Runtime;
     using Android.Views;
-    using Android.Widget;
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
     public sealed class ActivityAttribute : Attribute
@@ -22,10 +21,8 @@ namespace Android.App
         public string Name { get; set; }
         public string Label { get; set; }
         public string Theme { get; set; }
-        public string Icon { get; set; }
         public bool MainLauncher { get; set; }
         public bool NoHistory { get; set; }
-        public bool Exported { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
         public SoftInput WindowSoftInputMode { get; set; }
     }
@@ -33,12 +30,6 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
     public sealed class ApplicationAttribute : Attribute
     {
-        public string Name { get; set; }
-        public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
-        public bool AllowBackup { get; set; }
-        public bool Debuggable { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
@@ -53,12 +44,8 @@ namespace Android.App
         public string[] Categories { get; set; }
         public string DataScheme { get; set; }
         public string[] DataSchemes { get; set; }
-        public string DataHost { get; set; }
-        public string DataPathPattern { get; set; }
         public string DataPathPrefix { get; set; }
         public string DataMimeType { get; set; }
-        public string[] DataMimeTypes { get; set; }
-        public string Label { get; set; }
         public bool AutoVerify { get; set; }
     }
 
@@ -82,11 +69,6 @@ namespace Android.App
     {
         private static Context _context;
 
-        public Application()
-        {
-            _context ??= this;
-        }
-
         protected Application(nint javaReference, JniHandleOwnership transfer)
             : base(javaReference, transfer)
         {
@@ -101,10 +83,6 @@ namespace Android.App
         public virtual void OnCreate()
         {
         }
-
-        public virtual void OnTerminate()
-        {
-        }
     }
 
     public class Activity : ContextWrapper
@@ -116,11 +94,6 @@ namespace Android.App
         {
         }
 
-        protected Activity(nint javaReference, JniHandleOwnership transfer)
-            : base(javaReference, transfer)
-        {
-        }
-
         public virtual Intent Intent { get; set; }
         public virtual Window Window => _window ??= new PhoneWindow(this);
         public virtual IWindowManager WindowManager => Android.Views.WindowManager.Instance;
@@ -128,8 +101,6 @@ namespace Android.App
         public virtual View CurrentFocus => Window.DecorView.FindFocus();
         public virtual bool IsTaskRoot => ActivityThread.Activities.FirstOrDefault() == this;
         public virtual bool IsFinishing { get; private set; }
-        public virtual bool IsDestroyed { get; private set; }
-        public virtual string Title { get; set; }
         public override Context ApplicationContext => Application.Context;
 
         /// <summary>Where the activity is in its lifecycle (for the host and tests).</summary>
@@ -145,13 +116,6 @@ namespace Android.App
             var content = (ViewGroup)Window.DecorView;
             content.RemoveAllViews();
             LayoutInflater.Inflate(layoutResID, content, true);
-        }
-
-        public virtual void SetContentView(View view)
-        {
-            var content = (ViewGroup)Window.DecorView;
-            content.RemoveAllViews();
-            content.AddView(view);
         }
 
         public virtual bool MoveTaskToBack(bool nonRoot)
@@ -182,18 +146,6 @@ namespace Android.App
             Looper.MainLooper.Post(() => ActivityThread.Destroy(this));
         }
 
-        public void RunOnUiThread(Action action)
-        {
-            if (Looper.MainLooper.IsCurrentThread)
-            {
-                action();
-            }
-            else
-            {
-                Looper.MainLooper.Post(action);
-            }
-        }
-
         public virtual void OnBackPressed() => Finish();
 
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, Permission[] grantResults)
@@ -221,14 +173,6 @@ namespace Android.App
         }
 
         protected virtual void OnDestroy()
-        {
-        }
-
-        protected virtual void OnNewIntent(Intent intent)
-        {
-        }
-
-        protected virtual void OnSaveInstanceState(Bundle outState)
         {
         }
 
@@ -275,27 +219,7 @@ namespace Android.App
         {
             Window.DecorView.DispatchDetachedFromWindow();
             OnDestroy();
-            IsDestroyed = true;
             State = LifecycleState.Destroyed;
-        }
-
-        public void PerformNewIntent(Intent intent)
-        {
-            Intent = intent;
-            OnNewIntent(intent);
-        }
-
-        public void PerformSaveInstanceState(Bundle outState) => OnSaveInstanceState(outState);
-
-        /// <summary>A key press from the window: Back goes to OnBackPressed.</summary>
-        public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e)
-        {
-            if (keyCode == Keycode.Back)
-            {
-                OnBackPressed();
-                return true;
-            }
-            return false;
         }
     }
 
@@ -405,17 +329,6 @@ namespace Android.App
             }
         }
 
-        /// <summary>Brings the task to the front again: the top activity is restarted and resumed.</summary>
-        public static void BringTaskToFront()
-        {
-            var top = CurrentActivity;
-            if (top?.State == LifecycleState.Stopped)
-            {
-                top.PerformStart();
-                top.PerformResume();
-            }
-        }
-
         private static object Create(Type type)
         {
             var flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
@@ -432,8 +345,6 @@ namespace Android.App
     public class Dialog : Java.Lang.Object, IDialogInterface
     {
         private readonly Context _context;
-        private readonly EventHandler _cancelHandler;
-        private readonly IDialogInterfaceOnCancelListener _cancelListener;
         private Window _window;
         private bool _created;
 
@@ -450,15 +361,11 @@ namespace Android.App
         protected Dialog(Context context, bool cancelable, EventHandler cancelHandler)
             : this(context)
         {
-            Cancelable = cancelable;
-            _cancelHandler = cancelHandler;
         }
 
         protected Dialog(Context context, bool cancelable, IDialogInterfaceOnCancelListener cancelListener)
             : this(context)
         {
-            Cancelable = cancelable;
-            _cancelListener = cancelListener;
         }
 
         protected Dialog(nint javaReference, JniHandleOwnership transfer)
@@ -469,10 +376,8 @@ namespace Android.App
         public Context Context => _context;
         public virtual Window Window => _window ??= new PhoneWindow(_context);
         public bool IsShowing { get; private set; }
-        public bool Cancelable { get; private set; } = true;
 
         public event EventHandler<DialogKeyEventArgs> KeyPress;
-        public event EventHandler CancelEvent;
         public event EventHandler DismissEvent;
         public event EventHandler ShowEvent;
 
@@ -487,19 +392,10 @@ namespace Android.App
             content.AddView(view);
         }
 
-        public virtual void SetContentView(int layoutResID)
+        /// <summary>Nothing cancels a dialog on the host (no Back key, no touch outside it).</summary>
+        public virtual void SetCancelable(bool flag)
         {
-            var content = (ViewGroup)Window.DecorView;
-            content.RemoveAllViews();
-            LayoutInflater.From(_context).Inflate(layoutResID, content, true);
         }
-
-        public View FindViewById(int id) => Window.DecorView.FindViewById(id);
-
-        public T FindViewById<T>(int id)
-            where T : View => (T)FindViewById(id);
-
-        public virtual void SetCancelable(bool flag) => Cancelable = flag;
 
         public virtual void Show()
         {
@@ -532,35 +428,6 @@ namespace Android.App
             Window.DecorView.DispatchDetachedFromWindow();
             DismissEvent?.Invoke(this, EventArgs.Empty);
         }
-
-        public virtual void Cancel()
-        {
-            _cancelHandler?.Invoke(this, EventArgs.Empty);
-            _cancelListener?.OnCancel(this);
-            CancelEvent?.Invoke(this, EventArgs.Empty);
-            Dismiss();
-        }
-
-        /// <summary>A key press while the dialog shows: KeyPress handlers first, then Back cancels a cancelable dialog.</summary>
-        public virtual bool OnKeyDown(Keycode keyCode, KeyEvent e)
-        {
-            var args = new DialogKeyEventArgs(false, keyCode, e);
-            if (KeyPress != null)
-            {
-                args.Handled = true;
-                KeyPress(this, args);
-                if (args.Handled)
-                {
-                    return true;
-                }
-            }
-            if (keyCode == Keycode.Back && Cancelable)
-            {
-                Cancel();
-                return true;
-            }
-            return false;
-        }
     }
 
     public class AlertDialog : Dialog
@@ -573,7 +440,6 @@ namespace Android.App
         public class Builder : Java.Lang.Object
         {
             private readonly Context _context;
-            private bool _cancelable = true;
             private View _view;
 
             public Builder(Context context)
@@ -581,11 +447,7 @@ namespace Android.App
                 _context = context;
             }
 
-            public virtual Builder SetCancelable(bool cancelable)
-            {
-                _cancelable = cancelable;
-                return this;
-            }
+            public virtual Builder SetCancelable(bool cancelable) => this;
 
             public virtual Builder SetView(View view)
             {
@@ -596,7 +458,6 @@ namespace Android.App
             public virtual AlertDialog Create()
             {
                 var dialog = new AlertDialog(_context);
-                dialog.SetCancelable(_cancelable);
                 if (_view != null)
                 {
                     dialog.SetContentView(_view);
@@ -608,26 +469,14 @@ namespace Android.App
 
     public enum NotificationImportance
     {
-        None = 0,
-        Min = 1,
-        Low = 2,
         Default = 3,
-        High = 4,
     }
 
     public class NotificationChannel : Java.Lang.Object
     {
         public NotificationChannel(string id, string name, NotificationImportance importance)
         {
-            Id = id;
-            Name = name;
-            Importance = importance;
         }
-
-        public string Id { get; }
-        public string Name { get; }
-        public NotificationImportance Importance { get; }
-        public string Description { get; set; }
     }
 
     public class Notification : Java.Lang.Object
@@ -635,36 +484,24 @@ namespace Android.App
         public string ChannelId { get; set; }
         public string ContentTitle { get; set; }
         public string ContentText { get; set; }
-        public int SmallIcon { get; set; }
-        public bool AutoCancel { get; set; }
 
         public override string ToString() => $"[{ChannelId}] {ContentTitle}: {ContentText}";
     }
 
-    /// <summary>Keeps the posted notifications and prints each one.</summary>
+    /// <summary>Prints each posted notification.</summary>
     public class NotificationManager : Java.Lang.Object
     {
         internal static readonly NotificationManager Instance = new NotificationManager();
 
-        private readonly Dictionary<int, Notification> _active = new Dictionary<int, Notification>();
-        private readonly Dictionary<string, NotificationChannel> _channels = new Dictionary<string, NotificationChannel>();
-
-        public IReadOnlyDictionary<int, Notification> ActiveNotifications => _active;
-
         public bool AreNotificationsEnabled() => true;
 
-        public void CreateNotificationChannel(NotificationChannel channel) => _channels[channel.Id] = channel;
-
-        public NotificationChannel GetNotificationChannel(string channelId) => _channels.TryGetValue(channelId, out var c) ? c : null;
+        public void CreateNotificationChannel(NotificationChannel channel)
+        {
+        }
 
         public void Notify(int id, Notification notification)
         {
-            _active[id] = notification;
             Console.WriteLine($"[Android] notification {id}: {notification}");
         }
-
-        public void Cancel(int id) => _active.Remove(id);
-
-        public void CancelAll() => _active.Clear();
     }
 }

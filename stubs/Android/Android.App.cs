@@ -4,13 +4,9 @@
 // the main-thread queue (Looper) is pumped by the host.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
-using System.Threading.Tasks;
-using System.Xml.Linq;
 
 namespace Android
 {
@@ -21,7 +17,6 @@ namespace Android
             public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
             public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
             public const string PostNotifications = "android.permission.POST_NOTIFICATIONS";
-            public const string Internet = "android.permission.INTERNET";
         }
     }
 
@@ -53,19 +48,12 @@ namespace Android
 
 namespace Android.OS
 {
-    using Android.Runtime;
-
     public enum BuildVersionCodes
     {
-        Base = 1,
         P = 28,
-        Q = 29,
         R = 30,
-        S = 31,
-        SV2 = 32,
         Tiramisu = 33,
         UpsideDownCake = 34,
-        VanillaIceCream = 35,
     }
 
     public interface IBinder
@@ -84,28 +72,9 @@ namespace Android.OS
         {
         }
 
-        public Bundle(Bundle other)
-        {
-            foreach (var pair in other._values)
-            {
-                _values[pair.Key] = pair.Value;
-            }
-        }
-
         public ICollection<string> KeySet() => _values.Keys.ToList();
-        public bool ContainsKey(string key) => _values.ContainsKey(key);
-        public void Remove(string key) => _values.Remove(key);
         public void PutString(string key, string value) => _values[key] = value;
         public string GetString(string key) => _values.TryGetValue(key, out var v) ? v as string : null;
-        public void PutInt(string key, int value) => _values[key] = value;
-        public int GetInt(string key, int defaultValue = 0) => _values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public void PutLong(string key, long value) => _values[key] = value;
-        public long GetLong(string key, long defaultValue = 0) => _values.TryGetValue(key, out var v) && v is long l ? l : defaultValue;
-        public void PutBoolean(string key, bool value) => _values[key] = value;
-        public bool GetBoolean(string key, bool defaultValue = false) => _values.TryGetValue(key, out var v) && v is bool b ? b : defaultValue;
-        public void PutBundle(string key, Bundle value) => _values[key] = value;
-        public Bundle GetBundle(string key) => _values.TryGetValue(key, out var v) ? v as Bundle : null;
-        public object Get(string key) => _values.TryGetValue(key, out var v) ? v : null;
     }
 
     /// <summary>
@@ -128,8 +97,6 @@ namespace Android.OS
         /// <summary>Makes the calling thread the main thread.</summary>
         public static void PrepareMainLooper() => MainLooper._threadId = Environment.CurrentManagedThreadId;
 
-        public static Looper MyLooper() => MainLooper.IsCurrentThread ? MainLooper : null;
-
         public bool IsCurrentThread => Environment.CurrentManagedThreadId == _threadId;
 
         internal void Post(Action action)
@@ -138,26 +105,6 @@ namespace Android.OS
             {
                 _queue.Enqueue(action);
                 Monitor.PulseAll(_queue);
-            }
-        }
-
-        /// <summary>Runs posted work on the calling thread until the queue is empty; returns how many ran.</summary>
-        public int RunPending()
-        {
-            var count = 0;
-            while (true)
-            {
-                Action next;
-                lock (_queue)
-                {
-                    if (_queue.Count == 0)
-                    {
-                        return count;
-                    }
-                    next = _queue.Dequeue();
-                }
-                next();
-                count++;
             }
         }
 
@@ -199,29 +146,14 @@ namespace Android.OS
     {
         private readonly Looper _looper;
 
-        public Handler()
-            : this(Looper.MainLooper)
-        {
-        }
-
         public Handler(Looper looper)
         {
             _looper = looper;
         }
 
-        public Looper Looper => _looper;
-
         public bool Post(Action action)
         {
             _looper.Post(action);
-            return true;
-        }
-
-        public bool Post(Java.Lang.IRunnable runnable) => Post(runnable.Run);
-
-        public bool PostDelayed(Action action, long delayMillis)
-        {
-            Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(_ => _looper.Post(action), TaskScheduler.Default);
             return true;
         }
     }
@@ -232,7 +164,6 @@ namespace Android.Net
     public abstract class Uri : Java.Lang.Object
     {
         public abstract string Scheme { get; }
-        public abstract string SchemeSpecificPart { get; }
         public abstract string Authority { get; }
         public abstract string Path { get; }
 
@@ -254,10 +185,10 @@ namespace Android.Net
                 Scheme = colon > 0 ? value.Substring(0, colon) : null;
                 var rest = colon > 0 ? value.Substring(colon + 1) : value;
                 var hash = rest.IndexOf('#');
-                SchemeSpecificPart = hash >= 0 ? rest.Substring(0, hash) : rest;
-                if (SchemeSpecificPart.StartsWith("//", StringComparison.Ordinal))
+                var schemeSpecificPart = hash >= 0 ? rest.Substring(0, hash) : rest;
+                if (schemeSpecificPart.StartsWith("//", StringComparison.Ordinal))
                 {
-                    var hier = SchemeSpecificPart.Substring(2);
+                    var hier = schemeSpecificPart.Substring(2);
                     var query = hier.IndexOf('?');
                     if (query >= 0)
                     {
@@ -274,7 +205,6 @@ namespace Android.Net
             }
 
             public override string Scheme { get; }
-            public override string SchemeSpecificPart { get; }
             public override string Authority { get; }
             public override string Path { get; }
 
@@ -292,7 +222,6 @@ namespace Android.Provider
     public class Settings : Java.Lang.Object
     {
         public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
-        public const string ActionAppNotificationSettings = "android.settings.APP_NOTIFICATION_SETTINGS";
     }
 
     public interface IOpenableColumns
@@ -306,14 +235,10 @@ namespace Android.Database
 {
     public interface ICursor : IDisposable
     {
-        int Count { get; }
-        int Position { get; }
         bool MoveToFirst();
-        bool MoveToNext();
         bool MoveToPosition(int position);
         int GetColumnIndex(string columnName);
         string GetString(int columnIndex);
-        int GetInt(int columnIndex);
         void Close();
     }
 
@@ -326,15 +251,11 @@ namespace Android.Database
         {
             _columns = columnNames;
         }
-
-        public int Count => _rows.Count;
         public int Position { get; private set; } = -1;
-        public string[] GetColumnNames() => _columns;
 
         public void AddRow(Java.Lang.Object[] columnValues) => _rows.Add(columnValues);
 
         public bool MoveToFirst() => MoveToPosition(0);
-        public bool MoveToNext() => MoveToPosition(Position + 1);
 
         public bool MoveToPosition(int position)
         {
@@ -344,7 +265,6 @@ namespace Android.Database
 
         public int GetColumnIndex(string columnName) => Array.IndexOf(_columns, columnName);
         public string GetString(int columnIndex) => _rows[Position][columnIndex]?.ToString();
-        public int GetInt(int columnIndex) => (int)_rows[Position][columnIndex];
         public void Close() => Position = -1;
     }
 }
@@ -353,32 +273,21 @@ namespace Android.Content.PM
 {
     public enum ScreenOrientation
     {
-        Unspecified = -1,
-        Landscape = 0,
         Portrait = 1,
-        User = 2,
-        Behind = 3,
-        Sensor = 4,
-        Nosensor = 5,
-        FullSensor = 10,
     }
 
     public enum Permission
     {
-        Denied = -1,
         Granted = 0,
     }
 
     [Flags]
     public enum PackageInfoFlags : long
     {
-        None = 0,
-        MetaData = 128,
     }
 
     public class PackageInfo : Java.Lang.Object
     {
-        public string PackageName { get; set; }
         public string VersionName { get; set; }
         public int VersionCode { get; set; }
         public long LongVersionCode { get; set; }
@@ -389,14 +298,7 @@ namespace Android.Content.PM
     {
         public sealed class PackageInfoFlags : Java.Lang.Object
         {
-            private PackageInfoFlags(long value)
-            {
-                Value = value;
-            }
-
-            public long Value { get; }
-
-            public static PackageInfoFlags Of(long value) => new PackageInfoFlags(value);
+            public static PackageInfoFlags Of(long value) => new PackageInfoFlags();
         }
 
         public PackageInfo GetPackageInfo(string packageName, Android.Content.PM.PackageInfoFlags flags) => GetPackageInfo(packageName);
@@ -411,7 +313,6 @@ namespace Android.Content.PM
             }
             return new PackageInfo
             {
-                PackageName = packageName,
                 VersionName = Android.Content.Res.ResourceTable.VersionName,
                 VersionCode = (int)Android.Content.Res.ResourceTable.VersionCode,
                 LongVersionCode = Android.Content.Res.ResourceTable.VersionCode,
@@ -441,26 +342,12 @@ namespace Android.Content
     using Android.Views.InputMethods;
     using Uri = Android.Net.Uri;
 
-    [Flags]
-    public enum ActivityFlags
-    {
-        NewTask = 0x10000000,
-        ClearTask = 0x00008000,
-        ClearTop = 0x04000000,
-        SingleTop = 0x20000000,
-        NoHistory = 0x40000000,
-        GrantReadUriPermission = 0x00000001,
-    }
-
     public sealed class ComponentName : Java.Lang.Object
     {
         public ComponentName(Context context, Type type)
         {
-            PackageName = context?.PackageName;
             Type = type;
         }
-
-        public string PackageName { get; }
 
         public string ClassName => Type.FullName;
 
@@ -472,7 +359,6 @@ namespace Android.Content
     {
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionMain = "android.intent.action.MAIN";
-        public const string ActionSend = "android.intent.action.SEND";
         public const string ActionOpenDocument = "android.intent.action.OPEN_DOCUMENT";
         public const string ActionLocaleChanged = "android.intent.action.LOCALE_CHANGED";
         public const string CategoryLauncher = "android.intent.category.LAUNCHER";
@@ -481,19 +367,9 @@ namespace Android.Content
 
         private readonly Bundle _extras = new Bundle();
 
-        public Intent()
-        {
-        }
-
         public Intent(string action)
         {
             Action = action;
-        }
-
-        public Intent(string action, Uri uri)
-        {
-            Action = action;
-            Data = uri;
         }
 
         public Intent(Context packageContext, Type type)
@@ -506,7 +382,6 @@ namespace Android.Content
         public virtual string Scheme => Data?.Scheme;
         public virtual string Type { get; set; }
         public virtual ComponentName Component { get; set; }
-        public virtual ActivityFlags Flags { get; set; }
         public virtual Bundle Extras => _extras;
         public ICollection<string> Categories { get; } = new List<string>();
 
@@ -522,27 +397,9 @@ namespace Android.Content
             return this;
         }
 
-        public virtual Intent SetType(string type)
-        {
-            Type = type;
-            return this;
-        }
-
         public virtual Intent AddCategory(string category)
         {
             Categories.Add(category);
-            return this;
-        }
-
-        public virtual Intent AddFlags(ActivityFlags flags)
-        {
-            Flags |= flags;
-            return this;
-        }
-
-        public virtual Intent SetFlags(ActivityFlags flags)
-        {
-            Flags = flags;
             return this;
         }
 
@@ -551,46 +408,7 @@ namespace Android.Content
             _extras.PutString(name, value);
             return this;
         }
-
-        public virtual Intent PutExtra(string name, int value)
-        {
-            _extras.PutInt(name, value);
-            return this;
-        }
-
-        public virtual Intent PutExtra(string name, bool value)
-        {
-            _extras.PutBoolean(name, value);
-            return this;
-        }
-
-        public virtual Intent PutExtra(string name, long value)
-        {
-            _extras.PutLong(name, value);
-            return this;
-        }
-
-        public virtual Intent PutExtras(Bundle extras)
-        {
-            foreach (var key in extras.KeySet())
-            {
-                switch (extras.Get(key))
-                {
-                    case string s: _extras.PutString(key, s); break;
-                    case int i: _extras.PutInt(key, i); break;
-                    case bool b: _extras.PutBoolean(key, b); break;
-                    case long l: _extras.PutLong(key, l); break;
-                    case Bundle bundle: _extras.PutBundle(key, bundle); break;
-                }
-            }
-            return this;
-        }
-
-        public virtual bool HasExtra(string name) => _extras.ContainsKey(name);
         public virtual string GetStringExtra(string name) => _extras.GetString(name);
-        public virtual int GetIntExtra(string name, int defaultValue) => _extras.GetInt(name, defaultValue);
-        public virtual bool GetBooleanExtra(string name, bool defaultValue) => _extras.GetBoolean(name, defaultValue);
-        public virtual long GetLongExtra(string name, long defaultValue) => _extras.GetLong(name, defaultValue);
 
         public override string ToString() =>
             $"Intent {{ act={Action} dat={Data} typ={Type} cmp={Component?.ClassName} extras={string.Join(",", _extras.KeySet())} }}";
@@ -598,20 +416,9 @@ namespace Android.Content
 
     public class IntentFilter : Java.Lang.Object
     {
-        private readonly List<string> _actions = new List<string>();
-
-        public IntentFilter()
-        {
-        }
-
         public IntentFilter(string action)
         {
-            _actions.Add(action);
         }
-
-        public void AddAction(string action) => _actions.Add(action);
-
-        public bool HasAction(string action) => _actions.Contains(action);
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object
@@ -620,37 +427,21 @@ namespace Android.Content
         {
         }
 
-        protected BroadcastReceiver(nint javaReference, JniHandleOwnership transfer)
-            : base(javaReference, transfer)
-        {
-        }
-
         public abstract void OnReceive(Context context, Intent intent);
     }
 
     public interface IDialogInterface
     {
-        void Cancel();
-        void Dismiss();
     }
 
     public interface IDialogInterfaceOnCancelListener
     {
-        void OnCancel(IDialogInterface dialog);
     }
 
     public class DialogKeyEventArgs : EventArgs
     {
-        public DialogKeyEventArgs(bool handled, Keycode keyCode, KeyEvent e)
-        {
-            Handled = handled;
-            KeyCode = keyCode;
-            Event = e;
-        }
-
         public bool Handled { get; set; }
         public Keycode KeyCode { get; }
-        public KeyEvent Event { get; }
     }
 
     /// <summary>Content of local files: content:// and file:// uris name a path on this machine.</summary>
@@ -678,8 +469,7 @@ namespace Android.Content
 
         private static readonly ContentResolver SharedContentResolver = new ContentResolver();
         private static readonly PackageManager SharedPackageManager = new PackageManager();
-        private static readonly List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> Receivers =
-            new List<(BroadcastReceiver, IntentFilter, Context)>();
+        private static readonly List<BroadcastReceiver> Receivers = new List<BroadcastReceiver>();
 
         protected Context()
         {
@@ -696,17 +486,14 @@ namespace Android.Content
         public virtual Context ApplicationContext => Application.Context;
         public virtual PackageManager PackageManager => SharedPackageManager;
         public virtual ContentResolver ContentResolver => SharedContentResolver;
-
-        /// <summary>The app's private folders, under ActivityThread.DataDirectory.</summary>
-        public virtual Java.IO.File DataDir => AppDir(null);
-        public virtual Java.IO.File FilesDir => AppDir("files");
-        public virtual Java.IO.File CacheDir => AppDir("cache");
-
-        private static Java.IO.File AppDir(string name)
+        public virtual Java.IO.File CacheDir
         {
-            var path = name == null ? ActivityThread.DataDirectory : Path.Combine(ActivityThread.DataDirectory, name);
-            Directory.CreateDirectory(path);
-            return new Java.IO.File(path);
+            get
+            {
+                var path = Path.Combine(ActivityThread.DataDirectory, "cache");
+                Directory.CreateDirectory(path);
+                return new Java.IO.File(path);
+            }
         }
 
         public TypedArray ObtainStyledAttributes(IAttributeSet set, int[] attrs) => new TypedArray(set, attrs);
@@ -731,13 +518,11 @@ namespace Android.Content
             }
         }
 
-        public void StartActivity(Type type) => StartActivity(new Intent(this, type));
-
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter)
         {
             lock (Receivers)
             {
-                Receivers.Add((receiver, filter, this));
+                Receivers.Add(receiver);
             }
             return null;
         }
@@ -746,28 +531,12 @@ namespace Android.Content
         {
             lock (Receivers)
             {
-                if (Receivers.RemoveAll(r => r.Receiver == receiver) == 0)
+                if (!Receivers.Remove(receiver))
                 {
                     throw new ArgumentException("Receiver not registered: " + receiver);
                 }
             }
         }
-
-        /// <summary>Delivers the intent on the main thread to the receivers registered for its action.</summary>
-        public virtual void SendBroadcast(Intent intent)
-        {
-            List<(BroadcastReceiver Receiver, IntentFilter Filter, Context Context)> targets;
-            lock (Receivers)
-            {
-                targets = Receivers.Where(r => r.Filter.HasAction(intent.Action)).ToList();
-            }
-            foreach (var target in targets)
-            {
-                Looper.MainLooper.Post(() => target.Receiver.OnReceive(target.Context, intent));
-            }
-        }
-
-        public string GetString(int resId) => ResourceTable.GetValue(resId) ?? string.Empty;
     }
 
     public class ContextWrapper : Context

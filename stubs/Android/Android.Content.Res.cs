@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -138,7 +137,7 @@ namespace Android.Content.Res
         /// </summary>
         public static int ResolveReference(string reference)
         {
-            if (string.IsNullOrEmpty(reference) || reference[0] != '@' && reference[0] != '?')
+            if (string.IsNullOrEmpty(reference) || reference[0] != '@')
             {
                 return 0;
             }
@@ -159,7 +158,7 @@ namespace Android.Content.Res
 
         private static int FrameworkId(string type, string name)
         {
-            var className = type == "attr" ? "Attribute" : char.ToUpperInvariant(type[0]) + type.Substring(1);
+            var className = char.ToUpperInvariant(type[0]) + type.Substring(1);
             var field = typeof(Android.Resource).GetNestedType(className)?.GetFields()
                 .FirstOrDefault(f => string.Equals(f.Name, name.Replace("_", string.Empty), StringComparison.OrdinalIgnoreCase));
             return field == null ? 0 : (int)field.GetRawConstantValue();
@@ -189,7 +188,7 @@ namespace Android.Content.Res
 
         private static bool IsReference(string value) => value.StartsWith("@", StringComparison.Ordinal) && value.Contains('/');
 
-        /// <summary>A dimension in pixels ("12dp", "14sp", "3px", "0.5in"…), at the stand-in's density of 1.</summary>
+        /// <summary>A dimension in pixels ("12dp", "3px"), at the stand-in's density of 1.</summary>
         public static float ParseDimension(string value)
         {
             if (string.IsNullOrEmpty(value))
@@ -199,31 +198,14 @@ namespace Android.Content.Res
             var number = new string(value.TakeWhile(c => char.IsDigit(c) || c == '.' || c == '-').ToArray());
             var unit = value.Substring(number.Length).Trim();
             var amount = float.Parse(number, CultureInfo.InvariantCulture);
-            var metrics = Resources.Shared.DisplayMetrics;
-            return unit switch
-            {
-                "dp" or "dip" => amount * metrics.Density,
-                "sp" => amount * metrics.ScaledDensity,
-                "pt" => amount * metrics.Xdpi / 72f,
-                "in" => amount * metrics.Xdpi,
-                "mm" => amount * metrics.Xdpi / 25.4f,
-                _ => amount,
-            };
+            return unit is "dp" or "dip" ? amount * Resources.Shared.DisplayMetrics.Density : amount;
         }
 
-        /// <summary>A colour "#RGB", "#ARGB", "#RRGGBB" or "#AARRGGBB" as ARGB.</summary>
+        /// <summary>A colour "#RRGGBB" or "#AARRGGBB" as ARGB.</summary>
         public static int ParseColor(string value)
         {
             var hex = value.TrimStart('#');
-            if (hex.Length <= 4)
-            {
-                hex = string.Concat(hex.Select(c => new string(c, 2)));
-            }
-            if (hex.Length == 6)
-            {
-                hex = "FF" + hex;
-            }
-            return unchecked((int)uint.Parse(hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture));
+            return unchecked((int)uint.Parse(hex.Length == 6 ? "FF" + hex : hex, NumberStyles.HexNumber, CultureInfo.InvariantCulture));
         }
     }
 
@@ -245,8 +227,6 @@ namespace Android.Content.Res
 
         public virtual int GetColor(int id, Theme theme) => ResourceTable.ParseColor(ResourceTable.GetValue(id) ?? throw new NotFoundException(id));
 
-        public virtual string GetString(int id) => ResourceTable.GetValue(id) ?? throw new NotFoundException(id);
-
         public class Theme : Java.Lang.Object
         {
         }
@@ -264,44 +244,21 @@ namespace Android.Content.Res
     public class AssetManager : Java.Lang.Object
     {
         internal static readonly AssetManager Shared = new AssetManager();
-
-        internal static string Root => System.IO.Path.Combine(AppContext.BaseDirectory, "Assets");
-
-        public Stream Open(string fileName) => System.IO.File.OpenRead(System.IO.Path.Combine(Root, fileName));
-
-        public string[] List(string path) =>
-            System.IO.Directory.Exists(System.IO.Path.Combine(Root, path))
-                ? System.IO.Directory.GetFileSystemEntries(System.IO.Path.Combine(Root, path)).Select(System.IO.Path.GetFileName).ToArray()
-                : Array.Empty<string>();
     }
 
     public class ColorStateList : Java.Lang.Object
     {
-        private readonly int[][] _states;
         private readonly int[] _colors;
 
+        /// <summary>Nothing is drawn in a state, so only the colours are kept.</summary>
         public ColorStateList(int[][] states, int[] colors)
         {
-            _states = states;
             _colors = colors;
         }
 
         public int DefaultColor => _colors.Length > 0 ? _colors[^1] : 0;
 
         public static ColorStateList ValueOf(Color color) => new ColorStateList(new[] { Array.Empty<int>() }, new[] { color.ToArgb() });
-
-        /// <summary>The colour of the first state set that the given state matches.</summary>
-        public int GetColorForState(int[] stateSet, int defaultColor)
-        {
-            for (var i = 0; i < _states.Length; i++)
-            {
-                if (_states[i].All(s => s < 0 ? !stateSet.Contains(-s) : stateSet.Contains(s)))
-                {
-                    return _colors[i];
-                }
-            }
-            return defaultColor;
-        }
     }
 
     /// <summary>The values of styleable attributes, read from the attribute set of an inflated element.</summary>
@@ -315,8 +272,6 @@ namespace Android.Content.Res
             _set = set;
             _attrs = attrs;
         }
-
-        public int Length() => _attrs.Length;
 
         private string Raw(int index)
         {
@@ -335,13 +290,7 @@ namespace Android.Content.Res
             return null;
         }
 
-        public bool HasValue(int index) => Raw(index) != null;
-
         public bool GetBoolean(int index, bool defValue) => bool.TryParse(Raw(index), out var value) ? value : defValue;
-
-        public int GetInt(int index, int defValue) => int.TryParse(Raw(index), out var value) ? value : defValue;
-
-        public string GetString(int index) => Raw(index);
 
         public void Recycle()
         {

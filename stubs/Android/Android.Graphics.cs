@@ -30,11 +30,6 @@ namespace Android.Graphics
             _argb = (a & 0xff) << 24 | (r & 0xff) << 16 | (g & 0xff) << 8 | (b & 0xff);
         }
 
-        public byte A => (byte)(_argb >> 24);
-        public byte R => (byte)(_argb >> 16);
-        public byte G => (byte)(_argb >> 8);
-        public byte B => (byte)_argb;
-
         public static Color Black => new Color(unchecked((int)0xFF000000));
         public static Color White => new Color(unchecked((int)0xFFFFFFFF));
         public static Color Gray => new Color(unchecked((int)0xFF808080));
@@ -42,8 +37,6 @@ namespace Android.Graphics
         public static Color Transparent => new Color(0);
 
         public static Color Rgb(int red, int green, int blue) => new Color(red, green, blue);
-        public static Color Argb(int alpha, int red, int green, int blue) => new Color(red, green, blue, alpha);
-        public static Color ParseColor(string colorString) => new Color(ResourceTable.ParseColor(colorString));
 
         public int ToArgb() => _argb;
 
@@ -66,8 +59,6 @@ namespace Android.Graphics
         }
 
         public byte[] Data { get; }
-        public int Width => 0;
-        public int Height => 0;
     }
 
     public static class BitmapFactory
@@ -82,8 +73,6 @@ namespace Android.Graphics
 
     public class Paint : Java.Lang.Object
     {
-        public float TextSize { get; set; }
-
         public FontMetrics GetFontMetrics() => new FontMetrics();
 
         public float MeasureText(string text) => 0;
@@ -92,8 +81,6 @@ namespace Android.Graphics
         {
             public float Top;
             public float Bottom;
-            public float Ascent;
-            public float Descent;
         }
     }
 
@@ -129,30 +116,22 @@ namespace Android.Graphics
 
     public enum TypefaceStyle
     {
-        Normal = 0,
         Bold = 1,
-        Italic = 2,
-        BoldItalic = 3,
     }
 
     /// <summary>A font by name; the font file is not read.</summary>
     public class Typeface : Java.Lang.Object
     {
-        private Typeface(string source, TypefaceStyle style)
+        private Typeface(string source)
         {
             Source = source;
-            Style = style;
         }
 
         public string Source { get; }
-        public TypefaceStyle Style { get; }
 
-        public static Typeface Default { get; } = new Typeface("sans-serif", TypefaceStyle.Normal);
-        public static Typeface DefaultBold { get; } = new Typeface("sans-serif", TypefaceStyle.Bold);
+        public static Typeface Default { get; } = new Typeface("sans-serif");
 
-        public static Typeface Create(Typeface family, TypefaceStyle style) => new Typeface(family?.Source ?? Default.Source, style);
-
-        public static Typeface CreateFromAsset(AssetManager mgr, string path) => new Typeface(path, TypefaceStyle.Normal);
+        public static Typeface CreateFromAsset(AssetManager mgr, string path) => new Typeface(path);
 
         public static Typeface CreateFromFile(Java.IO.File file)
         {
@@ -160,7 +139,7 @@ namespace Android.Graphics
             {
                 throw new Java.Lang.RuntimeException("Font not found " + file);
             }
-            return new Typeface(file.AbsolutePath, TypefaceStyle.Normal);
+            return new Typeface(file.AbsolutePath);
         }
 
         public override string ToString() => Source;
@@ -186,10 +165,6 @@ namespace Android.Graphics.Drawables
 
     public class ColorDrawable : Drawable
     {
-        public ColorDrawable()
-        {
-        }
-
         public ColorDrawable(Color color)
         {
             Color = color;
@@ -225,16 +200,8 @@ namespace Android.Text
     [Flags]
     public enum InputTypes
     {
-        Null = 0,
         ClassText = 1,
-        ClassNumber = 2,
-        ClassPhone = 3,
-        NumberFlagSigned = 4096,
-        NumberFlagDecimal = 8192,
-        TextVariationEmailAddress = 32,
         TextVariationPassword = 128,
-        TextVariationVisiblePassword = 144,
-        TextFlagNoSuggestions = 524288,
     }
 
     public abstract class Layout : Java.Lang.Object
@@ -252,9 +219,6 @@ namespace Android.Text
     public enum SpanTypes
     {
         ExclusiveExclusive = 33,
-        ExclusiveInclusive = 34,
-        InclusiveExclusive = 17,
-        InclusiveInclusive = 18,
     }
 
     public class SpannableString : Java.Lang.Object, Java.Lang.ICharSequence
@@ -269,15 +233,11 @@ namespace Android.Text
 
         public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags) => _spans.Add((what, start, end, flags));
 
-        public IReadOnlyList<(Java.Lang.Object What, int Start, int End, SpanTypes Flags)> Spans => _spans;
-
         public override string ToString() => _text;
     }
 
     public class TextUtils : Java.Lang.Object
     {
-        public static bool IsEmpty(string str) => string.IsNullOrEmpty(str);
-
         public sealed class TruncateAt : Java.Lang.Object
         {
             private readonly string _name;
@@ -286,11 +246,7 @@ namespace Android.Text
             {
                 _name = name;
             }
-
-            public static TruncateAt Start { get; } = new TruncateAt("START");
-            public static TruncateAt Middle { get; } = new TruncateAt("MIDDLE");
             public static TruncateAt End { get; } = new TruncateAt("END");
-            public static TruncateAt Marquee { get; } = new TruncateAt("MARQUEE");
 
             public override string ToString() => _name;
         }
@@ -329,9 +285,6 @@ namespace Android.Util
         Px = 0,
         Dip = 1,
         Sp = 2,
-        Pt = 3,
-        In = 4,
-        Mm = 5,
     }
 
     /// <summary>A fixed phone-sized screen at density 1 (1 dp = 1 px).</summary>
@@ -341,9 +294,6 @@ namespace Android.Util
         public int HeightPixels = 1920;
         public float Density = 1f;
         public float ScaledDensity = 1f;
-        public int DensityDpi = 160;
-        public float Xdpi = 160f;
-        public float Ydpi = 160f;
     }
 
     public static class TypedValue
@@ -352,9 +302,6 @@ namespace Android.Util
         {
             ComplexUnitType.Dip => value * metrics.Density,
             ComplexUnitType.Sp => value * metrics.ScaledDensity,
-            ComplexUnitType.Pt => value * metrics.Xdpi / 72f,
-            ComplexUnitType.In => value * metrics.Xdpi,
-            ComplexUnitType.Mm => value * metrics.Xdpi / 25.4f,
             _ => value,
         };
 
@@ -368,7 +315,6 @@ namespace Android.Util
         int AttributeCount { get; }
         /// <summary>Local name of the attribute, without prefix (e.g. "id", "MvxBind").</summary>
         string GetAttributeName(int index);
-        string GetAttributeNamespace(int index);
         string GetAttributeValue(int index);
         string GetAttributeValue(string namespaceURI, string name);
     }
@@ -376,39 +322,20 @@ namespace Android.Util
     /// <summary>A named property of a class, read and written through the .NET property of that name.</summary>
     public abstract class Property : Java.Lang.Object
     {
-        protected Property(Java.Lang.Class type, string name)
-        {
-            Type = type;
-            Name = name;
-        }
-
-        public Java.Lang.Class Type { get; }
-        public string Name { get; }
-
-        public abstract Java.Lang.Object Get(Java.Lang.Object obj);
         public abstract void Set(Java.Lang.Object obj, Java.Lang.Object value);
 
         public static Property Of(Java.Lang.Class hostType, Java.Lang.Class valueType, string name) =>
-            new ReflectedProperty(hostType, valueType, name);
+            new ReflectedProperty(hostType, name);
 
         private sealed class ReflectedProperty : Property
         {
             private readonly PropertyInfo _property;
 
-            public ReflectedProperty(Java.Lang.Class hostType, Java.Lang.Class valueType, string name)
-                : base(valueType, name)
+            public ReflectedProperty(Java.Lang.Class hostType, string name)
             {
                 _property = hostType.Type.GetProperty(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.IgnoreCase)
                     ?? throw new ArgumentException($"No property {name} on {hostType.Name}");
             }
-
-            public override Java.Lang.Object Get(Java.Lang.Object obj) => _property.GetValue(obj) switch
-            {
-                Java.Lang.Object o => o,
-                int i => i,
-                float f => f,
-                var other => other?.ToString(),
-            };
 
             public override void Set(Java.Lang.Object obj, Java.Lang.Object value)
             {
@@ -428,7 +355,6 @@ namespace Android.Animation
 
     public interface ITimeInterpolator
     {
-        float GetInterpolation(float input);
     }
 
     /// <summary>An animation that runs to its end at once, on the main-thread queue.</summary>
@@ -439,15 +365,11 @@ namespace Android.Animation
 
         public virtual long StartDelay { get; set; }
         public virtual long Duration { get; protected set; } = 300;
-        public virtual bool IsRunning => _pendingEnd;
-        public virtual bool IsStarted => _pendingEnd;
 
         public event EventHandler AnimationStart;
         public event EventHandler AnimationEnd;
-        public event EventHandler AnimationCancel;
 
         public virtual void AddListener(IAnimatorListener listener) => _listeners.Add(listener);
-        public virtual void RemoveListener(IAnimatorListener listener) => _listeners.Remove(listener);
         public virtual void RemoveAllListeners() => _listeners.Clear();
 
         public virtual void Start()
@@ -473,26 +395,13 @@ namespace Android.Animation
             AnimationEnd?.Invoke(this, EventArgs.Empty);
         }
 
-        public virtual void Cancel()
-        {
-            if (!_pendingEnd)
-            {
-                return;
-            }
-            _listeners.ToList().ForEach(l => l.OnAnimationCancel(this));
-            AnimationCancel?.Invoke(this, EventArgs.Empty);
-            End();
-        }
-
         protected virtual void ApplyEnd()
         {
         }
 
         public interface IAnimatorListener
         {
-            void OnAnimationCancel(Animator animation);
             void OnAnimationEnd(Animator animation);
-            void OnAnimationRepeat(Animator animation);
             void OnAnimationStart(Animator animation);
         }
     }
@@ -506,10 +415,6 @@ namespace Android.Animation
             _children.Clear();
             _children.AddRange(items);
         }
-
-        public void PlaySequentially(params Animator[] items) => PlaySequentially((IList<Animator>)items);
-
-        public void PlayTogether(params Animator[] items) => PlaySequentially((IList<Animator>)items);
 
         protected override void ApplyEnd()
         {
@@ -576,13 +481,11 @@ namespace Android.Animation
 
         public void AddUpdateListener(IAnimatorUpdateListener listener) => _updateListeners.Add(listener);
 
-        public void RemoveAllUpdateListeners() => _updateListeners.Clear();
-
         protected override void ApplyEnd()
         {
             AnimatedValue = _endValue();
             _updateListeners.ToList().ForEach(l => l.OnAnimationUpdate(this));
-            Update?.Invoke(this, new AnimatorUpdateEventArgs(this));
+            Update?.Invoke(this, new AnimatorUpdateEventArgs());
         }
 
         public interface IAnimatorUpdateListener
@@ -592,12 +495,6 @@ namespace Android.Animation
 
         public class AnimatorUpdateEventArgs : EventArgs
         {
-            public AnimatorUpdateEventArgs(ValueAnimator animation)
-            {
-                Animation = animation;
-            }
-
-            public ValueAnimator Animation { get; }
         }
     }
 
@@ -644,7 +541,5 @@ namespace Android.Views.Animations
         public LinearInterpolator()
         {
         }
-
-        public float GetInterpolation(float input) => input;
     }
 }

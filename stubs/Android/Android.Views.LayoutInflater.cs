@@ -1,15 +1,11 @@
 // Stand-in for Mono.Android's LayoutInflater: builds a view tree from the app's layout XML.
 // A layout id is looked up in res/R.txt (see Android.Content.Res.ResourceTable), its file read from
 // res/layout/<name>.xml, and each element created by class name — plain Android names (TextView,
-// LinearLayout) or qualified ones (androidx.recyclerview.widget.RecyclerView, the app's own classes, by
-// .NET full name or [Register] name, case-insensitive, else by simple name) — through its
-// (Context, IAttributeSet) constructor. <include>, <merge>, <view class=…> are followed;
-// <fragment android:id=…> becomes a FrameLayout container with that id.
+// LinearLayout) or qualified ones (the app's own classes, MvvmCross's, by .NET full name, case-insensitive) — through its
+// (Context, IAttributeSet) constructor; <fragment android:id=…> becomes a FrameLayout container with that id.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml;
@@ -19,9 +15,6 @@ namespace Android.Views
 {
     using Android.Content;
     using Android.Content.Res;
-    using Android.Graphics;
-    using Android.Graphics.Drawables;
-    using Android.Runtime;
     using Android.Util;
     using Android.Widget;
 
@@ -51,22 +44,11 @@ namespace Android.Views
 
         public static LayoutInflater From(Context context) => new LayoutInflater(context);
 
-        public virtual LayoutInflater CloneInContext(Context newContext) => new LayoutInflater(newContext) { Factory2 = Factory2 };
-
         public virtual View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
 
         public virtual View Inflate(int resource, ViewGroup root, bool attachToRoot)
         {
             var element = LoadLayout(resource);
-            if (element.Name.LocalName == "merge")
-            {
-                if (root == null || !attachToRoot)
-                {
-                    throw new InflateException("<merge /> can be used only with a valid ViewGroup root and attachToRoot=true", null);
-                }
-                InflateChildren(element, root);
-                return root;
-            }
             var view = CreateViewFromElement(root, element);
             var attrs = new XmlAttributeSet(element);
             if (root != null)
@@ -101,10 +83,6 @@ namespace Android.Views
             {
                 throw new InflateException($"Error inflating class {fullName} ({(attrs as XmlAttributeSet)?.PositionDescription})", e is TargetInvocationException { InnerException: { } inner } ? inner : e);
             }
-            if (attrs is XmlAttributeSet set)
-            {
-                ApplyAttributes(view, set);
-            }
             return view;
         }
 
@@ -133,31 +111,6 @@ namespace Android.Views
         {
             foreach (var element in parentElement.Elements())
             {
-                switch (element.Name.LocalName)
-                {
-                    case "requestFocus":
-                    case "tag":
-                        continue;
-                    case "include":
-                        var layout = ResourceTable.ResolveReference((string)element.Attribute("layout"));
-                        if (LoadLayout(layout).Name.LocalName == "merge")
-                        {
-                            Inflate(layout, parent, true);
-                            continue;
-                        }
-                        var included = Inflate(layout, parent, false);
-                        var includeAttrs = new XmlAttributeSet(element);
-                        if (includeAttrs.GetAttributeValue(Ns.NamespaceName, "id") is { } includeId)
-                        {
-                            included.Id = ResourceTable.ResolveReference(includeId);
-                        }
-                        if (includeAttrs.GetAttributeValue(Ns.NamespaceName, "layout_width") != null)
-                        {
-                            included.LayoutParameters = parent.GenerateLayoutParams(includeAttrs);
-                        }
-                        parent.AddView(included, included.LayoutParameters);
-                        continue;
-                }
                 var view = CreateViewFromElement(parent, element);
                 var attrs = new XmlAttributeSet(element);
                 var layoutParams = parent?.GenerateLayoutParams(attrs);
@@ -174,11 +127,7 @@ namespace Android.Views
         {
             var name = element.Name.LocalName;
             var attrs = new XmlAttributeSet(element);
-            if (name == "view")
-            {
-                name = (string)element.Attribute("class");
-            }
-            else if (name == "fragment")
+            if (name == "fragment")
             {
                 var container = new FrameLayout(Context, attrs);
                 ApplyAttributes(container, attrs);
@@ -192,76 +141,21 @@ namespace Android.Views
         private static void ApplyAttributes(View view, XmlAttributeSet attrs)
         {
             string Android(string name) => attrs.GetAttributeValue(Ns.NamespaceName, name);
-            bool? Bool(string name) => bool.TryParse(Android(name), out var value) ? value : null;
-            string Text(string value) => value != null && value.StartsWith("@", StringComparison.Ordinal) && value.Contains('/')
-                ? ResourceTable.GetValue(ResourceTable.GetName(ResourceTable.ResolveReference(value))?.Type ?? "string", value.Substring(value.IndexOf('/') + 1))
-                : value;
-
             if (Android("id") is { } id)
             {
                 view.Id = ResourceTable.ResolveReference(id);
             }
             if (Android("tag") is { } tag)
             {
-                view.Tag = Text(tag);
+                view.Tag = tag;
             }
-            switch (Android("visibility"))
+            if (Android("visibility") == "gone")
             {
-                case "visible": view.Visibility = ViewStates.Visible; break;
-                case "invisible": view.Visibility = ViewStates.Invisible; break;
-                case "gone": view.Visibility = ViewStates.Gone; break;
-            }
-            if (Bool("enabled") is { } enabled)
-            {
-                view.Enabled = enabled;
-            }
-            if (Bool("clickable") is { } clickable)
-            {
-                view.Clickable = clickable;
-            }
-            if (Bool("focusable") is { } focusable)
-            {
-                view.Focusable = focusable;
-            }
-            if (Bool("focusableInTouchMode") is { } focusableInTouchMode)
-            {
-                view.FocusableInTouchMode = focusableInTouchMode;
-            }
-            if (Android("background") is { } background)
-            {
-                if (background.StartsWith("#", StringComparison.Ordinal))
-                {
-                    view.SetBackgroundColor(new Color(ResourceTable.ParseColor(background)));
-                }
-                else if (ResourceTable.ResolveReference(background) is var backgroundId and not 0)
-                {
-                    view.SetBackgroundResource(backgroundId);
-                }
-            }
-            if (view is TextView textView)
-            {
-                if (Android("text") is { } text)
-                {
-                    textView.Text = Text(text);
-                }
-                if (Android("hint") is { } hint)
-                {
-                    textView.Hint = Text(hint);
-                }
-            }
-            if (view is CompoundButton compoundButton && Bool("checked") is { } isChecked)
-            {
-                compoundButton.Checked = isChecked;
+                view.Visibility = ViewStates.Gone;
             }
             if (view is LinearLayout linearLayout && Android("orientation") is { } orientation)
             {
                 linearLayout.Orientation = orientation == "vertical" ? Orientation.Vertical : Orientation.Horizontal;
-            }
-            if (view is ImageView imageView
-                && (Android("src") ?? attrs.GetAttributeValue(null, "srcCompat")) is { } src
-                && ResourceTable.ResolveReference(src) is var srcId and not 0)
-            {
-                imageView.SetImageResource(srcId);
             }
         }
 
@@ -276,31 +170,16 @@ namespace Android.Views
                 .SelectMany(LoadableTypes)
                 .Where(t => typeof(View).IsAssignableFrom(t) && !t.IsAbstract && !t.IsGenericTypeDefinition)
                 .ToList();
-            var simpleName = name.Substring(name.LastIndexOf('.') + 1);
             var type = views.FirstOrDefault(t => string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase))
-                ?? views.FirstOrDefault(t => string.Equals(t.GetCustomAttribute<RegisterAttribute>(false)?.Name?.Replace('/', '.'), name, StringComparison.OrdinalIgnoreCase))
                 ?? (name.Contains('.')
                     ? null
                     : views.FirstOrDefault(t => t.Namespace == "Android.Widget" && string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase))
-                        ?? views.FirstOrDefault(t => t.Namespace == "Android.Views" && string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase)))
-                ?? views.Where(t => string.Equals(t.Name, simpleName, StringComparison.OrdinalIgnoreCase))
-                    .OrderByDescending(t => CommonSuffixLength(t.FullName, name))
-                    .FirstOrDefault();
+                        ?? views.FirstOrDefault(t => t.Namespace == "Android.Views" && string.Equals(t.Name, name, StringComparison.OrdinalIgnoreCase)));
             if (type != null)
             {
                 ViewTypes[name] = type;
             }
             return type;
-        }
-
-        private static int CommonSuffixLength(string a, string b)
-        {
-            var n = 0;
-            while (n < a.Length && n < b.Length && char.ToLowerInvariant(a[a.Length - 1 - n]) == char.ToLowerInvariant(b[b.Length - 1 - n]))
-            {
-                n++;
-            }
-            return n;
         }
 
         private static IEnumerable<Type> LoadableTypes(Assembly assembly)
@@ -317,7 +196,6 @@ namespace Android.Views
 
         public interface IFactory
         {
-            View OnCreateView(string name, Context context, IAttributeSet attrs);
         }
 
         public interface IFactory2 : IFactory
@@ -344,8 +222,6 @@ namespace Android.Views
             $"{System.IO.Path.GetFileName(_element.BaseUri)} line {((IXmlLineInfo)_element).LineNumber} <{_element.Name.LocalName}>";
 
         public string GetAttributeName(int index) => _attributes[index].Name.LocalName;
-
-        public string GetAttributeNamespace(int index) => _attributes[index].Name.NamespaceName;
 
         public string GetAttributeValue(int index) => _attributes[index].Value;
 

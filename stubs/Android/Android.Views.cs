@@ -27,7 +27,6 @@ namespace Android.Views
 
     public enum DisplayState
     {
-        Unknown = 0,
         Off = 1,
         On = 2,
     }
@@ -35,85 +34,43 @@ namespace Android.Views
     public enum FeedbackConstants
     {
         LongPress = 0,
-        VirtualKey = 1,
-        KeyboardTap = 3,
-        ContextClick = 6,
     }
 
     [Flags]
     public enum FeedbackFlags
     {
-        IgnoreViewSetting = 1,
         IgnoreGlobalSetting = 2,
     }
 
     [Flags]
     public enum GravityFlags
     {
-        NoGravity = 0,
-        CenterHorizontal = 1,
-        Left = 3,
-        Right = 5,
-        CenterVertical = 16,
-        Center = 17,
         Top = 48,
         Bottom = 80,
-        Start = 8388611,
-        End = 8388613,
     }
 
     public enum Keycode
     {
-        Unknown = 0,
         Back = 4,
-        Enter = 66,
-        Del = 67,
-    }
-
-    public enum KeyEventActions
-    {
-        Down = 0,
-        Up = 1,
-    }
-
-    public class KeyEvent : Java.Lang.Object
-    {
-        public KeyEvent(KeyEventActions action, Keycode code)
-        {
-            Action = action;
-            KeyCode = code;
-        }
-
-        public KeyEventActions Action { get; }
-        public Keycode KeyCode { get; }
     }
 
     public enum MotionEventActions
     {
         Down = 0,
         Up = 1,
-        Move = 2,
         Cancel = 3,
     }
 
     [Flags]
     public enum SoftInput
     {
-        StateUnspecified = 0,
-        StateHidden = 2,
         StateAlwaysHidden = 3,
-        StateVisible = 4,
         AdjustResize = 16,
-        AdjustPan = 32,
     }
 
     [Flags]
     public enum SystemUiFlags
     {
-        Visible = 0,
-        LowProfile = 1,
-        HideNavigation = 2,
-        Fullscreen = 4,
         LightStatusBar = 8192,
     }
 
@@ -121,37 +78,21 @@ namespace Android.Views
     public enum WindowInsetsControllerAppearance
     {
         LightStatusBars = 8,
-        LightNavigationBars = 16,
     }
 
     [Flags]
     public enum WindowManagerFlags
     {
         DimBehind = 2,
-        NotFocusable = 8,
-        KeepScreenOn = 128,
         Fullscreen = 1024,
         DrawsSystemBarBackgrounds = int.MinValue,
     }
 
     public class MotionEvent : Java.Lang.Object
     {
-        private MotionEvent(MotionEventActions action, float x, float y)
-        {
-            Action = action;
-            RawX = X = x;
-            RawY = Y = y;
-        }
-
-        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) =>
-            new MotionEvent(action, x, y);
-
         public MotionEventActions Action { get; }
-        public MotionEventActions ActionMasked => Action;
         public float X { get; private set; }
         public float Y { get; private set; }
-        public float RawX { get; }
-        public float RawY { get; }
         public float GetX() => X;
         public float GetY() => Y;
 
@@ -159,66 +100,24 @@ namespace Android.Views
         public void Transform(Matrix matrix)
         {
         }
-
-        public void Recycle()
-        {
-        }
     }
 
     public class GestureDetector : Java.Lang.Object
     {
-        private readonly IOnGestureListener _listener;
-        private MotionEvent _down;
-        private MotionEvent _last;
-        private bool _scrolled;
-
         public GestureDetector(Context context, IOnGestureListener listener)
         {
-            _listener = listener;
         }
 
-        /// <summary>Down → OnDown; moves → OnScroll; up → OnFling after a scroll, else OnSingleTapUp.</summary>
-        public virtual bool OnTouchEvent(MotionEvent ev)
-        {
-            switch (ev.Action)
-            {
-                case MotionEventActions.Down:
-                    _down = _last = ev;
-                    _scrolled = false;
-                    return _listener.OnDown(ev);
-                case MotionEventActions.Move when _down != null:
-                    var handled = _listener.OnScroll(_down, ev, _last.GetX() - ev.GetX(), _last.GetY() - ev.GetY());
-                    _scrolled = true;
-                    _last = ev;
-                    return handled;
-                case MotionEventActions.Up when _down != null:
-                    var down = _down;
-                    _down = null;
-                    return _scrolled ? _listener.OnFling(down, ev, 0, 0) : _listener.OnSingleTapUp(ev);
-                default:
-                    _down = null;
-                    return false;
-            }
-        }
+        /// <summary>No touch reaches the host's views (nothing makes a MotionEvent): there is no gesture to detect.</summary>
+        public virtual bool OnTouchEvent(MotionEvent ev) => false;
 
         public interface IOnGestureListener
         {
-            bool OnDown(MotionEvent e);
-            bool OnFling(MotionEvent e1, MotionEvent e2, float velocityX, float velocityY);
-            void OnLongPress(MotionEvent e);
-            bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY);
-            void OnShowPress(MotionEvent e);
-            bool OnSingleTapUp(MotionEvent e);
         }
 
         public class SimpleOnGestureListener : Java.Lang.Object, IOnGestureListener
         {
             public SimpleOnGestureListener()
-            {
-            }
-
-            protected SimpleOnGestureListener(nint javaReference, JniHandleOwnership transfer)
-                : base(javaReference, transfer)
             {
             }
 
@@ -228,16 +127,11 @@ namespace Android.Views
             {
             }
             public virtual bool OnScroll(MotionEvent e1, MotionEvent e2, float distanceX, float distanceY) => false;
-            public virtual void OnShowPress(MotionEvent e)
-            {
-            }
-            public virtual bool OnSingleTapUp(MotionEvent e) => false;
         }
     }
 
     public interface IViewParent
     {
-        IViewParent Parent { get; }
         void RequestDisallowInterceptTouchEvent(bool disallowIntercept);
     }
 
@@ -289,9 +183,6 @@ namespace Android.Views
     {
         public static class Type
         {
-            public static int StatusBars() => 1;
-            public static int NavigationBars() => 2;
-            public static int SystemBars() => 7;
             public static int SystemGestures() => 16;
         }
     }
@@ -301,23 +192,16 @@ namespace Android.Views
     {
         public abstract View DecorView { get; }
         public abstract IWindowInsetsController InsetsController { get; }
-        public abstract WindowManagerFlags Flags { get; }
-        public abstract int BackgroundDrawableResource { get; }
         public abstract void SetBackgroundDrawableResource(int resId);
         public abstract void ClearFlags(WindowManagerFlags flags);
         public abstract void AddFlags(WindowManagerFlags flags);
-        public abstract void SetSoftInputMode(SoftInput mode);
-        public abstract int StatusBarColor { get; }
         public abstract void SetStatusBarColor(Android.Graphics.Color color);
     }
 
     internal sealed class PhoneWindow : Window, IWindowInsetsController
     {
         private readonly FrameLayout _decor;
-        private WindowManagerFlags _flags = WindowManagerFlags.DimBehind;
-        private int _background;
         private int _appearance;
-        private int _statusBarColor;
 
         public PhoneWindow(Context context)
         {
@@ -329,15 +213,19 @@ namespace Android.Views
         public WindowId Id { get; } = new WindowId();
         public override View DecorView => _decor;
         public override IWindowInsetsController InsetsController => this;
-        public override WindowManagerFlags Flags => _flags;
-        public override int BackgroundDrawableResource => _background;
-        public SoftInput SoftInputMode { get; private set; }
-        public override void SetBackgroundDrawableResource(int resId) => _background = resId;
-        public override void ClearFlags(WindowManagerFlags flags) => _flags &= ~flags;
-        public override void AddFlags(WindowManagerFlags flags) => _flags |= flags;
-        public override void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
-        public override int StatusBarColor => _statusBarColor;
-        public override void SetStatusBarColor(Android.Graphics.Color color) => _statusBarColor = color;
+        // Nothing is drawn: the window's background, flags and status bar colour change nothing.
+        public override void SetBackgroundDrawableResource(int resId)
+        {
+        }
+        public override void ClearFlags(WindowManagerFlags flags)
+        {
+        }
+        public override void AddFlags(WindowManagerFlags flags)
+        {
+        }
+        public override void SetStatusBarColor(Android.Graphics.Color color)
+        {
+        }
         public int SystemBarsAppearance => _appearance;
         public void SetSystemBarsAppearance(int appearance, int mask) => _appearance = (_appearance & ~mask) | (appearance & mask);
     }
@@ -363,12 +251,6 @@ namespace Android.Views
         public ViewPropertyAnimator SetDuration(long duration)
         {
             _animator.SetDuration(duration);
-            return this;
-        }
-
-        public ViewPropertyAnimator SetStartDelay(long delay)
-        {
-            _animator.StartDelay = delay;
             return this;
         }
 
@@ -422,7 +304,6 @@ namespace Android.Views
         private bool _focused;
         private IOnClickListener _onClickListener;
         private IOnTouchListener _onTouchListener;
-        private IOnLongClickListener _onLongClickListener;
         private ViewPropertyAnimator _animator;
         private int _scrollX;
         private int _scrollY;
@@ -463,7 +344,6 @@ namespace Android.Views
         public virtual float Alpha { get; set; } = 1f;
         public virtual bool Enabled { get; set; } = true;
         public virtual bool Clickable { get; set; }
-        public virtual bool LongClickable { get; set; }
         public virtual bool Focusable { get; set; }
         public virtual bool FocusableInTouchMode { get; set; }
         public virtual bool HapticFeedbackEnabled { get; set; } = true;
@@ -480,19 +360,12 @@ namespace Android.Views
         public int Width => 0;
         public int Height => 0;
         public int MeasuredWidth => 0;
-        public int MeasuredHeight => 0;
-        public int Left => 0;
-        public int Top => 0;
         public virtual int PaddingLeft { get; private set; }
         public virtual int PaddingTop { get; private set; }
         public virtual int PaddingRight { get; private set; }
         public virtual int PaddingBottom { get; private set; }
-        public virtual float TranslationX { get; set; }
-        public virtual float TranslationY { get; set; }
-        public virtual float Elevation { get; set; }
         public virtual Matrix Matrix { get; } = new Matrix();
         public virtual SystemUiFlags SystemUiFlags { get; set; }
-        public virtual string ContentDescription { get; set; }
 
         /// <summary>The window the view is attached to; set on the decor view.</summary>
         internal Window Window { get; set; }
@@ -501,6 +374,7 @@ namespace Android.Views
         public virtual IBinder WindowToken => AttachedWindow?.Token;
         public virtual WindowId WindowId => AttachedWindow?.Id;
 
+        /// <summary>Animated by name (Property.Of(…, "ScrollX")).</summary>
         public int ScrollX
         {
             get => _scrollX;
@@ -530,11 +404,7 @@ namespace Android.Views
         public T FindViewById<T>(int id)
             where T : View => (T)FindViewById(id);
 
-        public View FindViewWithTag(Java.Lang.Object tag) => FindViewWithTagTraversal(tag);
-
         internal virtual View FindViewTraversal(int id) => Id == id ? this : null;
-
-        internal virtual View FindViewWithTagTraversal(Java.Lang.Object tag) => Equals(Tag, tag) || Tag?.ToString() == tag?.ToString() ? this : null;
 
         internal virtual View FindFocusTraversal() => _focused ? this : null;
 
@@ -553,17 +423,7 @@ namespace Android.Views
             PaddingBottom = bottom;
         }
 
-        public virtual void SetOnClickListener(IOnClickListener l)
-        {
-            Clickable = true;
-            _onClickListener = l;
-        }
-
-        public virtual void SetOnLongClickListener(IOnLongClickListener l)
-        {
-            LongClickable = true;
-            _onLongClickListener = l;
-        }
+        public virtual void SetOnClickListener(IOnClickListener l) => _onClickListener = l;
 
         public virtual void SetOnTouchListener(IOnTouchListener l) => _onTouchListener = l;
 
@@ -578,9 +438,6 @@ namespace Android.Views
         public void Measure(int widthMeasureSpec, int heightMeasureSpec)
         {
         }
-
-        /// <summary>Raises LayoutChange, as after a layout pass (nothing is laid out; all bounds stay 0).</summary>
-        public void Layout(int l, int t, int r, int b) => LayoutChange?.Invoke(this, new LayoutChangeEventArgs(this));
 
         public bool RequestFocus()
         {
@@ -627,21 +484,7 @@ namespace Android.Views
             return handled;
         }
 
-        public virtual bool PerformLongClick()
-        {
-            var handled = _onLongClickListener?.OnLongClick(this) ?? false;
-            if (LongClick != null)
-            {
-                var args = new LongClickEventArgs(true);
-                LongClick(this, args);
-                handled |= args.Handled;
-            }
-            return handled;
-        }
-
         public virtual bool PerformHapticFeedback(FeedbackConstants feedbackConstant, FeedbackFlags flags) => HapticFeedbackEnabled;
-
-        public virtual bool PerformHapticFeedback(FeedbackConstants feedbackConstant) => HapticFeedbackEnabled;
 
         /// <summary>A touch as the window delivers it: touch listener and Touch handlers first, then OnTouchEvent.</summary>
         public virtual bool DispatchTouchEvent(MotionEvent e)
@@ -662,19 +505,8 @@ namespace Android.Views
             return OnTouchEvent(e);
         }
 
-        /// <summary>A clickable view takes the touch and clicks on the up.</summary>
-        public virtual bool OnTouchEvent(MotionEvent e)
-        {
-            if (!(Clickable || LongClickable))
-            {
-                return false;
-            }
-            if (Enabled && e.Action == MotionEventActions.Up)
-            {
-                PerformClick();
-            }
-            return true;
-        }
+        /// <summary>No touch reaches the host's views (nothing makes a MotionEvent), so none is taken.</summary>
+        public virtual bool OnTouchEvent(MotionEvent e) => false;
 
         public bool Post(Action action)
         {
@@ -683,8 +515,6 @@ namespace Android.Views
         }
 
         public virtual bool Post(IRunnable action) => Post(action.Run);
-
-        public bool PostDelayed(Action action, long delayMillis) => new Handler().PostDelayed(action, delayMillis);
 
         public bool GetGlobalVisibleRect(Rect r)
         {
@@ -708,7 +538,7 @@ namespace Android.Views
             _scrollX = x;
             _scrollY = y;
             OnScrollChanged(x, y, oldX, oldY);
-            ScrollChange?.Invoke(this, new ScrollChangeEventArgs(this, x, y, oldX, oldY));
+            ScrollChange?.Invoke(this, new ScrollChangeEventArgs(x, oldX));
         }
 
         public virtual void ScrollBy(int x, int y) => ScrollTo(_scrollX + x, _scrollY + y);
@@ -735,7 +565,7 @@ namespace Android.Views
             }
             IsAttachedToWindow = true;
             OnAttachedToWindow();
-            ViewAttachedToWindow?.Invoke(this, new ViewAttachedToWindowEventArgs(this));
+            ViewAttachedToWindow?.Invoke(this, new ViewAttachedToWindowEventArgs());
         }
 
         internal virtual void DispatchDetachedFromWindow()
@@ -750,7 +580,7 @@ namespace Android.Views
             }
             OnDetachedFromWindow();
             IsAttachedToWindow = false;
-            ViewDetachedFromWindow?.Invoke(this, new ViewDetachedFromWindowEventArgs(this));
+            ViewDetachedFromWindow?.Invoke(this, new ViewDetachedFromWindowEventArgs());
         }
 
         public override string ToString() =>
@@ -759,11 +589,6 @@ namespace Android.Views
         public interface IOnClickListener
         {
             void OnClick(View v);
-        }
-
-        public interface IOnLongClickListener
-        {
-            bool OnLongClick(View v);
         }
 
         public interface IOnTouchListener
@@ -795,68 +620,31 @@ namespace Android.Views
 
         public class LongClickEventArgs : EventArgs
         {
-            public LongClickEventArgs(bool handled)
-            {
-                Handled = handled;
-            }
-
             public bool Handled { get; set; }
         }
 
         public class LayoutChangeEventArgs : EventArgs
         {
-            public LayoutChangeEventArgs(View v)
-            {
-                V = v;
-            }
-
-            public View V { get; }
-            public int Left => 0;
-            public int Top => 0;
-            public int Right => 0;
-            public int Bottom => 0;
-            public int OldLeft => 0;
-            public int OldTop => 0;
-            public int OldRight => 0;
-            public int OldBottom => 0;
         }
 
         public class ScrollChangeEventArgs : EventArgs
         {
-            public ScrollChangeEventArgs(View v, int scrollX, int scrollY, int oldScrollX, int oldScrollY)
+            public ScrollChangeEventArgs(int scrollX, int oldScrollX)
             {
-                V = v;
                 ScrollX = scrollX;
-                ScrollY = scrollY;
                 OldScrollX = oldScrollX;
-                OldScrollY = oldScrollY;
             }
 
-            public View V { get; }
             public int ScrollX { get; }
-            public int ScrollY { get; }
             public int OldScrollX { get; }
-            public int OldScrollY { get; }
         }
 
         public class ViewAttachedToWindowEventArgs : EventArgs
         {
-            public ViewAttachedToWindowEventArgs(View attachedView)
-            {
-                AttachedView = attachedView;
-            }
-
-            public View AttachedView { get; }
         }
 
         public class ViewDetachedFromWindowEventArgs : EventArgs
         {
-            public ViewDetachedFromWindowEventArgs(View detachedView)
-            {
-                DetachedView = detachedView;
-            }
-
-            public View DetachedView { get; }
         }
     }
 
@@ -879,21 +667,12 @@ namespace Android.Views
         {
         }
 
-        protected ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes)
-            : base(context, attrs, defStyleAttr, defStyleRes)
-        {
-        }
-
         protected ViewGroup(nint javaReference, JniHandleOwnership transfer)
             : base(javaReference, transfer)
         {
         }
 
-        IViewParent IViewParent.Parent => Parent;
-
         public int ChildCount => _children.Count;
-
-        public bool DisallowInterceptTouchEvent { get; private set; }
 
         public virtual View FocusedChild => _children.FirstOrDefault(c => c.HasFocus);
 
@@ -904,15 +683,9 @@ namespace Android.Views
 
         public virtual View GetChildAt(int index) => index >= 0 && index < _children.Count ? _children[index] : null;
 
-        public int IndexOfChild(View child) => _children.IndexOf(child);
-
         public virtual void AddView(View child) => AddView(child, -1, child.LayoutParameters);
 
-        public virtual void AddView(View child, int index) => AddView(child, index, child.LayoutParameters);
-
         public virtual void AddView(View child, LayoutParams @params) => AddView(child, -1, @params);
-
-        public virtual void AddView(View child, int width, int height) => AddView(child, -1, new LayoutParams(width, height));
 
         public virtual void AddView(View child, int index, LayoutParams @params)
         {
@@ -924,7 +697,7 @@ namespace Android.Views
             child.Parent = this;
             _children.Insert(index < 0 || index > _children.Count ? _children.Count : index, child);
             OnViewAdded(child);
-            ChildViewAdded?.Invoke(this, new ChildViewAddedEventArgs(this, child));
+            ChildViewAdded?.Invoke(this, new ChildViewAddedEventArgs(this));
             if (IsAttachedToWindow)
             {
                 child.DispatchAttachedToWindow();
@@ -947,7 +720,7 @@ namespace Android.Views
             _children.RemoveAt(index);
             child.Parent = null;
             OnViewRemoved(child);
-            ChildViewRemoved?.Invoke(this, new ChildViewRemovedEventArgs(this, child));
+            ChildViewRemoved?.Invoke(this, new ChildViewRemovedEventArgs());
         }
 
         public virtual void RemoveAllViews()
@@ -968,19 +741,14 @@ namespace Android.Views
 
         public virtual void RequestDisallowInterceptTouchEvent(bool disallowIntercept)
         {
-            DisallowInterceptTouchEvent = disallowIntercept;
             (Parent as IViewParent)?.RequestDisallowInterceptTouchEvent(disallowIntercept);
         }
 
         public virtual bool OnInterceptTouchEvent(MotionEvent ev) => false;
 
-        /// <summary>The layout parameters a child element asks for (layout_width/_height, margins).</summary>
-        public virtual LayoutParams GenerateLayoutParams(IAttributeSet attrs)
-        {
-            var lp = new MarginLayoutParams(LayoutSize(attrs, "layout_width"), LayoutSize(attrs, "layout_height"));
-            ReadMargins(lp, attrs);
-            return lp;
-        }
+        /// <summary>The layout parameters a child element asks for (layout_width/_height).</summary>
+        public virtual LayoutParams GenerateLayoutParams(IAttributeSet attrs) =>
+            new MarginLayoutParams(LayoutSize(attrs, "layout_width"), LayoutSize(attrs, "layout_height"));
 
         protected internal static string LayoutAttribute(IAttributeSet attrs, string name) =>
             attrs.GetAttributeValue(ResourceTable.AndroidNs.NamespaceName, name) is { } value && value.StartsWith("@", StringComparison.Ordinal)
@@ -993,32 +761,6 @@ namespace Android.Views
             null or "wrap_content" => LayoutParams.WrapContent,
             var value => (int)ResourceTable.ParseDimension(value),
         };
-
-        protected internal static void ReadMargins(MarginLayoutParams lp, IAttributeSet attrs)
-        {
-            int Margin(string name, int fallback) => LayoutAttribute(attrs, name) is { } value ? (int)ResourceTable.ParseDimension(value) : fallback;
-            var all = Margin("layout_margin", 0);
-            lp.SetMargins(
-                Margin("layout_marginLeft", Margin("layout_marginStart", Margin("layout_marginHorizontal", all))),
-                Margin("layout_marginTop", Margin("layout_marginVertical", all)),
-                Margin("layout_marginRight", Margin("layout_marginEnd", Margin("layout_marginHorizontal", all))),
-                Margin("layout_marginBottom", Margin("layout_marginVertical", all)));
-        }
-
-        protected internal static GravityFlags ReadGravity(IAttributeSet attrs, string name) =>
-            (LayoutAttribute(attrs, name) ?? string.Empty).Split('|', StringSplitOptions.RemoveEmptyEntries).Aggregate(GravityFlags.NoGravity, (flags, part) => flags | part.Trim() switch
-            {
-                "top" => GravityFlags.Top,
-                "bottom" => GravityFlags.Bottom,
-                "left" => GravityFlags.Left,
-                "right" => GravityFlags.Right,
-                "start" => GravityFlags.Start,
-                "end" => GravityFlags.End,
-                "center" => GravityFlags.Center,
-                "center_vertical" => GravityFlags.CenterVertical,
-                "center_horizontal" => GravityFlags.CenterHorizontal,
-                _ => GravityFlags.NoGravity,
-            });
 
         internal override View FindViewTraversal(int id)
         {
@@ -1036,9 +778,6 @@ namespace Android.Views
             }
             return null;
         }
-
-        internal override View FindViewWithTagTraversal(Java.Lang.Object tag) =>
-            base.FindViewWithTagTraversal(tag) ?? _children.Select(c => c.FindViewWithTagTraversal(tag)).FirstOrDefault(v => v != null);
 
         internal override View FindFocusTraversal() =>
             base.FindFocusTraversal() ?? _children.Select(c => c.FindFocusTraversal()).FirstOrDefault(v => v != null);
@@ -1064,18 +803,12 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
 
             public LayoutParams(int width, int height)
             {
                 Width = width;
                 Height = height;
-            }
-
-            public LayoutParams(LayoutParams source)
-                : this(source.Width, source.Height)
-            {
             }
 
             public int Width { get; set; }
@@ -1088,52 +821,22 @@ namespace Android.Views
                 : base(width, height)
             {
             }
-
-            public MarginLayoutParams(LayoutParams source)
-                : base(source)
-            {
-                if (source is MarginLayoutParams margins)
-                {
-                    SetMargins(margins.LeftMargin, margins.TopMargin, margins.RightMargin, margins.BottomMargin);
-                }
-            }
-
-            public int LeftMargin { get; set; }
             public int TopMargin { get; set; }
-            public int RightMargin { get; set; }
             public int BottomMargin { get; set; }
-
-            public void SetMargins(int left, int top, int right, int bottom)
-            {
-                LeftMargin = left;
-                TopMargin = top;
-                RightMargin = right;
-                BottomMargin = bottom;
-            }
         }
 
         public class ChildViewAddedEventArgs : EventArgs
         {
-            public ChildViewAddedEventArgs(View parent, View child)
+            public ChildViewAddedEventArgs(View parent)
             {
                 Parent = parent;
-                Child = child;
             }
 
             public View Parent { get; }
-            public View Child { get; }
         }
 
         public class ChildViewRemovedEventArgs : EventArgs
         {
-            public ChildViewRemovedEventArgs(View parent, View child)
-            {
-                Parent = parent;
-                Child = child;
-            }
-
-            public View Parent { get; }
-            public View Child { get; }
         }
     }
 }
@@ -1146,27 +849,17 @@ namespace Android.Views.InputMethods
     public enum HideSoftInputFlags
     {
         None = 0,
-        ImplicitOnly = 1,
-        NotAlways = 2,
     }
 
     public enum ImeAction
     {
-        Unspecified = 0,
-        None = 1,
-        Go = 2,
-        Search = 3,
-        Send = 4,
         Next = 5,
         Done = 6,
-        Previous = 7,
-        ImeMaskAction = 255,
     }
 
     public enum ShowFlags
     {
         Implicit = 1,
-        Forced = 2,
     }
 
     /// <summary>The soft keyboard: remembers whether it is shown and for which view.</summary>

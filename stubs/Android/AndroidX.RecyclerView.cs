@@ -11,7 +11,6 @@ namespace AndroidX.RecyclerView.Widget
     using Android.Content;
     using Android.Graphics;
     using Android.Graphics.Drawables;
-    using Android.OS;
     using Android.Runtime;
     using Android.Util;
     using Android.Views;
@@ -20,7 +19,6 @@ namespace AndroidX.RecyclerView.Widget
     public class RecyclerView : ViewGroup
     {
         public const int Horizontal = 0;
-        public const int Vertical = 1;
         public const int NoPosition = -1;
         public const long NoId = -1;
         public const int ScrollStateIdle = 0;
@@ -28,24 +26,17 @@ namespace AndroidX.RecyclerView.Widget
         public const int ScrollStateSettling = 2;
 
         private readonly List<ViewHolder> _holders = new List<ViewHolder>();
-        private readonly List<ItemDecoration> _decorations = new List<ItemDecoration>();
         private readonly List<OnScrollListener> _scrollListeners = new List<OnScrollListener>();
         private Adapter _adapter;
         private LayoutManager _layoutManager;
         private RecycledViewPool _pool = new RecycledViewPool();
         private bool _rebuilding;
         private bool _rebuildAgain;
-
-        public RecyclerView(Context context) : base(context) { }
-        public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public RecyclerView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected RecyclerView(nint javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public virtual bool HasFixedSize { get; set; }
-        private ItemAnimator _itemAnimator = new DefaultItemAnimator();
-        private OnFlingListener _onFlingListener;
         public int ScrollState { get; private set; }
-        public int ItemDecorationCount => _decorations.Count;
 
         public event EventHandler<InterceptTouchEventEventArgs> InterceptTouchEvent;
 
@@ -86,25 +77,18 @@ namespace AndroidX.RecyclerView.Widget
             }
         }
 
-        public virtual void SetItemAnimator(ItemAnimator animator) => _itemAnimator = animator;
+        /// <summary>Nothing animates, flings or draws decorations on the host.</summary>
+        public virtual void SetItemAnimator(ItemAnimator animator)
+        {
+        }
 
-        public virtual ItemAnimator GetItemAnimator() => _itemAnimator;
-
-        public virtual OnFlingListener GetOnFlingListener() => _onFlingListener;
-
-        public virtual void SetOnFlingListener(OnFlingListener onFlingListener) => _onFlingListener = onFlingListener;
-
-        public virtual void AddItemDecoration(ItemDecoration decor) => _decorations.Add(decor);
-
-        public virtual void RemoveItemDecoration(ItemDecoration decor) => _decorations.Remove(decor);
+        public virtual void AddItemDecoration(ItemDecoration decor)
+        {
+        }
 
         public virtual void AddOnScrollListener(OnScrollListener listener) => _scrollListeners.Add(listener);
 
         public virtual void RemoveOnScrollListener(OnScrollListener listener) => _scrollListeners.Remove(listener);
-
-        public virtual void ClearOnScrollListeners() => _scrollListeners.Clear();
-
-        public virtual RecycledViewPool GetRecycledViewPool() => _pool;
 
         public virtual void SetRecycledViewPool(RecycledViewPool pool) => _pool = pool ?? new RecycledViewPool();
 
@@ -136,19 +120,7 @@ namespace AndroidX.RecyclerView.Widget
 
         public virtual void StopScroll() => SetScrollState(ScrollStateIdle);
 
-        /// <summary>A fling gesture: the fling listener (a snap helper) decides where to settle.</summary>
-        public virtual bool Fling(int velocityX, int velocityY)
-        {
-            if (_layoutManager == null || (velocityX == 0 && velocityY == 0))
-            {
-                return false;
-            }
-            return _onFlingListener?.OnFling(velocityX, velocityY) ?? false;
-        }
-
         public virtual int ComputeHorizontalScrollOffset() => 0;
-
-        public virtual int ComputeVerticalScrollOffset() => 0;
 
         public virtual View FindChildViewUnder(float x, float y) => null;
 
@@ -157,8 +129,6 @@ namespace AndroidX.RecyclerView.Widget
         public virtual int GetChildAdapterPosition(View child) => GetChildViewHolder(child)?.BindingAdapterPosition ?? NoPosition;
 
         public virtual ViewHolder FindViewHolderForLayoutPosition(int position) => _holders.FirstOrDefault(h => h.LayoutPosition == position);
-
-        public virtual ViewHolder FindViewHolderForAdapterPosition(int position) => _holders.FirstOrDefault(h => h.BindingAdapterPosition == position);
 
         public virtual void OnScrollStateChanged(int state)
         {
@@ -177,14 +147,6 @@ namespace AndroidX.RecyclerView.Widget
                 return args.Handled;
             }
             return false;
-        }
-
-        /// <summary>What a drag by the user does: dragging state, the scroll, then idle.</summary>
-        public void PerformDrag(int dx, int dy)
-        {
-            SetScrollState(ScrollStateDragging);
-            DispatchOnScrolled(dx, dy);
-            SetScrollState(ScrollStateIdle);
         }
 
         internal void SetScrollState(int state)
@@ -268,17 +230,12 @@ namespace AndroidX.RecyclerView.Widget
 
         internal void OnItemViewDetached(ViewHolder holder) => _adapter?.OnViewDetachedFromWindow(holder);
 
-        public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs)
-        {
-            var lp = new LayoutParams(LayoutSize(attrs, "layout_width"), LayoutSize(attrs, "layout_height"));
-            ReadMargins(lp, attrs);
-            return lp;
-        }
+        public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) =>
+            new LayoutParams(LayoutSize(attrs, "layout_width"), LayoutSize(attrs, "layout_height"));
 
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
         }
 
         public abstract class ViewHolder : Java.Lang.Object
@@ -288,11 +245,6 @@ namespace AndroidX.RecyclerView.Widget
             protected ViewHolder(View itemView)
             {
                 ItemView = itemView ?? throw new ArgumentNullException(nameof(itemView), "itemView may not be null");
-            }
-
-            protected ViewHolder(nint javaReference, JniHandleOwnership transfer)
-                : base(javaReference, transfer)
-            {
             }
 
             public View ItemView
@@ -316,14 +268,9 @@ namespace AndroidX.RecyclerView.Widget
 
             internal int Position { get; set; } = NoPosition;
             public int BindingAdapterPosition => Position;
-            public int AbsoluteAdapterPosition => Position;
-            public int AdapterPosition => Position;
             public int LayoutPosition => Position;
             public int ItemViewType { get; internal set; }
-            public long ItemId { get; internal set; } = NoId;
             public bool IsRecyclable { get; private set; } = true;
-
-            public void SetIsRecyclable(bool recyclable) => IsRecyclable = recyclable;
 
             private void OnAttached(object sender, View.ViewAttachedToWindowEventArgs e) => (_itemView.Parent as RecyclerView)?.OnItemViewAttached(this);
 
@@ -335,11 +282,6 @@ namespace AndroidX.RecyclerView.Widget
             private readonly List<RecyclerView> _recyclerViews = new List<RecyclerView>();
 
             protected Adapter()
-            {
-            }
-
-            protected Adapter(nint javaReference, JniHandleOwnership transfer)
-                : base(javaReference, transfer)
             {
             }
 
@@ -382,16 +324,12 @@ namespace AndroidX.RecyclerView.Widget
             public void BindViewHolder(ViewHolder holder, int position)
             {
                 holder.Position = position;
-                holder.ItemId = HasStableIds ? GetItemId(position) : NoId;
                 OnBindViewHolder(holder, position, new List<Java.Lang.Object>());
             }
 
             public void NotifyDataSetChanged() => _recyclerViews.ToList().ForEach(r => r.Rebuild());
-            public void NotifyItemChanged(int position) => NotifyItemRangeChanged(position, 1);
             public void NotifyItemRangeChanged(int positionStart, int itemCount) => _recyclerViews.ToList().ForEach(r => r.Rebind(positionStart, itemCount));
-            public void NotifyItemInserted(int position) => NotifyDataSetChanged();
             public void NotifyItemRangeInserted(int positionStart, int itemCount) => NotifyDataSetChanged();
-            public void NotifyItemRemoved(int position) => NotifyDataSetChanged();
             public void NotifyItemRangeRemoved(int positionStart, int itemCount) => NotifyDataSetChanged();
             public void NotifyItemMoved(int fromPosition, int toPosition) => NotifyDataSetChanged();
 
@@ -424,10 +362,6 @@ namespace AndroidX.RecyclerView.Widget
             internal int Position { get; set; }
 
             public int ItemCount => RecyclerView?.GetAdapter()?.ItemCount ?? 0;
-            public int ChildCount => RecyclerView?.ChildCount ?? 0;
-            public View GetChildAt(int index) => RecyclerView?.GetChildAt(index);
-            public View FindViewByPosition(int position) => RecyclerView?.FindViewHolderForLayoutPosition(position)?.ItemView;
-            public int GetPosition(View view) => RecyclerView?.GetChildViewHolder(view)?.LayoutPosition ?? NoPosition;
 
             public virtual void ScrollToPosition(int position) => Position = position;
             public virtual bool CanScrollHorizontally() => false;
@@ -439,7 +373,6 @@ namespace AndroidX.RecyclerView.Widget
 
         public class State : Java.Lang.Object
         {
-            public int ItemCount { get; internal set; }
         }
 
         public class RecycledViewPool : Java.Lang.Object
@@ -458,8 +391,6 @@ namespace AndroidX.RecyclerView.Widget
                     }
                 }
             }
-
-            public virtual int GetRecycledViewCount(int viewType) => _scrap.TryGetValue(viewType, out var scrap) ? scrap.Count : 0;
 
             public virtual ViewHolder GetRecycledView(int viewType) =>
                 _scrap.TryGetValue(viewType, out var scrap) && scrap.Count > 0 ? scrap.Pop() : null;
@@ -485,11 +416,6 @@ namespace AndroidX.RecyclerView.Widget
             {
             }
 
-            protected OnScrollListener(nint javaReference, JniHandleOwnership transfer)
-                : base(javaReference, transfer)
-            {
-            }
-
             public virtual void OnScrolled(RecyclerView recyclerView, int dx, int dy)
             {
             }
@@ -510,19 +436,14 @@ namespace AndroidX.RecyclerView.Widget
 
         public abstract class OnFlingListener : Java.Lang.Object
         {
-            public abstract bool OnFling(int velocityX, int velocityY);
         }
 
-        public class InterceptTouchEventEventArgs : EventArgs
+        public class InterceptTouchEventEventArgs : TouchEventArgs
         {
             public InterceptTouchEventEventArgs(bool handled, MotionEvent e)
+                : base(handled, e)
             {
-                Handled = handled;
-                Event = e;
             }
-
-            public bool Handled { get; set; }
-            public MotionEvent Event { get; }
         }
     }
 
@@ -577,38 +498,12 @@ namespace AndroidX.RecyclerView.Widget
 
     public abstract class SnapHelper : RecyclerView.OnFlingListener
     {
-        private RecyclerView _recyclerView;
-
+        /// <summary>No fling reaches the host's lists: there is nothing to snap.</summary>
         public virtual void AttachToRecyclerView(RecyclerView recyclerView)
         {
-            if (_recyclerView != null)
-            {
-                _recyclerView.SetOnFlingListener(null);
-            }
-            _recyclerView = recyclerView;
-            if (recyclerView != null)
-            {
-                recyclerView.SetOnFlingListener(this);
-            }
         }
 
         public abstract int FindTargetSnapPosition(RecyclerView.LayoutManager layoutManager, int velocityX, int velocityY);
-
-        public override bool OnFling(int velocityX, int velocityY)
-        {
-            var layoutManager = _recyclerView?.GetLayoutManager();
-            if (layoutManager == null)
-            {
-                return false;
-            }
-            var target = FindTargetSnapPosition(layoutManager, velocityX, velocityY);
-            if (target == RecyclerView.NoPosition)
-            {
-                return false;
-            }
-            _recyclerView.SmoothScrollToPosition(target);
-            return true;
-        }
     }
 
     /// <summary>Snaps one page (item) on from the shown one, in the direction of the fling.</summary>
@@ -633,65 +528,32 @@ namespace AndroidX.RecyclerView.Widget
 
     public class DividerItemDecoration : RecyclerView.ItemDecoration
     {
-        public const int Horizontal = 0;
         public const int Vertical = 1;
 
         public DividerItemDecoration(Context context, int orientation)
         {
-            Orientation = orientation;
         }
 
-        public int Orientation { get; }
         public virtual Drawable Drawable { get; set; }
-
-        public void SetDrawable(Drawable drawable) => Drawable = drawable;
     }
 
     public class ItemTouchHelper : RecyclerView.ItemDecoration
     {
-        public const int Up = 1;
-        public const int Down = 2;
         public const int Left = 4;
         public const int Right = 8;
-        public const int Start = 16;
-        public const int End = 32;
-        public const int ActionStateIdle = 0;
-        public const int ActionStateSwipe = 1;
-        public const int ActionStateDrag = 2;
-
-        private readonly Callback _callback;
-        private RecyclerView _recyclerView;
 
         public ItemTouchHelper(Callback callback)
         {
-            _callback = callback;
         }
 
+        /// <summary>No swipe or drag reaches the host's lists.</summary>
         public virtual void AttachToRecyclerView(RecyclerView recyclerView)
         {
-            _recyclerView?.RemoveItemDecoration(this);
-            _recyclerView = recyclerView;
-            recyclerView?.AddItemDecoration(this);
-        }
-
-        /// <summary>A completed swipe of the holder's row in the direction, if the callback allows it.</summary>
-        public void StartSwipe(RecyclerView.ViewHolder viewHolder, int direction)
-        {
-            var flags = _callback.GetMovementFlags(_recyclerView, viewHolder);
-            if (((flags >> 8) & direction) != 0)
-            {
-                _callback.OnSwiped(viewHolder, direction);
-            }
         }
 
         public abstract class Callback : Java.Lang.Object
         {
             protected Callback()
-            {
-            }
-
-            protected Callback(nint javaReference, JniHandleOwnership transfer)
-                : base(javaReference, transfer)
             {
             }
 

@@ -5,51 +5,20 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml.Linq;
 
 namespace AndroidX.Activity
 {
-    using Android.Runtime;
-
-    public abstract class OnBackPressedCallback : Java.Lang.Object
-    {
-        protected OnBackPressedCallback(bool enabled)
-        {
-            Enabled = enabled;
-        }
-
-        public bool Enabled { get; set; }
-
-        public abstract void HandleOnBackPressed();
-    }
-
-    /// <summary>Gives Back to the newest enabled callback, else to the activity's own Back (finish).</summary>
+    /// <summary>Gives Back to the activity's own Back (finish): the app adds no callbacks.</summary>
     public class OnBackPressedDispatcher : Java.Lang.Object
     {
         private readonly Action _fallback;
-        private readonly List<OnBackPressedCallback> _callbacks = new List<OnBackPressedCallback>();
 
         public OnBackPressedDispatcher(Action fallbackOnBackPressed)
         {
             _fallback = fallbackOnBackPressed;
         }
 
-        public void AddCallback(OnBackPressedCallback onBackPressedCallback) => _callbacks.Add(onBackPressedCallback);
-
-        public bool HasEnabledCallbacks() => _callbacks.Any(c => c.Enabled);
-
-        public void OnBackPressed()
-        {
-            var callback = _callbacks.LastOrDefault(c => c.Enabled);
-            if (callback != null)
-            {
-                callback.HandleOnBackPressed();
-            }
-            else
-            {
-                _fallback?.Invoke();
-            }
-        }
+        public void OnBackPressed() => _fallback();
     }
 
     public class ComponentActivity : Android.App.Activity
@@ -57,11 +26,6 @@ namespace AndroidX.Activity
         private OnBackPressedDispatcher _dispatcher;
 
         public ComponentActivity()
-        {
-        }
-
-        protected ComponentActivity(nint javaReference, JniHandleOwnership transfer)
-            : base(javaReference, transfer)
         {
         }
 
@@ -76,7 +40,6 @@ namespace AndroidX.Fragment.App
     using Android.App;
     using Android.Content;
     using Android.OS;
-    using Android.Runtime;
     using Android.Views;
     using AndroidX.Activity;
     using View = Android.Views.View;
@@ -87,22 +50,15 @@ namespace AndroidX.Fragment.App
         {
         }
 
-        protected Fragment(nint javaReference, JniHandleOwnership transfer)
-            : base(javaReference, transfer)
-        {
-        }
-
         public View View { get; internal set; }
         public FragmentActivity Activity { get; internal set; }
         public Context Context => Activity;
         public FragmentManager ParentFragmentManager { get; internal set; }
-        public Bundle Arguments { get; set; }
         public string Tag { get; internal set; }
         /// <summary>The container view id the fragment was added to (0 if none).</summary>
         public int Id { get; internal set; }
         public bool IsAdded => ParentFragmentManager != null;
         public bool IsResumed { get; internal set; }
-        public bool IsVisible => IsAdded && View != null && View.IsAttachedToWindow && View.Visibility == ViewStates.Visible;
         public LayoutInflater LayoutInflater => Activity?.LayoutInflater;
 
         public FragmentActivity RequireActivity() => Activity ?? throw new InvalidOperationException($"Fragment {this} not attached to an activity.");
@@ -157,14 +113,9 @@ namespace AndroidX.Fragment.App
         public void StartActivity(Intent intent) => RequireContext().StartActivity(intent);
     }
 
-    public class DialogFragment : Fragment, IDialogInterfaceOnCancelListener
+    public class DialogFragment : Fragment
     {
         public DialogFragment()
-        {
-        }
-
-        protected DialogFragment(nint javaReference, JniHandleOwnership transfer)
-            : base(javaReference, transfer)
         {
         }
 
@@ -183,10 +134,6 @@ namespace AndroidX.Fragment.App
             }
         }
 
-        public virtual void OnCancel(IDialogInterface dialog)
-        {
-        }
-
         public virtual void OnDismiss(IDialogInterface dialog)
         {
         }
@@ -195,7 +142,6 @@ namespace AndroidX.Fragment.App
         {
             Dialog = OnCreateDialog(null);
             Dialog.SetCancelable(Cancelable);
-            Dialog.CancelEvent += (s, e) => OnCancel(Dialog);
         }
 
         internal void ShowDialog() => Dialog?.Show();
@@ -213,18 +159,13 @@ namespace AndroidX.Fragment.App
     public abstract class FragmentTransaction : Java.Lang.Object
     {
         public abstract FragmentTransaction Add(int containerViewId, Fragment fragment, string tag);
-        public abstract FragmentTransaction Add(int containerViewId, Fragment fragment);
         public abstract FragmentTransaction Add(Fragment fragment, string tag);
         public abstract FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag);
-        public abstract FragmentTransaction Replace(int containerViewId, Fragment fragment);
         public abstract FragmentTransaction Remove(Fragment fragment);
         public abstract FragmentTransaction AddToBackStack(string name);
         public abstract FragmentTransaction SetCustomAnimations(int enter, int exit, int popEnter, int popExit);
-        public abstract FragmentTransaction SetReorderingAllowed(bool reorderingAllowed);
         public abstract int Commit();
         public abstract int CommitAllowingStateLoss();
-        public abstract void CommitNow();
-        public abstract void CommitNowAllowingStateLoss();
     }
 
     public abstract class FragmentManager : Java.Lang.Object
@@ -232,9 +173,7 @@ namespace AndroidX.Fragment.App
         public virtual IList<Fragment> Fragments => new List<Fragment>();
         public abstract int BackStackEntryCount { get; }
         public abstract Fragment FindFragmentById(int id);
-        public abstract Fragment FindFragmentByTag(string tag);
         public abstract FragmentTransaction BeginTransaction();
-        public abstract void PopBackStack();
         public abstract bool PopBackStackImmediate();
         public abstract bool ExecutePendingTransactions();
     }
@@ -288,11 +227,7 @@ namespace AndroidX.Fragment.App
             return null;
         }
 
-        public override Fragment FindFragmentByTag(string tag) => _added.LastOrDefault(f => f.Tag == tag);
-
         public override FragmentTransaction BeginTransaction() => new Transaction(this);
-
-        public override void PopBackStack() => Looper.MainLooper.Post(() => PopBackStackImmediate());
 
         public override bool PopBackStackImmediate()
         {
@@ -455,8 +390,6 @@ namespace AndroidX.Fragment.App
                 return this;
             }
 
-            public override FragmentTransaction Add(int containerViewId, Fragment fragment) => Add(containerViewId, fragment, null);
-
             public override FragmentTransaction Add(Fragment fragment, string tag) => Add(0, fragment, tag);
 
             public override FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag)
@@ -467,8 +400,6 @@ namespace AndroidX.Fragment.App
                 }
                 return Add(containerViewId, fragment, tag);
             }
-
-            public override FragmentTransaction Replace(int containerViewId, Fragment fragment) => Replace(containerViewId, fragment, null);
 
             public override FragmentTransaction Remove(Fragment fragment)
             {
@@ -484,8 +415,6 @@ namespace AndroidX.Fragment.App
 
             public override FragmentTransaction SetCustomAnimations(int enter, int exit, int popEnter, int popExit) => this;
 
-            public override FragmentTransaction SetReorderingAllowed(bool reorderingAllowed) => this;
-
             /// <summary>Runs on the next turn of the main-thread queue (or at ExecutePendingTransactions).</summary>
             public override int Commit()
             {
@@ -497,14 +426,6 @@ namespace AndroidX.Fragment.App
             }
 
             public override int CommitAllowingStateLoss() => Commit();
-
-            public override void CommitNow()
-            {
-                Seal();
-                _manager.Run(_ops, _addToBackStack);
-            }
-
-            public override void CommitNowAllowingStateLoss() => CommitNow();
 
             private void Seal()
             {
@@ -522,11 +443,6 @@ namespace AndroidX.Fragment.App
         private FragmentManagerImpl _fragmentManager;
 
         public FragmentActivity()
-        {
-        }
-
-        protected FragmentActivity(nint javaReference, JniHandleOwnership transfer)
-            : base(javaReference, transfer)
         {
         }
 
@@ -567,7 +483,7 @@ namespace AndroidX.Fragment.App
         /// <summary>Back pops the fragment back stack first.</summary>
         public override void OnBackPressed()
         {
-            if (OnBackPressedDispatcher.HasEnabledCallbacks() || !Manager.PopBackStackImmediate())
+            if (!Manager.PopBackStackImmediate())
             {
                 base.OnBackPressed();
             }
@@ -577,7 +493,6 @@ namespace AndroidX.Fragment.App
 
 namespace AndroidX.AppCompat.App
 {
-    using Android.Runtime;
     using AndroidX.Fragment.App;
 
     public class AppCompatActivity : FragmentActivity
@@ -585,21 +500,11 @@ namespace AndroidX.AppCompat.App
         public AppCompatActivity()
         {
         }
-
-        protected AppCompatActivity(nint javaReference, JniHandleOwnership transfer)
-            : base(javaReference, transfer)
-        {
-        }
     }
 
     public class AppCompatDialogFragment : DialogFragment
     {
         public AppCompatDialogFragment()
-        {
-        }
-
-        protected AppCompatDialogFragment(nint javaReference, JniHandleOwnership transfer)
-            : base(javaReference, transfer)
         {
         }
     }
@@ -622,7 +527,6 @@ namespace AndroidX.AppCompat.Widget
     using Android.Views;
     using Android.Widget;
     using AndroidX.CursorAdapter.Widget;
-    using View = Android.Views.View;
 
     public class AppCompatEditText : EditText
     {
@@ -634,10 +538,7 @@ namespace AndroidX.AppCompat.Widget
 
     public class AppCompatSpinner : Spinner
     {
-        public AppCompatSpinner(Context context) : base(context) { }
         public AppCompatSpinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public AppCompatSpinner(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        protected AppCompatSpinner(nint javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
     public class LinearLayoutCompat : ViewGroup
@@ -650,10 +551,7 @@ namespace AndroidX.AppCompat.Widget
 
     public class SwitchCompat : CompoundButton
     {
-        public SwitchCompat(Context context) : base(context) { }
         public SwitchCompat(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public SwitchCompat(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        protected SwitchCompat(nint javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
     /// <summary>
@@ -664,7 +562,6 @@ namespace AndroidX.AppCompat.Widget
     {
         private AutoCompleteTextView _searchText;
         private IOnQueryTextListener _queryTextListener;
-        private IOnSuggestionListener _suggestionListener;
 
         public SearchView(Context context) : base(context) => Init(context);
         public SearchView(Context context, IAttributeSet attrs) : base(context, attrs) => Init(context);
@@ -693,7 +590,10 @@ namespace AndroidX.AppCompat.Widget
 
         public virtual void SetOnQueryTextListener(IOnQueryTextListener listener) => _queryTextListener = listener;
 
-        public virtual void SetOnSuggestionListener(IOnSuggestionListener listener) => _suggestionListener = listener;
+        /// <summary>The app shows no suggestions list, so no suggestion is ever clicked.</summary>
+        public virtual void SetOnSuggestionListener(IOnSuggestionListener listener)
+        {
+        }
 
         public void SetQuery(string query, bool submit)
         {
@@ -706,9 +606,6 @@ namespace AndroidX.AppCompat.Widget
 
         private bool Submit() => _queryTextListener?.OnQueryTextSubmit(Query) ?? false;
 
-        /// <summary>What a tap on a shown suggestion does.</summary>
-        public bool PerformSuggestionClick(int position) => _suggestionListener?.OnSuggestionClick(position) ?? false;
-
         public interface IOnQueryTextListener
         {
             bool OnQueryTextChange(string newText);
@@ -717,8 +614,6 @@ namespace AndroidX.AppCompat.Widget
 
         public interface IOnSuggestionListener
         {
-            bool OnSuggestionClick(int position);
-            bool OnSuggestionSelect(int position);
         }
     }
 }
@@ -726,58 +621,48 @@ namespace AndroidX.AppCompat.Widget
 namespace AndroidX.ConstraintLayout.Widget
 {
     using Android.Content;
-    using Android.Runtime;
     using Android.Util;
     using Android.Views;
 
     public class ConstraintLayout : ViewGroup
     {
-        public ConstraintLayout(Context context) : base(context) { }
         public ConstraintLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ConstraintLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        protected ConstraintLayout(nint javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 }
 
 namespace AndroidX.CoordinatorLayout.Widget
 {
     using Android.Content;
-    using Android.Util;
     using Android.Views;
 
     /// <summary>Imported by the app; nothing in it is used.</summary>
     public class CoordinatorLayout : ViewGroup
     {
         public CoordinatorLayout(Context context) : base(context) { }
-        public CoordinatorLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
 
 namespace AndroidX.DrawerLayout.Widget
 {
     using Android.Content;
-    using Android.Util;
     using Android.Views;
 
     /// <summary>Imported by the app; nothing in it is used.</summary>
     public class DrawerLayout : ViewGroup
     {
         public DrawerLayout(Context context) : base(context) { }
-        public DrawerLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
 
 namespace AndroidX.Core.Widget
 {
     using Android.Content;
-    using Android.Util;
     using Android.Widget;
 
     /// <summary>Imported by the app; nothing in it is used.</summary>
     public class NestedScrollView : FrameLayout
     {
         public NestedScrollView(Context context) : base(context) { }
-        public NestedScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
 
@@ -802,26 +687,8 @@ namespace AndroidX.Core.Content
                 _ => new ResourceDrawable(id),
             };
 
-        /// <summary>A plain colour, or a res/color/&lt;name&gt;.xml selector of state items.</summary>
-        public static ColorStateList GetColorStateList(Context context, int id)
-        {
-            if (ResourceTable.GetValue(id) is { } value)
-            {
-                return ColorStateList.ValueOf(new Color(ResourceTable.ParseColor(value)));
-            }
-            var name = ResourceTable.GetName(id) ?? throw new Resources.NotFoundException(id);
-            var file = System.IO.Path.Combine(ResourceTable.Directory, "color", name.Name + ".xml");
-            var items = XDocument.Load(file).Root.Elements("item").ToList();
-            var android = ResourceTable.AndroidNs;
-            return new ColorStateList(
-                items.Select(item => item.Attributes()
-                    .Where(a => a.Name.Namespace == android && a.Name.LocalName.StartsWith("state_", StringComparison.Ordinal))
-                    .Select(a => (ResourceTable.ResolveReference("@android:attr/" + a.Name.LocalName) is var attr && a.Value == "false") ? -attr : ResourceTable.ResolveReference("@android:attr/" + a.Name.LocalName))
-                    .ToArray()).ToArray(),
-                items.Select(item => (string)item.Attribute(android + "color") is { } color && color.StartsWith("@", StringComparison.Ordinal)
-                    ? ResourceTable.ParseColor(ResourceTable.GetValue(ResourceTable.ResolveReference(color)))
-                    : ResourceTable.ParseColor((string)item.Attribute(android + "color"))).ToArray());
-        }
+        /// <summary>A colour resource (the app has no res/color selectors).</summary>
+        public static ColorStateList GetColorStateList(Context context, int id) => ColorStateList.ValueOf(new Color(GetColor(context, id)));
 
         /// <summary>The host has no permission system: every permission is granted.</summary>
         public static Permission CheckSelfPermission(Context context, string permission) => Permission.Granted;
@@ -845,9 +712,6 @@ namespace AndroidX.Core.App
 
     public class NotificationCompat : Java.Lang.Object
     {
-        public const int PriorityDefault = 0;
-        public const int PriorityHigh = 1;
-
         public class Builder : Java.Lang.Object
         {
             private readonly Notification _notification = new Notification();
@@ -869,19 +733,10 @@ namespace AndroidX.Core.App
                 return this;
             }
 
-            public Builder SetSmallIcon(int icon)
-            {
-                _notification.SmallIcon = icon;
-                return this;
-            }
-
             public Builder SetAutoCancel(bool autoCancel)
             {
-                _notification.AutoCancel = autoCancel;
                 return this;
             }
-
-            public Builder SetPriority(int pri) => this;
 
             public Notification Build() => _notification;
         }
@@ -902,8 +757,6 @@ namespace AndroidX.Core.App
         public bool AreNotificationsEnabled() => _manager.AreNotificationsEnabled();
 
         public void Notify(int id, Notification notification) => _manager.Notify(id, notification);
-
-        public void Cancel(int id) => _manager.Cancel(id);
     }
 }
 
@@ -921,8 +774,6 @@ namespace AndroidX.Core.Graphics
 
         public static Insets None { get; } = new Insets(0, 0, 0, 0);
 
-        public static Insets Of(int left, int top, int right, int bottom) => new Insets(left, top, right, bottom);
-
         public int Left { get; }
         public int Top { get; }
         public int Right { get; }
@@ -933,7 +784,6 @@ namespace AndroidX.Core.Graphics
 namespace AndroidX.Core.View
 {
     using Android.Content;
-    using Android.OS;
     using Android.Views;
     using AndroidX.Core.Graphics;
     using Java.Lang;
@@ -959,8 +809,6 @@ namespace AndroidX.Core.View
     /// <summary>The window's insets: the host window has no system bars, so all are 0.</summary>
     public class WindowInsetsCompat : Java.Lang.Object
     {
-        public static WindowInsetsCompat Consumed { get; } = new WindowInsetsCompat();
-
         public Insets GetInsets(int typeMask) => Insets.None;
         public int SystemWindowInsetLeft => 0;
         public int SystemWindowInsetTop => 0;
@@ -1015,7 +863,6 @@ namespace AndroidX.CursorAdapter.Widget
 
     public abstract class CursorAdapter : Java.Lang.Object
     {
-        public const int FlagAutoRequery = 1;
         public const int FlagRegisterContentObserver = 2;
 
         protected CursorAdapter(Context context, ICursor c, int flags)
@@ -1024,8 +871,6 @@ namespace AndroidX.CursorAdapter.Widget
         }
 
         public ICursor Cursor { get; private set; }
-
-        public int Count => Cursor?.Count ?? 0;
 
         public virtual void ChangeCursor(ICursor cursor)
         {
@@ -1047,10 +892,7 @@ namespace AndroidX.CursorAdapter.Widget
         protected ResourceCursorAdapter(Context context, int layout, ICursor c, int flags)
             : base(context, c, flags)
         {
-            Layout = layout;
         }
-
-        public int Layout { get; }
     }
 
     public class SimpleCursorAdapter : ResourceCursorAdapter
@@ -1058,52 +900,23 @@ namespace AndroidX.CursorAdapter.Widget
         public SimpleCursorAdapter(Context context, int layout, ICursor c, string[] from, int[] to, int flags)
             : base(context, layout, c, flags)
         {
-            From = from;
-            To = to;
         }
-
-        public string[] From { get; }
-        public int[] To { get; }
     }
 }
 
 namespace AndroidX.SwipeRefreshLayout.Widget
 {
     using Android.Content;
-    using Android.Runtime;
     using Android.Util;
     using Android.Views;
 
     public class SwipeRefreshLayout : ViewGroup
     {
-        private IOnRefreshListener _listener;
-
-        public SwipeRefreshLayout(Context context) : base(context) { }
         public SwipeRefreshLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected SwipeRefreshLayout(nint javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
         public virtual bool Refreshing { get; set; }
 
         public event EventHandler Refresh;
-
-        public virtual void SetOnRefreshListener(IOnRefreshListener listener) => _listener = listener;
-
-        /// <summary>What the pull-down gesture does (when enabled): shows refreshing and tells the listeners.</summary>
-        public void PerformRefresh()
-        {
-            if (!Enabled)
-            {
-                return;
-            }
-            Refreshing = true;
-            _listener?.OnRefresh();
-            Refresh?.Invoke(this, EventArgs.Empty);
-        }
-
-        public interface IOnRefreshListener
-        {
-            void OnRefresh();
-        }
     }
 }
 
@@ -1115,14 +928,11 @@ namespace Google.Android.Material.AppBar
 
     public class AppBarLayout : LinearLayout
     {
-        public AppBarLayout(Context context) : base(context) { }
         public AppBarLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public bool Expanded { get; private set; } = true;
 
         public virtual void SetExpanded(bool expanded) => Expanded = expanded;
-
-        public virtual void SetExpanded(bool expanded, bool animate) => Expanded = expanded;
     }
 }
 
@@ -1133,70 +943,54 @@ namespace Google.Android.Material.Snackbar
     /// <summary>Prints the message when shown.</summary>
     public class Snackbar : Java.Lang.Object
     {
-        public const int LengthIndefinite = -2;
-        public const int LengthShort = -1;
         public const int LengthLong = 0;
 
-        private Snackbar(View view, string text, int duration)
+        private Snackbar(string text)
         {
-            View = view;
             Text = text;
-            Duration = duration;
         }
 
-        public View View { get; }
         public string Text { get; }
-        public int Duration { get; }
-        public bool IsShown { get; private set; }
 
-        public static Snackbar Make(View view, string text, int duration) => new Snackbar(view, text, duration);
+        public static Snackbar Make(View view, string text, int duration) => new Snackbar(text);
 
         public void Show()
         {
-            IsShown = true;
             Console.WriteLine($"[Android] snackbar: {Text}");
         }
-
-        public void Dismiss() => IsShown = false;
     }
 }
 
 namespace Google.Android.Material.Button
 {
     using global::Android.Content;
-    using global::Android.Util;
 
     /// <summary>Imported by the app; nothing in it is used.</summary>
     public class MaterialButton : global::Android.Widget.Button
     {
         public MaterialButton(Context context) : base(context) { }
-        public MaterialButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
 
 namespace Google.Android.Material.Tabs
 {
     using global::Android.Content;
-    using global::Android.Util;
 
     /// <summary>Imported by the app; nothing in it is used.</summary>
     public class TabLayout : global::Android.Widget.FrameLayout
     {
         public TabLayout(Context context) : base(context) { }
-        public TabLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
 
 namespace Google.Android.Material.TextField
 {
     using global::Android.Content;
-    using global::Android.Util;
 
     /// <summary>Imported by the app; nothing in it is used.</summary>
     public class TextInputLayout : global::Android.Widget.LinearLayout
     {
         public TextInputLayout(Context context) : base(context) { }
-        public TextInputLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
 

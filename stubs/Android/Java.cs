@@ -12,8 +12,6 @@ namespace Android.Runtime
     public enum JniHandleOwnership
     {
         DoNotTransfer = 0,
-        TransferLocalRef = 1,
-        TransferGlobalRef = 2,
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Constructor | AttributeTargets.Field, AllowMultiple = false)]
@@ -21,17 +19,13 @@ namespace Android.Runtime
     {
         public RegisterAttribute(string name)
         {
-            Name = name;
         }
-
-        public string Name { get; }
     }
 
     [AttributeUsage(AttributeTargets.All)]
     public sealed class PreserveAttribute : Attribute
     {
         public bool AllMembers { get; set; }
-        public bool Conditional { get; set; }
     }
 }
 
@@ -42,10 +36,7 @@ namespace Java.Interop
     {
         public ExportAttribute(string name)
         {
-            Name = name;
         }
-
-        public string Name { get; }
     }
 
     public readonly struct JniObjectReference
@@ -101,16 +92,10 @@ namespace Java.Lang
         public static implicit operator Object(int value) => new Boxed(value);
         public static implicit operator Object(long value) => new Boxed(value);
         public static implicit operator Object(float value) => new Boxed(value);
-        public static implicit operator Object(double value) => new Boxed(value);
-        public static implicit operator Object(bool value) => new Boxed(value);
         public static implicit operator Object(string value) => value == null ? null : new Boxed(value);
 
         public static explicit operator int(Object value) => Convert.ToInt32(Unbox(value), CultureInfo.InvariantCulture);
-        public static explicit operator long(Object value) => Convert.ToInt64(Unbox(value), CultureInfo.InvariantCulture);
         public static explicit operator float(Object value) => Convert.ToSingle(Unbox(value), CultureInfo.InvariantCulture);
-        public static explicit operator double(Object value) => Convert.ToDouble(Unbox(value), CultureInfo.InvariantCulture);
-        public static explicit operator bool(Object value) => Convert.ToBoolean(Unbox(value), CultureInfo.InvariantCulture);
-        public static explicit operator string(Object value) => value?.ToString();
 
         private static object Unbox(Object value) =>
             value is Boxed boxed ? boxed.Value : throw new InvalidCastException($"{value?.GetType().Name ?? "null"} holds no primitive value");
@@ -277,11 +262,7 @@ namespace Java.IO
             _stream = new BufferedStream(stream);
         }
 
-        public void Write(byte[] buffer, int offset, int count) => _stream.Write(buffer, offset, count);
-
         public Task WriteAsync(byte[] buffer, int offset, int count) => _stream.WriteAsync(buffer, offset, count);
-
-        public void Flush() => _stream.Flush();
 
         public void Close() => _stream.Dispose();
     }

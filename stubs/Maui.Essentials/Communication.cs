@@ -4,8 +4,7 @@ namespace Microsoft.Maui.ApplicationModel.Communication;
 
 public enum EmailBodyFormat
 {
-    PlainText,
-    Html
+    PlainText
 }
 
 public class EmailAttachment

@@ -11,7 +11,7 @@ public class NotifyDataErrorInfoAdapter : INotifyDataErrorInfo
 
     public NotifyDataErrorInfoAdapter(ValidationHelper validator)
     {
-        _validator = validator ?? throw new ArgumentNullException(nameof(validator));
+        _validator = validator;
         _validator.ResultChanged += (sender, e) => ErrorsChanged?.Invoke(this, new DataErrorsChangedEventArgs(e.Target));
     }
 

@@ -3,17 +3,14 @@ namespace MvvmValidation;
 
 public class RuleResult
 {
-    public bool IsValid { get; }
-
     public IReadOnlyList<string> Errors { get; }
 
-    private RuleResult(bool isValid, IReadOnlyList<string> errors)
+    private RuleResult(IReadOnlyList<string> errors)
     {
-        IsValid = isValid;
         Errors = errors;
     }
 
-    public static RuleResult Valid() => new RuleResult(true, Array.Empty<string>());
+    public static RuleResult Valid() => new RuleResult(Array.Empty<string>());
 
-    public static RuleResult Invalid(string error) => new RuleResult(false, new[] { error });
+    public static RuleResult Invalid(string error) => new RuleResult(new[] { error });
 }

@@ -40,7 +40,7 @@ public class ValidationHelper
             previous.TryGetValue(target, out var old);
             if (!(old ?? Array.Empty<string>()).SequenceEqual(errors[target]))
             {
-                ResultChanged?.Invoke(this, new ValidationResultChangedEventArgs(target, errors[target].Count == 0));
+                ResultChanged?.Invoke(this, new ValidationResultChangedEventArgs(target));
             }
         }
 
@@ -75,11 +75,8 @@ public class ValidationResultChangedEventArgs : EventArgs
 {
     public string Target { get; }
 
-    public bool IsValid { get; }
-
-    public ValidationResultChangedEventArgs(string target, bool isValid)
+    public ValidationResultChangedEventArgs(string target)
     {
         Target = target;
-        IsValid = isValid;
     }
 }

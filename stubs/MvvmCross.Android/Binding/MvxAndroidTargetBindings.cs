@@ -2,16 +2,12 @@
 // .Target) behind the Bind*() names, the Plugin.Color bindings, and the default binding names of the views.
 using System.Reflection;
 using System.Windows.Input;
-using Android.Graphics;
 using Android.Views;
 using Android.Widget;
 using MvvmCross.Binding;
-using MvvmCross.Binding.Bindings;
 using MvvmCross.Binding.Bindings.Target;
 using MvvmCross.Binding.Bindings.Target.Construction;
-using MvvmCross.DroidX.RecyclerView;
 using MvvmCross.Platforms.Android.Binding.Target;
-using MvvmCross.Platforms.Android.Binding.Views;
 using MvvmCross.Plugin.Color.Platforms.Android;
 using Color = Android.Graphics.Color;
 
@@ -59,18 +55,15 @@ namespace MvvmCross.Platforms.Android.Binding
             registry.RegisterCustomBindingFactory<CompoundButton>(MvxAndroidPropertyBinding.CompoundButton_Checked, view => new MvxCompoundButtonCheckedBinding(view));
             registry.RegisterCustomBindingFactory<ImageView>(MvxAndroidPropertyBinding.ImageView_DrawableId, view => new MvxImageViewDrawableIdBinding(view));
             registry.RegisterCustomBindingFactory<AdapterView>(MvxAndroidPropertyBinding.AdapterView_SelectedItemPosition, view => new MvxAdapterViewSelectedItemPositionBinding(view));
-            registry.RegisterCustomBindingFactory<View>(MvxAndroidPropertyBinding.View_BackgroundColor, view => new MvxViewBackgroundColorBinding(view));
-            registry.RegisterCustomBindingFactory<TextView>(MvxAndroidPropertyBinding.TextView_TextColor, view => new MvxTextViewTextColorBinding(view));
+            registry.RegisterCustomBindingFactory<View>(MvxAndroidPropertyBinding.View_BackgroundColor, view => new MvxColorTargetBinding<View>(view, (v, color) => v.SetBackgroundColor(color)));
+            registry.RegisterCustomBindingFactory<TextView>(MvxAndroidPropertyBinding.TextView_TextColor, view => new MvxColorTargetBinding<TextView>(view, (v, color) => v.SetTextColor(color)));
         }
 
+        /// <summary>The target of a binding that names none: a TextView's Text, a Button's Click.</summary>
         public static void FillBindingNames(IMvxBindingNameRegistry registry)
         {
             registry.AddOrOverwrite(typeof(TextView), MvxAndroidPropertyBinding.TextView_Text);
             registry.AddOrOverwrite(typeof(Button), MvxAndroidPropertyBinding.View_Click);
-            registry.AddOrOverwrite(typeof(ImageButton), MvxAndroidPropertyBinding.View_Click);
-            registry.AddOrOverwrite(typeof(CompoundButton), MvxAndroidPropertyBinding.CompoundButton_Checked);
-            registry.AddOrOverwrite(typeof(MvxRecyclerView), nameof(MvxRecyclerView.ItemsSource));
-            registry.AddOrOverwrite(typeof(MvxAppCompatSpinner), nameof(MvxAppCompatSpinner.ItemsSource));
         }
     }
 }
@@ -78,25 +71,18 @@ namespace MvvmCross.Platforms.Android.Binding
 namespace MvvmCross.Platforms.Android.Binding.Target
 {
     /// <summary>A target binding to a property of a view (what custom bindings such as a text size binding derive from).</summary>
-    public abstract class MvxAndroidPropertyInfoTargetBinding<TView> : MvxPropertyInfoTargetBinding<TView> where TView : class
+    public abstract class MvxAndroidPropertyInfoTargetBinding<TView> : MvxPropertyInfoTargetBinding where TView : class
     {
         protected MvxAndroidPropertyInfoTargetBinding(object target, PropertyInfo targetPropertyInfo)
             : base(target, targetPropertyInfo)
         {
         }
-    }
 
-    public abstract class MvxAndroidTargetBinding<TView> : MvxConvertingTargetBinding<TView> where TView : class
-    {
-        protected MvxAndroidTargetBinding(TView view) : base(view)
-        {
-        }
-
-        protected TView View => Target;
+        protected TView View => Target as TView;
     }
 
     /// <summary>Click/LongClick executes the bound command; the view is enabled while the command can execute.</summary>
-    public class MvxViewClickBinding : MvxAndroidTargetBinding<View>
+    public class MvxViewClickBinding : MvxConvertingTargetBinding<View>
     {
         private readonly bool _longClick;
         private ICommand _command;
@@ -126,7 +112,7 @@ namespace MvvmCross.Platforms.Android.Binding.Target
 
         private void RefreshEnabled()
         {
-            var view = View;
+            var view = Target;
             if (view != null && !_longClick)
                 view.Enabled = _command == null || _command.CanExecute(null);
         }
@@ -147,7 +133,7 @@ namespace MvvmCross.Platforms.Android.Binding.Target
 
         protected override void Dispose(bool isDisposing)
         {
-            var view = View;
+            var view = Target;
             if (isDisposing && view != null)
             {
                 view.Click -= OnClick;
@@ -160,7 +146,7 @@ namespace MvvmCross.Platforms.Android.Binding.Target
     }
 
     /// <summary>Visible: true shows the view, false makes it Gone (Hidden the other way round).</summary>
-    public class MvxViewVisibleBinding : MvxAndroidTargetBinding<View>
+    public class MvxViewVisibleBinding : MvxConvertingTargetBinding<View>
     {
         private readonly bool _hidden;
 
@@ -175,7 +161,7 @@ namespace MvvmCross.Platforms.Android.Binding.Target
             => target.Visibility = (bool)value != _hidden ? ViewStates.Visible : ViewStates.Gone;
     }
 
-    public class MvxViewMarginBottomBinding : MvxAndroidTargetBinding<View>
+    public class MvxViewMarginBottomBinding : MvxConvertingTargetBinding<View>
     {
         public MvxViewMarginBottomBinding(View view) : base(view)
         {
@@ -193,82 +179,7 @@ namespace MvvmCross.Platforms.Android.Binding.Target
         }
     }
 
-    /// <summary>TextView.Text, two-way by default: text the user changes is written back.</summary>
-    public class MvxTextViewTextBinding : MvxAndroidTargetBinding<TextView>
-    {
-        private bool _subscribed;
-
-        public MvxTextViewTextBinding(TextView view) : base(view)
-        {
-        }
-
-        public override Type TargetValueType => typeof(string);
-
-        public override MvxBindingMode DefaultMode => MvxBindingMode.TwoWay;
-
-        protected override void SetValueImpl(TextView target, object value)
-        {
-            var text = (string)value;
-            if (target.Text != text)
-                target.Text = text;
-        }
-
-        public override void SubscribeToEvents()
-        {
-            var view = View;
-            if (view == null)
-                return;
-            view.AfterTextChanged += OnAfterTextChanged;
-            _subscribed = true;
-        }
-
-        private void OnAfterTextChanged(object sender, EventArgs e) => FireValueChanged(View?.Text);
-
-        protected override void Dispose(bool isDisposing)
-        {
-            var view = View;
-            if (isDisposing && view != null && _subscribed)
-                view.AfterTextChanged -= OnAfterTextChanged;
-            base.Dispose(isDisposing);
-        }
-    }
-
-    /// <summary>CompoundButton.Checked, two-way by default.</summary>
-    public class MvxCompoundButtonCheckedBinding : MvxAndroidTargetBinding<CompoundButton>
-    {
-        private bool _subscribed;
-
-        public MvxCompoundButtonCheckedBinding(CompoundButton view) : base(view)
-        {
-        }
-
-        public override Type TargetValueType => typeof(bool);
-
-        public override MvxBindingMode DefaultMode => MvxBindingMode.TwoWay;
-
-        protected override void SetValueImpl(CompoundButton target, object value) => target.Checked = (bool)value;
-
-        public override void SubscribeToEvents()
-        {
-            var view = View;
-            if (view == null)
-                return;
-            view.CheckedChange += OnCheckedChange;
-            _subscribed = true;
-        }
-
-        private void OnCheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e) => FireValueChanged(e.IsChecked);
-
-        protected override void Dispose(bool isDisposing)
-        {
-            var view = View;
-            if (isDisposing && view != null && _subscribed)
-                view.CheckedChange -= OnCheckedChange;
-            base.Dispose(isDisposing);
-        }
-    }
-
-    public class MvxImageViewDrawableIdBinding : MvxAndroidTargetBinding<ImageView>
+    public class MvxImageViewDrawableIdBinding : MvxConvertingTargetBinding<ImageView>
     {
         public MvxImageViewDrawableIdBinding(ImageView view) : base(view)
         {
@@ -279,80 +190,120 @@ namespace MvvmCross.Platforms.Android.Binding.Target
         protected override void SetValueImpl(ImageView target, object value) => target.SetImageResource((int)value);
     }
 
-    /// <summary>AdapterView.SelectedItemPosition, two-way by default.</summary>
-    public class MvxAdapterViewSelectedItemPositionBinding : MvxAndroidTargetBinding<AdapterView>
+    /// <summary>Plugin.Color's BackgroundColor/TextColor: takes an Android or a System.Drawing colour.</summary>
+    public class MvxColorTargetBinding<TView> : MvxConvertingTargetBinding<TView> where TView : class
+    {
+        private readonly Action<TView, Color> _setColor;
+
+        public MvxColorTargetBinding(TView view, Action<TView, Color> setColor) : base(view)
+        {
+            _setColor = setColor;
+        }
+
+        public override Type TargetValueType => typeof(Color);
+
+        protected override object ConvertValue(object value) => MvxColorConversion.ToAndroidColor(value);
+
+        protected override void SetValueImpl(TView target, object value) => _setColor(target, (Color)value);
+    }
+
+    /// <summary>A view value the user changes too: two-way by default, the view's change event written back.</summary>
+    public abstract class MvxTwoWayTargetBinding<TView> : MvxConvertingTargetBinding<TView> where TView : class
     {
         private bool _subscribed;
 
+        protected MvxTwoWayTargetBinding(TView view) : base(view)
+        {
+        }
+
+        public override MvxBindingMode DefaultMode => MvxBindingMode.TwoWay;
+
+        /// <summary>Adds (or removes) the handler of the view's change event.</summary>
+        protected abstract void Subscribe(TView view, bool subscribe);
+
+        public override void SubscribeToEvents()
+        {
+            var view = Target;
+            if (view == null)
+                return;
+            Subscribe(view, true);
+            _subscribed = true;
+        }
+
+        protected override void Dispose(bool isDisposing)
+        {
+            var view = Target;
+            if (isDisposing && view != null && _subscribed)
+                Subscribe(view, false);
+            base.Dispose(isDisposing);
+        }
+    }
+
+    public class MvxTextViewTextBinding : MvxTwoWayTargetBinding<TextView>
+    {
+        public MvxTextViewTextBinding(TextView view) : base(view)
+        {
+        }
+
+        public override Type TargetValueType => typeof(string);
+
+        protected override void SetValueImpl(TextView target, object value)
+        {
+            var text = (string)value;
+            if (target.Text != text)
+                target.Text = text;
+        }
+
+        protected override void Subscribe(TextView view, bool subscribe)
+        {
+            if (subscribe)
+                view.AfterTextChanged += OnAfterTextChanged;
+            else
+                view.AfterTextChanged -= OnAfterTextChanged;
+        }
+
+        private void OnAfterTextChanged(object sender, EventArgs e) => FireValueChanged(Target?.Text);
+    }
+
+    public class MvxCompoundButtonCheckedBinding : MvxTwoWayTargetBinding<CompoundButton>
+    {
+        public MvxCompoundButtonCheckedBinding(CompoundButton view) : base(view)
+        {
+        }
+
+        public override Type TargetValueType => typeof(bool);
+
+        protected override void SetValueImpl(CompoundButton target, object value) => target.Checked = (bool)value;
+
+        protected override void Subscribe(CompoundButton view, bool subscribe)
+        {
+            if (subscribe)
+                view.CheckedChange += OnCheckedChange;
+            else
+                view.CheckedChange -= OnCheckedChange;
+        }
+
+        private void OnCheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e) => FireValueChanged(e.IsChecked);
+    }
+
+    public class MvxAdapterViewSelectedItemPositionBinding : MvxTwoWayTargetBinding<AdapterView>
+    {
         public MvxAdapterViewSelectedItemPositionBinding(AdapterView view) : base(view)
         {
         }
 
         public override Type TargetValueType => typeof(int);
 
-        public override MvxBindingMode DefaultMode => MvxBindingMode.TwoWay;
-
         protected override void SetValueImpl(AdapterView target, object value) => target.SetSelection((int)value);
 
-        public override void SubscribeToEvents()
+        protected override void Subscribe(AdapterView view, bool subscribe)
         {
-            var view = View;
-            if (view == null)
-                return;
-            view.ItemSelected += OnItemSelected;
-            _subscribed = true;
+            if (subscribe)
+                view.ItemSelected += OnItemSelected;
+            else
+                view.ItemSelected -= OnItemSelected;
         }
 
         private void OnItemSelected(object sender, AdapterView.ItemSelectedEventArgs e) => FireValueChanged(e.Position);
-
-        protected override void Dispose(bool isDisposing)
-        {
-            var view = View;
-            if (isDisposing && view != null && _subscribed)
-                view.ItemSelected -= OnItemSelected;
-            base.Dispose(isDisposing);
-        }
-    }
-
-    /// <summary>Plugin.Color's BackgroundColor: takes an Android or a System.Drawing colour.</summary>
-    public class MvxViewBackgroundColorBinding : MvxAndroidTargetBinding<View>
-    {
-        public MvxViewBackgroundColorBinding(View view) : base(view)
-        {
-        }
-
-        public override Type TargetValueType => typeof(Color);
-
-        public override void SetValue(object value)
-        {
-            var view = View;
-            if (view != null)
-                view.SetBackgroundColor(MvxColorConversion.ToAndroidColor(value));
-        }
-
-        protected override void SetValueImpl(View target, object value)
-        {
-        }
-    }
-
-    /// <summary>Plugin.Color's TextColor: takes an Android or a System.Drawing colour.</summary>
-    public class MvxTextViewTextColorBinding : MvxAndroidTargetBinding<TextView>
-    {
-        public MvxTextViewTextColorBinding(TextView view) : base(view)
-        {
-        }
-
-        public override Type TargetValueType => typeof(Color);
-
-        public override void SetValue(object value)
-        {
-            var view = View;
-            if (view != null)
-                view.SetTextColor(MvxColorConversion.ToAndroidColor(value));
-        }
-
-        protected override void SetValueImpl(TextView target, object value)
-        {
-        }
     }
 }

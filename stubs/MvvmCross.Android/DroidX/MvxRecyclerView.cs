@@ -10,7 +10,6 @@ using Android.Util;
 using Android.Views;
 using AndroidX.RecyclerView.Widget;
 using MvvmCross.Base;
-using MvvmCross.Binding.Attributes;
 using MvvmCross.Binding.BindingContext;
 using MvvmCross.Binding.Extensions;
 using MvvmCross.DroidX.RecyclerView.ItemTemplates;
@@ -20,7 +19,6 @@ namespace MvvmCross.DroidX.RecyclerView.ItemTemplates
 {
     public interface IMvxTemplateSelector
     {
-        int ItemTemplateId { get; set; }
         int GetItemViewType(object forItemObject);
         int GetItemLayoutId(int fromViewType);
     }
@@ -28,20 +26,16 @@ namespace MvvmCross.DroidX.RecyclerView.ItemTemplates
     /// <summary>One layout for every item.</summary>
     public class MvxDefaultTemplateSelector : IMvxTemplateSelector
     {
-        public MvxDefaultTemplateSelector()
-        {
-        }
+        private readonly int _itemTemplateId;
 
         public MvxDefaultTemplateSelector(int itemTemplateId)
         {
-            ItemTemplateId = itemTemplateId;
+            _itemTemplateId = itemTemplateId;
         }
 
-        public int ItemTemplateId { get; set; }
+        public int GetItemViewType(object forItemObject) => _itemTemplateId;
 
-        public int GetItemViewType(object forItemObject) => ItemTemplateId;
-
-        public int GetItemLayoutId(int fromViewType) => ItemTemplateId;
+        public int GetItemLayoutId(int fromViewType) => _itemTemplateId;
     }
 }
 
@@ -55,19 +49,6 @@ namespace MvvmCross.DroidX.RecyclerView
         IMvxTemplateSelector ItemTemplateSelector { get; set; }
         ICommand ItemClick { get; set; }
         ICommand ItemLongClick { get; set; }
-        int ItemCount { get; }
-        object GetItem(int viewPosition);
-    }
-
-    public interface IMvxRecyclerViewHolder : IMvxBindingContextOwner
-    {
-        object DataContext { get; set; }
-        int Id { get; set; }
-        event EventHandler<EventArgs> Click;
-        event EventHandler<EventArgs> LongClick;
-        void OnAttachedToWindow();
-        void OnDetachedFromWindow();
-        void OnViewRecycled();
     }
 
     public class MvxRecyclerAdapter : AndroidRecyclerView.Adapter, IMvxRecyclerAdapter
@@ -75,19 +56,10 @@ namespace MvvmCross.DroidX.RecyclerView
         private IEnumerable _itemsSource;
         private INotifyCollectionChanged _observedCollection;
 
-        public MvxRecyclerAdapter() : this(null)
-        {
-        }
-
-        /// <param name="bindingContext">The context whose layout inflater the item views use; the context
-        /// inflating on this thread when null.</param>
+        /// <param name="bindingContext">The context whose layout inflater the item views use (the parent's context's when null).</param>
         public MvxRecyclerAdapter(IMvxAndroidBindingContext bindingContext)
         {
-            BindingContext = bindingContext ?? MvxAndroidBindingContextHelpers.Current();
-        }
-
-        protected MvxRecyclerAdapter(nint javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
+            BindingContext = bindingContext;
         }
 
         public IMvxAndroidBindingContext BindingContext { get; }
@@ -98,43 +70,29 @@ namespace MvvmCross.DroidX.RecyclerView
 
         public IMvxTemplateSelector ItemTemplateSelector { get; set; }
 
-        [MvxSetToNullAfterBinding]
         public virtual IEnumerable ItemsSource
         {
             get => _itemsSource;
-            set => SetItemsSource(value);
+            set
+            {
+                if (ReferenceEquals(_itemsSource, value))
+                    return;
+                if (_observedCollection != null)
+                    _observedCollection.CollectionChanged -= OnItemsSourceCollectionChanged;
+                _itemsSource = value;
+                _observedCollection = value as INotifyCollectionChanged;
+                if (_observedCollection != null)
+                    _observedCollection.CollectionChanged += OnItemsSourceCollectionChanged;
+                NotifyDataSetChanged();
+            }
         }
 
         public override int ItemCount => _itemsSource.Count();
 
-        protected virtual void SetItemsSource(IEnumerable value)
-        {
-            if (ReferenceEquals(_itemsSource, value))
-                return;
-            if (_observedCollection != null)
-                _observedCollection.CollectionChanged -= OnItemsSourceCollectionChanged;
-            _itemsSource = value;
-            _observedCollection = value as INotifyCollectionChanged;
-            if (_observedCollection != null)
-                _observedCollection.CollectionChanged += OnItemsSourceCollectionChanged;
-            NotifyDataSetChanged();
-        }
-
         private void OnItemsSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
-            => MvxMainThreadAsyncDispatcherRun(() => NotifyDataSetChanged(e));
+            => MvxMainThread.Run(() => NotifyDataSetChanged(e));
 
-        private static void MvxMainThreadAsyncDispatcherRun(Action action)
-        {
-            var dispatcher = Mvx.IoCProvider != null && Mvx.IoCProvider.TryResolve<IMvxMainThreadAsyncDispatcher>(out var registered)
-                ? registered
-                : MvxMainThreadAsyncDispatcher.Instance;
-            if (dispatcher.IsOnMainThread)
-                action();
-            else
-                dispatcher.ExecuteOnMainThreadAsync(action);
-        }
-
-        public virtual void NotifyDataSetChanged(NotifyCollectionChangedEventArgs e)
+        private void NotifyDataSetChanged(NotifyCollectionChangedEventArgs e)
         {
             switch (e.Action)
             {
@@ -180,7 +138,7 @@ namespace MvvmCross.DroidX.RecyclerView
 
         public override void OnBindViewHolder(AndroidRecyclerView.ViewHolder holder, int position)
         {
-            if (holder is not IMvxRecyclerViewHolder viewHolder)
+            if (holder is not MvxRecyclerViewHolder viewHolder)
                 return;
             viewHolder.DataContext = GetItem(position);
             viewHolder.Click -= OnItemViewClick;
@@ -192,31 +150,30 @@ namespace MvvmCross.DroidX.RecyclerView
         public override void OnViewAttachedToWindow(AndroidRecyclerView.ViewHolder holder)
         {
             base.OnViewAttachedToWindow(holder);
-            (holder as IMvxRecyclerViewHolder)?.OnAttachedToWindow();
+            (holder as MvxRecyclerViewHolder)?.OnAttachedToWindow();
         }
 
         public override void OnViewDetachedFromWindow(AndroidRecyclerView.ViewHolder holder)
         {
-            (holder as IMvxRecyclerViewHolder)?.OnDetachedFromWindow();
+            (holder as MvxRecyclerViewHolder)?.OnDetachedFromWindow();
             base.OnViewDetachedFromWindow(holder);
         }
 
         public override void OnViewRecycled(AndroidRecyclerView.ViewHolder holder)
         {
-            (holder as IMvxRecyclerViewHolder)?.OnViewRecycled();
+            (holder as MvxRecyclerViewHolder)?.OnViewRecycled();
             base.OnViewRecycled(holder);
         }
 
-        protected virtual void OnItemViewClick(object sender, EventArgs e)
-            => ExecuteCommandOnItem(ItemClick, (sender as IMvxRecyclerViewHolder)?.DataContext);
+        private void OnItemViewClick(object sender, EventArgs e) => ExecuteCommandOnItem(ItemClick, sender);
 
-        protected virtual void OnItemViewLongClick(object sender, EventArgs e)
-            => ExecuteCommandOnItem(ItemLongClick, (sender as IMvxRecyclerViewHolder)?.DataContext);
+        private void OnItemViewLongClick(object sender, EventArgs e) => ExecuteCommandOnItem(ItemLongClick, sender);
 
-        protected virtual void ExecuteCommandOnItem(ICommand command, object itemDataContext)
+        private static void ExecuteCommandOnItem(ICommand command, object holder)
         {
-            if (command != null && itemDataContext != null && command.CanExecute(itemDataContext))
-                command.Execute(itemDataContext);
+            var item = (holder as MvxRecyclerViewHolder)?.DataContext;
+            if (command != null && item != null && command.CanExecute(item))
+                command.Execute(item);
         }
 
         protected override void Dispose(bool disposing)
@@ -230,7 +187,7 @@ namespace MvvmCross.DroidX.RecyclerView
         }
     }
 
-    public class MvxRecyclerViewHolder : AndroidRecyclerView.ViewHolder, IMvxRecyclerViewHolder
+    public class MvxRecyclerViewHolder : AndroidRecyclerView.ViewHolder, IMvxBindingContextOwner
     {
         private object _cachedDataContext;
 
@@ -243,10 +200,6 @@ namespace MvvmCross.DroidX.RecyclerView
                 e.Handled = LongClick != null;
                 LongClick?.Invoke(this, EventArgs.Empty);
             };
-        }
-
-        protected MvxRecyclerViewHolder(nint javaReference, JniHandleOwnership transfer) : base(javaReference, transfer)
-        {
         }
 
         public IMvxBindingContext BindingContext { get; set; }
@@ -293,15 +246,14 @@ namespace MvvmCross.DroidX.RecyclerView
 
     public class MvxRecyclerView : AndroidRecyclerView
     {
-        public MvxRecyclerView(Context context, IAttributeSet attrs) : this(context, attrs, 0, new MvxRecyclerAdapter())
+        public MvxRecyclerView(Context context, IAttributeSet attrs) : this(context, attrs, 0, new MvxRecyclerAdapter(null))
         {
         }
 
-        public MvxRecyclerView(Context context, IAttributeSet attrs, int defStyle) : this(context, attrs, defStyle, new MvxRecyclerAdapter())
+        public MvxRecyclerView(Context context, IAttributeSet attrs, int defStyle) : this(context, attrs, defStyle, new MvxRecyclerAdapter(null))
         {
         }
 
-        /// <summary>Reads MvxItemTemplate="@layout/…" and MvxTemplateSelector="Type name" from the layout.</summary>
         public MvxRecyclerView(Context context, IAttributeSet attrs, int defStyle, IMvxRecyclerAdapter adapter)
             : base(context, attrs, defStyle)
         {
@@ -309,15 +261,6 @@ namespace MvvmCross.DroidX.RecyclerView
                 return;
             if (GetLayoutManager() == null)
                 SetLayoutManager(new LinearLayoutManager(context));
-            var templateId = attrs?.GetAttributeValue(null, "MvxItemTemplate") is { } template
-                ? global::Android.Content.Res.ResourceTable.ResolveReference(template)
-                : 0;
-            var selectorName = attrs?.GetAttributeValue(null, "MvxTemplateSelector");
-            adapter.ItemTemplateSelector = selectorName != null
-                ? (IMvxTemplateSelector)Activator.CreateInstance(Type.GetType(selectorName, throwOnError: true))
-                : new MvxDefaultTemplateSelector(templateId);
-            if (selectorName != null && templateId != 0)
-                adapter.ItemTemplateSelector.ItemTemplateId = templateId;
             Adapter = adapter;
         }
 
@@ -347,60 +290,40 @@ namespace MvvmCross.DroidX.RecyclerView
             }
         }
 
-        [MvxSetToNullAfterBinding]
         public IEnumerable ItemsSource
         {
             get => Adapter?.ItemsSource;
-            set
-            {
-                var adapter = Adapter;
-                if (adapter != null)
-                    adapter.ItemsSource = value;
-            }
+            set => SetOnAdapter(a => a.ItemsSource = value);
         }
 
         public int ItemTemplateId
         {
-            get => Adapter?.ItemTemplateSelector?.ItemTemplateId ?? 0;
-            set
-            {
-                var adapter = Adapter;
-                if (adapter != null)
-                    adapter.ItemTemplateSelector = new MvxDefaultTemplateSelector(value);
-            }
+            set => SetOnAdapter(a => a.ItemTemplateSelector = new MvxDefaultTemplateSelector(value));
         }
 
         public IMvxTemplateSelector ItemTemplateSelector
         {
             get => Adapter?.ItemTemplateSelector;
-            set
-            {
-                var adapter = Adapter;
-                if (adapter != null)
-                    adapter.ItemTemplateSelector = value;
-            }
+            set => SetOnAdapter(a => a.ItemTemplateSelector = value);
         }
 
         public ICommand ItemClick
         {
             get => Adapter?.ItemClick;
-            set
-            {
-                var adapter = Adapter;
-                if (adapter != null)
-                    adapter.ItemClick = value;
-            }
+            set => SetOnAdapter(a => a.ItemClick = value);
         }
 
         public ICommand ItemLongClick
         {
             get => Adapter?.ItemLongClick;
-            set
-            {
-                var adapter = Adapter;
-                if (adapter != null)
-                    adapter.ItemLongClick = value;
-            }
+            set => SetOnAdapter(a => a.ItemLongClick = value);
+        }
+
+        private void SetOnAdapter(Action<IMvxRecyclerAdapter> set)
+        {
+            var adapter = Adapter;
+            if (adapter != null)
+                set(adapter);
         }
     }
 }

@@ -20,10 +20,10 @@ namespace MvvmCross.Platforms.Android.Presenters
     {
         private readonly Dictionary<Type, Type> _viewsByViewModel = new();
 
-        /// <param name="viewAssemblies">The assemblies whose activities and fragments are the app's views.</param>
-        public MvxAndroidViewPresenter(IEnumerable<Assembly> viewAssemblies)
+        /// <param name="viewAssembly">The assembly whose activities and fragments are the app's views.</param>
+        public MvxAndroidViewPresenter(Assembly viewAssembly)
         {
-            foreach (var type in viewAssemblies.SelectMany(a => a.GetTypes()))
+            foreach (var type in viewAssembly.GetTypes())
             {
                 if (type.IsAbstract || type.ContainsGenericParameters
                     || !(typeof(Activity).IsAssignableFrom(type) || typeof(Fragment).IsAssignableFrom(type)))
@@ -34,55 +34,39 @@ namespace MvvmCross.Platforms.Android.Presenters
             }
         }
 
-        protected virtual Activity CurrentActivity => ActivityThread.CurrentActivity;
-
-        public Type FindViewType(Type viewModelType) => _viewsByViewModel.GetValueOrDefault(viewModelType);
-
         public bool CanShow(Type viewModelType) => _viewsByViewModel.ContainsKey(viewModelType);
 
         public Task<bool> Show(MvxViewModelRequest request)
         {
-            var viewType = FindViewType(request.ViewModelType)
+            var viewType = _viewsByViewModel.GetValueOrDefault(request.ViewModelType)
                 ?? throw new InvalidOperationException($"No view found for {request.ViewModelType.FullName}");
             if (typeof(Activity).IsAssignableFrom(viewType))
                 ShowActivity(viewType, request.ViewModel);
-            else if (typeof(DialogFragment).IsAssignableFrom(viewType) || viewType.GetCustomAttribute<MvxDialogFragmentPresentationAttribute>() != null)
-                ShowDialogFragment(viewType, request.ViewModel);
+            else if (typeof(DialogFragment).IsAssignableFrom(viewType))
+                ((DialogFragment)CreateFragment(viewType, request.ViewModel)).Show(FindHostActivity(null).SupportFragmentManager, viewType.FullName);
             else
-                ShowFragment(viewType, request.ViewModel,
-                    viewType.GetCustomAttribute<MvxFragmentPresentationAttribute>() ?? new MvxFragmentPresentationAttribute());
+                ShowFragment(viewType, request.ViewModel, viewType.GetCustomAttribute<MvxFragmentPresentationAttribute>());
             return Task.FromResult(true);
         }
 
-        protected virtual void ShowActivity(Type viewType, IMvxViewModel viewModel)
+        private static void ShowActivity(Type viewType, IMvxViewModel viewModel)
         {
-            Context context = CurrentActivity ?? Application.Context;
+            Context context = ActivityThread.CurrentActivity ?? Application.Context;
             var intent = new Intent(context, viewType);
             intent.PutExtra(MvxAndroidViewModelCache.ExtraKey, MvxAndroidViewModelCache.Store(viewModel));
             context.StartActivity(intent);
         }
 
-        protected virtual void ShowFragment(Type viewType, IMvxViewModel viewModel, MvxFragmentPresentationAttribute attribute)
+        private static void ShowFragment(Type viewType, IMvxViewModel viewModel, MvxFragmentPresentationAttribute attribute)
         {
             var host = FindHostActivity(attribute.ActivityHostViewModelType);
-            var fragment = CreateFragment(viewType, viewModel);
             var transaction = host.SupportFragmentManager.BeginTransaction();
             if (attribute.EnterAnimation != int.MinValue || attribute.ExitAnimation != int.MinValue)
                 transaction.SetCustomAnimations(attribute.EnterAnimation, attribute.ExitAnimation, attribute.PopEnterAnimation, attribute.PopExitAnimation);
-            var tag = attribute.Tag ?? viewType.FullName;
-            transaction.Replace(attribute.FragmentContentId, fragment, tag);
+            transaction.Replace(attribute.FragmentContentId, CreateFragment(viewType, viewModel), viewType.FullName);
             if (attribute.AddToBackStack)
-                transaction.AddToBackStack(tag);
+                transaction.AddToBackStack(viewType.FullName);
             transaction.Commit();
-        }
-
-        protected virtual void ShowDialogFragment(Type viewType, IMvxViewModel viewModel)
-        {
-            var host = FindHostActivity(null);
-            var fragment = (DialogFragment)CreateFragment(viewType, viewModel);
-            var attribute = viewType.GetCustomAttribute<MvxDialogFragmentPresentationAttribute>();
-            fragment.Cancelable = attribute?.Cancelable ?? true;
-            fragment.Show(host.SupportFragmentManager, attribute?.Tag ?? viewType.FullName);
         }
 
         private static Fragment CreateFragment(Type viewType, IMvxViewModel viewModel)
@@ -93,7 +77,7 @@ namespace MvvmCross.Platforms.Android.Presenters
         }
 
         /// <summary>The activity showing a view model of the host type (the newest), else the current activity.</summary>
-        private FragmentActivity FindHostActivity(Type hostViewModelType)
+        private static FragmentActivity FindHostActivity(Type hostViewModelType)
         {
             if (hostViewModelType != null)
             {
@@ -102,7 +86,7 @@ namespace MvvmCross.Platforms.Android.Presenters
                     .FirstOrDefault(a => a is IMvxView { ViewModel: { } vm } && hostViewModelType.IsInstanceOfType(vm));
                 return host ?? throw new InvalidOperationException($"No activity shows a {hostViewModelType.Name} to host the fragment");
             }
-            return CurrentActivity as FragmentActivity
+            return ActivityThread.CurrentActivity as FragmentActivity
                 ?? throw new InvalidOperationException("No current activity can host the fragment");
         }
 
@@ -129,7 +113,7 @@ namespace MvvmCross.Platforms.Android.Presenters
             return Task.FromResult(false);
         }
 
-        protected virtual void CloseFragment(FragmentManager manager, Fragment fragment)
+        private static void CloseFragment(FragmentManager manager, Fragment fragment)
         {
             if (fragment is DialogFragment dialog)
             {

@@ -1,10 +1,23 @@
-// Stand-in for MvvmCross's Android layer: how an activity or fragment gets its view model — the instance the
-// presenter handed over (kept under a key in the intent), else a new one of the type its generic base names,
-// created through the IoC container with Prepare() and Initialize() run.
+// Stand-in for MvvmCross's Android layer: how a view is matched with its view model — the view model type its
+// generic base names, the instance the presenter hands an activity (kept under a key in the intent), and the
+// view model of a shown view being the data context of its bindings.
+using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.ViewModels;
+using MvvmCross.Views;
 
 namespace MvvmCross.Platforms.Android.Views
 {
+    /// <summary>What MvxActivity&lt;T&gt;, MvxFragment&lt;T&gt; and MvxDialogFragment&lt;T&gt; are alike: their view model is the
+    /// data context of their bindings, and their own layout inflater inflates for them.</summary>
+    internal interface IMvxAndroidView : IMvxAndroidBindingContextOwner, IMvxLayoutInflaterHolder, IMvxView
+    {
+        IMvxViewModel IMvxView.ViewModel
+        {
+            get => BindingContext.DataContext as IMvxViewModel;
+            set => BindingContext.DataContext = value;
+        }
+    }
+
     public static class MvxAndroidViewModelCache
     {
         public const string ExtraKey = "MvxViewModelRequestKey";
@@ -44,18 +57,6 @@ namespace MvvmCross.Platforms.Android.Views
                     return type.GetGenericArguments()[0];
             }
             return null;
-        }
-
-        /// <summary>Creates the view model a view was started without (e.g. the first activity).</summary>
-        public static IMvxViewModel LoadViewModel(Type viewType)
-        {
-            var viewModelType = FindViewModelType(viewType);
-            if (viewModelType == null || viewModelType.IsAbstract || viewModelType.IsInterface || Mvx.IoCProvider == null)
-                return null;
-            var viewModel = (IMvxViewModel)Mvx.IoCProvider.IoCConstruct(viewModelType);
-            viewModel.Prepare();
-            viewModel.InitializeTask = viewModel.Initialize();
-            return viewModel;
         }
     }
 }

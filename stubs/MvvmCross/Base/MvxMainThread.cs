@@ -1,18 +1,17 @@
-// Stand-in for MvvmCross: how the stand-in's own types reach the main-thread dispatcher
-// (the one registered in the IoC container, else MvxMainThreadAsyncDispatcher.Instance).
+// Stand-in for MvvmCross: how the stand-in's own types (and its Android layer's) reach the main thread
+// through MvxMainThreadAsyncDispatcher.Instance.
+using System.Runtime.CompilerServices;
+
+[assembly: InternalsVisibleTo("MvvmCross.Android")]
+
 namespace MvvmCross.Base
 {
     internal static class MvxMainThread
     {
-        public static IMvxMainThreadAsyncDispatcher Dispatcher
-            => Mvx.IoCProvider != null && Mvx.IoCProvider.TryResolve<IMvxMainThreadAsyncDispatcher>(out var dispatcher)
-                ? dispatcher
-                : MvxMainThreadAsyncDispatcher.Instance;
-
         /// <summary>Runs inline when already on the main thread (or none is set), else posts and returns the pending task.</summary>
         public static Task Run(Action action)
         {
-            var dispatcher = Dispatcher;
+            var dispatcher = MvxMainThreadAsyncDispatcher.Instance;
             if (dispatcher.IsOnMainThread)
             {
                 action();

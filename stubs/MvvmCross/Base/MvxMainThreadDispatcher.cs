@@ -4,20 +4,19 @@ namespace MvvmCross.Base
 {
     public interface IMvxMainThreadAsyncDispatcher
     {
-        bool IsOnMainThread { get; }
         Task ExecuteOnMainThreadAsync(Action action, bool maskExceptions = true);
         Task ExecuteOnMainThreadAsync(Func<Task> action, bool maskExceptions = true);
     }
 
     public class MvxMainThreadAsyncDispatcher : IMvxMainThreadAsyncDispatcher
     {
-        /// <summary>The dispatcher used by the stand-in's own types (property changes, commands, messenger).</summary>
+        /// <summary>The dispatcher of the process (the setup registers it).</summary>
         public static MvxMainThreadAsyncDispatcher Instance { get; } = new();
 
         /// <summary>The main thread's context; set by the host that runs a main loop. Null runs everything inline.</summary>
         public SynchronizationContext MainContext { get; set; }
 
-        public bool IsOnMainThread => MainContext == null || SynchronizationContext.Current == MainContext;
+        internal bool IsOnMainThread => MainContext == null || SynchronizationContext.Current == MainContext;
 
         public Task ExecuteOnMainThreadAsync(Action action, bool maskExceptions = true)
             => ExecuteOnMainThreadAsync(() =>

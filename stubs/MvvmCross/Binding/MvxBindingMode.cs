@@ -7,7 +7,6 @@ namespace MvvmCross.Binding
         Default,
         TwoWay,
         OneWay,
-        OneTime,
-        OneWayToSource
+        OneTime
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross: asynchronous commands (MvvmCross.Commands.MvxAsyncCommand, MvxAsyncCommand<T>).
-// While one execution runs, CanExecute is false unless concurrent executions are allowed.
+// While one execution runs, CanExecute is false.
 using System.Windows.Input;
 
 namespace MvvmCross.Commands
@@ -7,33 +7,22 @@ namespace MvvmCross.Commands
     public interface IMvxAsyncCommand : IMvxCommand
     {
         Task ExecuteAsync(object parameter = null);
-        bool IsRunning { get; }
     }
 
     public interface IMvxAsyncCommand<T> : IMvxCommand<T>
     {
         Task ExecuteAsync(T parameter);
-        bool IsRunning { get; }
     }
 
     public abstract class MvxAsyncCommandBase : MvxCommandBase
     {
-        private readonly bool _allowConcurrentExecutions;
         private int _running;
 
-        protected MvxAsyncCommandBase(bool allowConcurrentExecutions)
-        {
-            _allowConcurrentExecutions = allowConcurrentExecutions;
-        }
-
-        public bool IsRunning => _running > 0;
-
-        protected bool CanStart(Func<bool> canExecute)
-            => (_allowConcurrentExecutions || !IsRunning) && canExecute();
+        protected bool CanStart(Func<bool> canExecute) => _running == 0 && canExecute();
 
         protected async Task Run(Func<Task> execute)
         {
-            if (Interlocked.Increment(ref _running) == 1 && !_allowConcurrentExecutions)
+            if (Interlocked.Increment(ref _running) == 1)
                 RaiseCanExecuteChanged();
             try
             {
@@ -41,7 +30,7 @@ namespace MvvmCross.Commands
             }
             finally
             {
-                if (Interlocked.Decrement(ref _running) == 0 && !_allowConcurrentExecutions)
+                if (Interlocked.Decrement(ref _running) == 0)
                     RaiseCanExecuteChanged();
             }
         }
@@ -52,8 +41,7 @@ namespace MvvmCross.Commands
         private readonly Func<Task> _execute;
         private readonly Func<bool> _canExecute;
 
-        public MvxAsyncCommand(Func<Task> execute, Func<bool> canExecute = null, bool allowConcurrentExecutions = false)
-            : base(allowConcurrentExecutions)
+        public MvxAsyncCommand(Func<Task> execute, Func<bool> canExecute = null)
         {
             _execute = execute ?? throw new ArgumentNullException(nameof(execute));
             _canExecute = canExecute;
@@ -76,8 +64,7 @@ namespace MvvmCross.Commands
         private readonly Func<T, Task> _execute;
         private readonly Func<T, bool> _canExecute;
 
-        public MvxAsyncCommand(Func<T, Task> execute, Func<T, bool> canExecute = null, bool allowConcurrentExecutions = false)
-            : base(allowConcurrentExecutions)
+        public MvxAsyncCommand(Func<T, Task> execute, Func<T, bool> canExecute = null)
         {
             _execute = execute ?? throw new ArgumentNullException(nameof(execute));
             _canExecute = canExecute;

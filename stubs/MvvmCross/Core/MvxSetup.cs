@@ -1,14 +1,11 @@
 // Stand-in for MvvmCross: the platform-independent part of the setup (MvvmCross.Core.MvxSetup).
 // Initialize() makes the IoC container, registers logging and the framework services, lets the
 // platform/app setup add its own, then creates and initializes the application.
-using System.Reflection;
 using Microsoft.Extensions.Logging;
 using MvvmCross.Base;
 using MvvmCross.Binding.Bindings.Target.Construction;
-using MvvmCross.Converters;
 using MvvmCross.IoC;
 using MvvmCross.Navigation;
-using MvvmCross.Plugin.Messenger;
 using MvvmCross.Presenters;
 using MvvmCross.ViewModels;
 
@@ -45,54 +42,40 @@ namespace MvvmCross.Core
             }
         }
 
-        public bool IsInitialized { get; private set; }
-
-        public IMvxIoCProvider IoCProvider { get; private set; }
-
-        public IMvxApplication Application { get; private set; }
+        private bool _initialized;
 
         /// <summary>Runs Initialize once.</summary>
         public void EnsureInitialized()
         {
             lock (SetupLock)
             {
-                if (IsInitialized)
+                if (_initialized)
                     return;
                 Initialize();
-                IsInitialized = true;
+                _initialized = true;
             }
         }
 
-        protected virtual void Initialize()
+        private void Initialize()
         {
-            IoCProvider = MvxIoCProvider.Initialize();
-            IoCProvider.RegisterSingleton(IoCProvider);
+            var ioc = MvxIoCProvider.Initialize();
+            ioc.RegisterSingleton(ioc);
 
-            IoCProvider.RegisterSingleton(CreateLogFactory());
-            IoCProvider.RegisterType(typeof(ILogger<>), typeof(Logger<>));
+            ioc.RegisterSingleton(CreateLogFactory());
+            ioc.RegisterType(typeof(ILogger<>), typeof(Logger<>));
 
-            IoCProvider.RegisterSingleton<IMvxMainThreadAsyncDispatcher>(CreateMainThreadDispatcher());
-            IoCProvider.RegisterSingleton<IMvxTargetBindingFactoryRegistry>(MvxTargetBindingFactoryRegistry.Default);
-            IoCProvider.RegisterSingleton<IMvxBindingNameRegistry>(MvxBindingNameRegistry.Default);
-            IoCProvider.RegisterSingleton<IMvxValueConverterRegistry>(MvxValueConverterRegistry.Default);
-            IoCProvider.LazyConstructAndRegisterSingleton<IMvxMessenger, MvxMessengerHub>();
-            IoCProvider.RegisterSingleton<IMvxNavigationService>(new MvxNavigationService(IoCProvider));
-            IoCProvider.RegisterSingleton(() => CreateViewPresenter());
+            ioc.RegisterSingleton<IMvxMainThreadAsyncDispatcher>(MvxMainThreadAsyncDispatcher.Instance);
+            ioc.RegisterSingleton<IMvxNavigationService>(new MvxNavigationService(ioc));
+            ioc.RegisterSingleton(() => CreateViewPresenter());
 
-            InitializeFirstChance(IoCProvider);
+            InitializeFirstChance(ioc);
 
-            var converters = IoCProvider.Resolve<IMvxValueConverterRegistry>();
-            foreach (var assembly in ValueConverterAssemblies)
-                converters.AddOrOverwriteFrom(assembly);
-            FillValueConverters(converters);
-            FillTargetFactories(IoCProvider.Resolve<IMvxTargetBindingFactoryRegistry>());
-            FillBindingNames(IoCProvider.Resolve<IMvxBindingNameRegistry>());
+            FillTargetFactories(MvxTargetBindingFactoryRegistry.Default);
+            FillBindingNames(MvxBindingNameRegistry.Default);
 
-            Application = CreateApp();
-            IoCProvider.RegisterSingleton(Application);
-            Application.Initialize();
+            CreateApp().Initialize();
 
-            InitializeLastChance(IoCProvider);
+            InitializeLastChance(ioc);
         }
 
         /// <summary>The logger factory behind ILoggerFactory and every ILogger&lt;T&gt;.</summary>
@@ -102,8 +85,6 @@ namespace MvvmCross.Core
 
         /// <summary>The presenter the navigation service hands view models to; resolved on the first navigation.</summary>
         protected abstract IMvxViewPresenter CreateViewPresenter();
-
-        protected virtual IMvxMainThreadAsyncDispatcher CreateMainThreadDispatcher() => MvxMainThreadAsyncDispatcher.Instance;
 
         /// <summary>Before the application is created: register what the application's services need.</summary>
         protected virtual void InitializeFirstChance(IMvxIoCProvider iocProvider)
@@ -115,13 +96,6 @@ namespace MvvmCross.Core
         {
         }
 
-        /// <summary>Assemblies whose value converters are registered by name.</summary>
-        protected virtual IEnumerable<Assembly> ValueConverterAssemblies => new[] { GetType().Assembly };
-
-        protected virtual void FillValueConverters(IMvxValueConverterRegistry registry)
-        {
-        }
-
         protected virtual void FillTargetFactories(IMvxTargetBindingFactoryRegistry registry)
         {
         }
@@ -129,11 +103,5 @@ namespace MvvmCross.Core
         protected virtual void FillBindingNames(IMvxBindingNameRegistry registry)
         {
         }
-    }
-
-    /// <summary>A setup whose application is TApplication, constructed through the IoC container.</summary>
-    public abstract class MvxSetup<TApplication> : MvxSetup where TApplication : class, IMvxApplication
-    {
-        protected override IMvxApplication CreateApp() => Mvx.IoCProvider.IoCConstruct<TApplication>();
     }
 }

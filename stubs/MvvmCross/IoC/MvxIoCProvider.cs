@@ -23,11 +23,11 @@ namespace MvvmCross.IoC
 
         public bool CanResolve<T>() where T : class => CanResolve(typeof(T));
 
-        public bool CanResolve(Type type) => FindResolver(type) != null;
+        private bool CanResolve(Type type) => FindResolver(type) != null;
 
         public T Resolve<T>() where T : class => (T)Resolve(typeof(T));
 
-        public object Resolve(Type type)
+        private object Resolve(Type type)
         {
             var resolver = FindResolver(type)
                 ?? throw new MvxIoCResolveException($"Failed to resolve type {type.FullName}");
@@ -36,21 +36,12 @@ namespace MvvmCross.IoC
 
         public bool TryResolve<T>(out T resolved) where T : class
         {
-            var ok = TryResolve(typeof(T), out var value);
-            resolved = (T)value;
-            return ok;
-        }
-
-        public bool TryResolve(Type type, out object resolved)
-        {
-            var resolver = FindResolver(type);
-            resolved = resolver?.Invoke();
+            var resolver = FindResolver(typeof(T));
+            resolved = (T)resolver?.Invoke();
             return resolver != null;
         }
 
         public T GetSingleton<T>() where T : class => Resolve<T>();
-
-        public object GetSingleton(Type type) => Resolve(type);
 
         public T IoCConstruct<T>() where T : class => (T)IoCConstruct(typeof(T));
 
@@ -100,9 +91,6 @@ namespace MvvmCross.IoC
         public void RegisterType<TFrom, TTo>() where TFrom : class where TTo : class, TFrom
             => RegisterType(typeof(TFrom), typeof(TTo));
 
-        public void RegisterType<TInterface>(Func<TInterface> constructor) where TInterface : class
-            => SetResolver(typeof(TInterface), () => constructor());
-
         public void RegisterType(Type tFrom, Type tTo)
         {
             if (tFrom.IsGenericTypeDefinition)
@@ -115,13 +103,10 @@ namespace MvvmCross.IoC
         }
 
         public void RegisterSingleton<TInterface>(TInterface theObject) where TInterface : class
-            => RegisterSingleton(typeof(TInterface), theObject);
+            => SetResolver(typeof(TInterface), () => theObject);
 
         public void RegisterSingleton<TInterface>(Func<TInterface> theConstructor) where TInterface : class
             => RegisterSingleton(typeof(TInterface), () => theConstructor());
-
-        public void RegisterSingleton(Type tInterface, object theObject)
-            => SetResolver(tInterface, () => theObject);
 
         public void RegisterSingleton(Type tInterface, Func<object> theConstructor)
         {
@@ -130,17 +115,7 @@ namespace MvvmCross.IoC
         }
 
         public void LazyConstructAndRegisterSingleton<TInterface, TType>() where TInterface : class where TType : class, TInterface
-            => LazyConstructAndRegisterSingleton(typeof(TInterface), typeof(TType));
-
-        public void LazyConstructAndRegisterSingleton(Type tInterface, Type tType)
-            => RegisterSingleton(tInterface, () => IoCConstruct(tType));
-
-        public TInterface ConstructAndRegisterSingleton<TInterface, TType>() where TInterface : class where TType : class, TInterface
-        {
-            var instance = (TInterface)IoCConstruct(typeof(TType));
-            RegisterSingleton(instance);
-            return instance;
-        }
+            => RegisterSingleton(typeof(TInterface), () => IoCConstruct(typeof(TType)));
 
         private void SetResolver(Type type, Func<object> resolver)
         {

@@ -8,20 +8,16 @@ namespace MvvmCross.Navigation
 {
     public interface IMvxNavigationService
     {
-        Task<bool> Navigate<TViewModel>(object presentationBundle = null, CancellationToken cancellationToken = default)
-            where TViewModel : IMvxViewModel;
+        Task<bool> Navigate<TViewModel>() where TViewModel : IMvxViewModel;
 
-        Task<bool> Navigate<TViewModel, TParameter>(TParameter param, object presentationBundle = null, CancellationToken cancellationToken = default)
-            where TViewModel : IMvxViewModel<TParameter>;
-
-        Task<bool> Navigate(Type viewModelType, object presentationBundle = null, CancellationToken cancellationToken = default);
+        Task<bool> Navigate<TViewModel, TParameter>(TParameter param) where TViewModel : IMvxViewModel<TParameter>;
 
         /// <summary>Shows an existing view model, running Prepare and Initialize on it again.</summary>
-        Task<bool> Navigate(IMvxViewModel viewModel, object presentationBundle = null, CancellationToken cancellationToken = default);
+        Task<bool> Navigate(IMvxViewModel viewModel);
 
         Task<bool> CanNavigate<TViewModel>() where TViewModel : IMvxViewModel;
 
-        Task<bool> Close(IMvxViewModel viewModel, CancellationToken cancellationToken = default);
+        Task<bool> Close(IMvxViewModel viewModel);
     }
 
     public class MvxNavigationService : IMvxNavigationService
@@ -38,43 +34,33 @@ namespace MvvmCross.Navigation
                 ? presenter
                 : throw new InvalidOperationException("No IMvxViewPresenter is registered");
 
-        public Task<bool> Navigate<TViewModel>(object presentationBundle = null, CancellationToken cancellationToken = default)
-            where TViewModel : IMvxViewModel
-            => Navigate(typeof(TViewModel), presentationBundle, cancellationToken);
+        public Task<bool> Navigate<TViewModel>() where TViewModel : IMvxViewModel
+            => Navigate((IMvxViewModel)_ioc.IoCConstruct(typeof(TViewModel)));
 
-        public Task<bool> Navigate<TViewModel, TParameter>(TParameter param, object presentationBundle = null, CancellationToken cancellationToken = default)
-            where TViewModel : IMvxViewModel<TParameter>
+        public Task<bool> Navigate<TViewModel, TParameter>(TParameter param) where TViewModel : IMvxViewModel<TParameter>
         {
             var viewModel = (TViewModel)_ioc.IoCConstruct(typeof(TViewModel));
             viewModel.Prepare();
             viewModel.Prepare(param);
-            return Show(viewModel, presentationBundle);
+            return Show(viewModel);
         }
 
-        public Task<bool> Navigate(Type viewModelType, object presentationBundle = null, CancellationToken cancellationToken = default)
-        {
-            var viewModel = (IMvxViewModel)_ioc.IoCConstruct(viewModelType);
-            viewModel.Prepare();
-            return Show(viewModel, presentationBundle);
-        }
-
-        public Task<bool> Navigate(IMvxViewModel viewModel, object presentationBundle = null, CancellationToken cancellationToken = default)
+        public Task<bool> Navigate(IMvxViewModel viewModel)
         {
             viewModel.Prepare();
-            return Show(viewModel, presentationBundle);
+            return Show(viewModel);
         }
 
         public Task<bool> CanNavigate<TViewModel>() where TViewModel : IMvxViewModel
             => Task.FromResult(_ioc.TryResolve<IMvxViewPresenter>(out var presenter) && presenter.CanShow(typeof(TViewModel)));
 
-        public Task<bool> Close(IMvxViewModel viewModel, CancellationToken cancellationToken = default)
-            => Presenter.Close(viewModel);
+        public Task<bool> Close(IMvxViewModel viewModel) => Presenter.Close(viewModel);
 
-        private Task<bool> Show(IMvxViewModel viewModel, object presentationBundle)
+        private Task<bool> Show(IMvxViewModel viewModel)
         {
-            // Like MvvmCross, Initialize is started here and not awaited; its task is kept on the view model.
-            viewModel.InitializeTask = RunInitialize(viewModel);
-            return Presenter.Show(new MvxViewModelRequest(viewModel, presentationBundle));
+            // Like MvvmCross, Initialize is started here and not awaited.
+            _ = RunInitialize(viewModel);
+            return Presenter.Show(new MvxViewModelRequest(viewModel));
         }
 
         private static async Task RunInitialize(IMvxViewModel viewModel)

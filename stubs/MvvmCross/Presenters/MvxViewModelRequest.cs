@@ -3,15 +3,13 @@ namespace MvvmCross.ViewModels
 {
     public class MvxViewModelRequest
     {
-        public MvxViewModelRequest(IMvxViewModel viewModel, object presentationBundle = null)
+        public MvxViewModelRequest(IMvxViewModel viewModel)
         {
             ViewModel = viewModel;
             ViewModelType = viewModel.GetType();
-            PresentationBundle = presentationBundle;
         }
 
         public Type ViewModelType { get; }
         public IMvxViewModel ViewModel { get; }
-        public object PresentationBundle { get; }
     }
 }

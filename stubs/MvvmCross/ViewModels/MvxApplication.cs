@@ -14,8 +14,7 @@ namespace MvvmCross.ViewModels
     public interface IMvxAppStart
     {
         /// <summary>Runs the application's Startup, then navigates to the first view model.</summary>
-        Task StartAsync(object hint = null);
-        bool IsStarted { get; }
+        Task StartAsync();
     }
 
     public abstract class MvxApplication : IMvxApplication
@@ -46,14 +45,12 @@ namespace MvvmCross.ViewModels
             _navigationService = navigationService;
         }
 
-        public bool IsStarted => _started != 0;
-
-        public async Task StartAsync(object hint = null)
+        public async Task StartAsync()
         {
             if (Interlocked.Exchange(ref _started, 1) != 0)
                 return;
             await _application.Startup();
-            await _navigationService().Navigate(typeof(TViewModel));
+            await _navigationService().Navigate<TViewModel>();
         }
     }
 }

@@ -7,12 +7,7 @@ using MvvmCross.Base;
 
 namespace MvvmCross.ViewModels
 {
-    public interface IMvxNotifyPropertyChanged : INotifyPropertyChanged
-    {
-        Task RaisePropertyChanged(string whichProperty);
-    }
-
-    public abstract class MvxNotifyPropertyChanged : IMvxNotifyPropertyChanged
+    public abstract class MvxNotifyPropertyChanged : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -29,18 +24,10 @@ namespace MvvmCross.ViewModels
         public Task RaisePropertyChanged<T>(Expression<Func<T>> property)
             => RaisePropertyChanged(GetPropertyName(property));
 
-        public virtual Task RaisePropertyChanged([CallerMemberName] string whichProperty = "")
-            => RaisePropertyChanged(new PropertyChangedEventArgs(whichProperty));
-
-        public virtual Task RaisePropertyChanged(PropertyChangedEventArgs changedArgs)
-            => MvxMainThread.Run(() => PropertyChanged?.Invoke(this, changedArgs));
-
-        public Task RaiseAllPropertiesChanged()
-            => RaisePropertyChanged(new PropertyChangedEventArgs(string.Empty));
+        public Task RaisePropertyChanged([CallerMemberName] string whichProperty = "")
+            => MvxMainThread.Run(() => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(whichProperty)));
 
         protected void InvokeOnMainThread(Action action) => MvxMainThread.Run(action);
-
-        protected Task InvokeOnMainThreadAsync(Action action) => MvxMainThread.Run(action);
 
         private static string GetPropertyName<T>(Expression<Func<T>> property)
         {

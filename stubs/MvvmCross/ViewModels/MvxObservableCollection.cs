@@ -19,27 +19,11 @@ namespace MvvmCross.ViewModels
         {
         }
 
-        protected bool EventsAreSuppressed => _suppressionCount > 0;
-
         /// <summary>No CollectionChanged/PropertyChanged is raised until the returned handle is disposed.</summary>
         public IDisposable SuppressEvents()
         {
             Interlocked.Increment(ref _suppressionCount);
             return new Suppression(this);
-        }
-
-        public void AddRange(IEnumerable<T> items)
-        {
-            var list = items.ToList();
-            if (list.Count == 0)
-                return;
-            var start = Count;
-            using (SuppressEvents())
-            {
-                foreach (var item in list)
-                    Add(item);
-            }
-            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, list, start));
         }
 
         public void RemoveRange(int start, int count)
@@ -59,7 +43,7 @@ namespace MvvmCross.ViewModels
 
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            if (EventsAreSuppressed)
+            if (_suppressionCount > 0)
                 return;
             MvxMainThread.Run(() =>
             {

@@ -3,16 +3,10 @@ namespace MvvmCross.ViewModels
 {
     public interface IMvxViewModel
     {
-        void ViewCreated();
-        void ViewAppearing();
         void ViewAppeared();
-        void ViewDisappearing();
-        void ViewDisappeared();
         void ViewDestroy(bool viewFinishing = true);
         void Prepare();
         Task Initialize();
-        /// <summary>The task of Initialize, started by the navigation service.</summary>
-        Task InitializeTask { get; set; }
     }
 
     public interface IMvxViewModel<in TParameter> : IMvxViewModel
@@ -22,23 +16,7 @@ namespace MvvmCross.ViewModels
 
     public abstract class MvxViewModel : MvxNotifyPropertyChanged, IMvxViewModel
     {
-        public virtual void ViewCreated()
-        {
-        }
-
-        public virtual void ViewAppearing()
-        {
-        }
-
         public virtual void ViewAppeared()
-        {
-        }
-
-        public virtual void ViewDisappearing()
-        {
-        }
-
-        public virtual void ViewDisappeared()
         {
         }
 
@@ -51,8 +29,6 @@ namespace MvvmCross.ViewModels
         }
 
         public virtual Task Initialize() => Task.CompletedTask;
-
-        public Task InitializeTask { get; set; }
     }
 
     public abstract class MvxViewModel<TParameter> : MvxViewModel, IMvxViewModel<TParameter>

@@ -14,7 +14,6 @@ namespace MvvmCross.Binding.BindingContext
         /// <summary>The action runs when the data context is next set.</summary>
         void DelayBind(Action action);
         void RegisterBinding(object target, IMvxUpdateableBinding binding);
-        void ClearBindings(object target);
         void ClearAllBindings();
     }
 
@@ -28,10 +27,6 @@ namespace MvvmCross.Binding.BindingContext
         private readonly List<Action> _delayedActions = new();
         private readonly List<(object Target, IMvxUpdateableBinding Binding)> _bindings = new();
         private object _dataContext;
-
-        public MvxBindingContext()
-        {
-        }
 
         public MvxBindingContext(object dataContext)
         {
@@ -48,39 +43,22 @@ namespace MvvmCross.Binding.BindingContext
                 if (ReferenceEquals(_dataContext, value))
                     return;
                 _dataContext = value;
-                OnDataContextChange();
-                DataContextChanged?.Invoke(this, EventArgs.Empty);
-            }
-        }
-
-        protected virtual void OnDataContextChange()
-        {
-            if (_delayedActions.Count > 0)
-            {
                 var actions = _delayedActions.ToList();
                 _delayedActions.Clear();
                 foreach (var action in actions)
                     action();
-            }
-            foreach (var (_, binding) in _bindings.ToList())
-                binding.DataContext = _dataContext;
-        }
-
-        public virtual void DelayBind(Action action) => _delayedActions.Add(action);
-
-        public virtual void RegisterBinding(object target, IMvxUpdateableBinding binding) => _bindings.Add((target, binding));
-
-        public virtual void ClearBindings(object target)
-        {
-            foreach (var entry in _bindings.Where(b => ReferenceEquals(b.Target, target)).ToList())
-            {
-                entry.Binding.Dispose();
-                _bindings.Remove(entry);
+                foreach (var (_, binding) in _bindings.ToList())
+                    binding.DataContext = _dataContext;
+                DataContextChanged?.Invoke(this, EventArgs.Empty);
             }
         }
+
+        public void DelayBind(Action action) => _delayedActions.Add(action);
+
+        public void RegisterBinding(object target, IMvxUpdateableBinding binding) => _bindings.Add((target, binding));
 
         /// <summary>Disposes every binding and sets the [MvxSetToNullAfterBinding] properties of their targets to null.</summary>
-        public virtual void ClearAllBindings()
+        public void ClearAllBindings()
         {
             var entries = _bindings.ToList();
             _bindings.Clear();

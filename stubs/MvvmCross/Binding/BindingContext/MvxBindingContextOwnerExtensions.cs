@@ -1,5 +1,5 @@
 // Stand-in for MvvmCross Binding: the owner extensions (MvvmCross.Binding.BindingContext
-// .MvxBindingContextOwnerExtensions): CreateBindingSet, DelayBind, AddBinding(s), ClearAllBindings.
+// .MvxBindingContextOwnerExtensions): CreateBindingSet, DelayBind, AddBinding.
 using MvvmCross.Binding.Bindings;
 
 namespace MvvmCross.Binding.BindingContext
@@ -19,14 +19,5 @@ namespace MvvmCross.Binding.BindingContext
             if (owner.BindingContext.DataContext != null)
                 binding.DataContext = owner.BindingContext.DataContext;
         }
-
-        /// <summary>Binds the target from the text form of bindings ("Text Title; Visibility IsVisible, Converter=Visibility").</summary>
-        public static void AddBindings(this IMvxBindingContextOwner owner, object target, string bindingText)
-        {
-            foreach (var description in MvvmCross.Binding.Parse.MvxBindingTextParser.Parse(bindingText))
-                owner.AddBinding(target, new MvxFullBinding(target, description));
-        }
-
-        public static void ClearAllBindings(this IMvxBindingContextOwner owner) => owner.BindingContext?.ClearAllBindings();
     }
 }

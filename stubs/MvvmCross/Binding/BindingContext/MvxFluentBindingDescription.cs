@@ -8,42 +8,35 @@ using MvvmCross.Converters;
 
 namespace MvvmCross.Binding.BindingContext
 {
-    public interface IMvxApplicableBinding
-    {
-        void Apply();
-    }
-
-    public class MvxFluentBindingDescriptionSet<TOwningTarget, TSource> : IMvxApplicableBinding
+    public class MvxFluentBindingDescriptionSet<TOwningTarget, TSource>
         where TOwningTarget : class, IMvxBindingContextOwner
     {
         private readonly TOwningTarget _owner;
-        private readonly List<IMvxApplicableBinding> _descriptions = new();
+        private readonly List<Action> _applies = new();
 
         public MvxFluentBindingDescriptionSet(TOwningTarget owner)
         {
             _owner = owner;
         }
 
-        public MvxFluentBindingDescription<TOwningTarget, TSource> Bind() => Bind(_owner);
-
         public MvxFluentBindingDescription<TChildTarget, TSource> Bind<TChildTarget>(TChildTarget childTarget)
             where TChildTarget : class
         {
             var description = new MvxFluentBindingDescription<TChildTarget, TSource>(_owner, childTarget);
-            _descriptions.Add(description);
+            _applies.Add(description.Apply);
             return description;
         }
 
         /// <summary>Creates every binding described, registers it with the owner and feeds it the current data context.</summary>
         public void Apply()
         {
-            foreach (var description in _descriptions)
-                description.Apply();
-            _descriptions.Clear();
+            foreach (var apply in _applies)
+                apply();
+            _applies.Clear();
         }
     }
 
-    public class MvxFluentBindingDescription<TTarget, TSource> : IMvxApplicableBinding
+    public class MvxFluentBindingDescription<TTarget, TSource>
         where TTarget : class
     {
         private readonly IMvxBindingContextOwner _owner;
@@ -56,12 +49,6 @@ namespace MvvmCross.Binding.BindingContext
             _target = target;
         }
 
-        public MvxFluentBindingDescription<TTarget, TSource> For(string targetPropertyName)
-        {
-            _description.TargetName = targetPropertyName;
-            return this;
-        }
-
         /// <summary>A property of the target (v => v.Text), or a Bind*() name method (v => v.BindClick()).</summary>
         public MvxFluentBindingDescription<TTarget, TSource> For(Expression<Func<TTarget, object>> targetPropertyPath)
         {
@@ -69,12 +56,6 @@ namespace MvvmCross.Binding.BindingContext
             _description.TargetName = body is MethodCallExpression call && call.Method.ReturnType == typeof(string)
                 ? (string)targetPropertyPath.Compile()(_target)
                 : MvxBindingExpressions.GetPath(targetPropertyPath);
-            return this;
-        }
-
-        public MvxFluentBindingDescription<TTarget, TSource> To(string sourcePropertyPath)
-        {
-            _description.SourcePath = sourcePropertyPath ?? string.Empty;
             return this;
         }
 
@@ -97,28 +78,18 @@ namespace MvvmCross.Binding.BindingContext
 
         public MvxFluentBindingDescription<TTarget, TSource> OneTime() => Mode(MvxBindingMode.OneTime);
 
-        public MvxFluentBindingDescription<TTarget, TSource> OneWayToSource() => Mode(MvxBindingMode.OneWayToSource);
-
-        public MvxFluentBindingDescription<TTarget, TSource> Mode(MvxBindingMode mode)
+        private MvxFluentBindingDescription<TTarget, TSource> Mode(MvxBindingMode mode)
         {
             _description.Mode = mode;
             return this;
         }
 
-        public MvxFluentBindingDescription<TTarget, TSource> WithConversion<TValueConverter>(object converterParameter = null)
+        public MvxFluentBindingDescription<TTarget, TSource> WithConversion<TValueConverter>()
             where TValueConverter : IMvxValueConverter, new()
-            => WithConversion(new TValueConverter(), converterParameter);
-
-        public MvxFluentBindingDescription<TTarget, TSource> WithConversion(IMvxValueConverter converter, object converterParameter = null)
         {
-            _description.Converter = converter;
-            _description.ConverterParameter = converterParameter;
+            _description.Converter = new TValueConverter();
             return this;
         }
-
-        /// <summary>The converter registered under the name (see IMvxValueConverterRegistry).</summary>
-        public MvxFluentBindingDescription<TTarget, TSource> WithConversion(string converterName, object converterParameter = null)
-            => WithConversion(MvxValueConverterRegistry.Current.Find(converterName), converterParameter);
 
         /// <summary>The target value used while the source path cannot be read.</summary>
         public MvxFluentBindingDescription<TTarget, TSource> WithFallback(object fallback)
@@ -131,10 +102,7 @@ namespace MvvmCross.Binding.BindingContext
         {
             if (string.IsNullOrEmpty(_description.TargetName))
             {
-                var names = Mvx.IoCProvider != null && Mvx.IoCProvider.TryResolve<IMvxBindingNameRegistry>(out var registered)
-                    ? registered
-                    : MvxBindingNameRegistry.Default;
-                if (names.TryGetDefaultBindingName(_target.GetType(), out var name))
+                if (MvxBindingNameRegistry.Default.TryGetDefaultBindingName(_target.GetType(), out var name))
                     _description.TargetName = name;
             }
             _owner.AddBinding(_target, new MvxFullBinding(_target, _description));

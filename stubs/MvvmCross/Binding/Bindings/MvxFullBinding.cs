@@ -20,7 +20,6 @@ namespace MvvmCross.Binding.Bindings
         public IReadOnlyList<string> CombinedSourcePaths { get; set; }
         public IMvxValueCombiner Combiner { get; set; }
         public IMvxValueConverter Converter { get; set; }
-        public object ConverterParameter { get; set; }
         public object FallbackValue { get; set; }
         public MvxBindingMode Mode { get; set; }
 
@@ -44,10 +43,7 @@ namespace MvvmCross.Binding.Bindings
         public MvxFullBinding(object target, MvxBindingDescription description)
         {
             _description = description;
-            var registry = Mvx.IoCProvider != null && Mvx.IoCProvider.TryResolve<IMvxTargetBindingFactoryRegistry>(out var registered)
-                ? registered
-                : MvxTargetBindingFactoryRegistry.Default;
-            if (!registry.TryCreateBinding(target, description.TargetName, out _targetBinding))
+            if (!MvxTargetBindingFactoryRegistry.Default.TryCreateBinding(target, description.TargetName, out _targetBinding))
                 System.Diagnostics.Trace.TraceWarning($"Binding: no target '{description.TargetName}' on {target?.GetType().Name}");
 
             var paths = description.Combiner != null ? description.CombinedSourcePaths : new[] { description.SourcePath };
@@ -64,7 +60,7 @@ namespace MvvmCross.Binding.Bindings
                 foreach (var source in _sources)
                     source.Changed += OnSourceChanged;
             }
-            if (_mode is MvxBindingMode.TwoWay or MvxBindingMode.OneWayToSource && description.Combiner == null)
+            if (_mode == MvxBindingMode.TwoWay && description.Combiner == null)
             {
                 _targetBinding.SubscribeToEvents();
                 _targetBinding.ValueChanged += OnTargetValueChanged;
@@ -79,8 +75,7 @@ namespace MvvmCross.Binding.Bindings
                 _dataContext = value;
                 foreach (var source in _sources)
                     source.Root = value;
-                if (_mode != MvxBindingMode.OneWayToSource)
-                    UpdateTargetFromSource();
+                UpdateTargetFromSource();
             }
         }
 
@@ -128,7 +123,7 @@ namespace MvvmCross.Binding.Bindings
                 return value;
             try
             {
-                return _description.Converter.Convert(value, _targetBinding.TargetValueType, _description.ConverterParameter, CultureInfo.CurrentUICulture);
+                return _description.Converter.Convert(value, _targetBinding.TargetValueType, null, CultureInfo.CurrentUICulture);
             }
             catch (Exception e)
             {
@@ -146,7 +141,7 @@ namespace MvvmCross.Binding.Bindings
             try
             {
                 if (_description.Converter != null)
-                    value = _description.Converter.ConvertBack(value, source.ValueType, _description.ConverterParameter, CultureInfo.CurrentUICulture);
+                    value = _description.Converter.ConvertBack(value, source.ValueType, null, CultureInfo.CurrentUICulture);
                 source.TrySetValue(value);
             }
             catch (Exception ex)

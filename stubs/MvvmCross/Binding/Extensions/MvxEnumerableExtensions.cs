@@ -34,20 +34,5 @@ namespace MvvmCross.Binding.Extensions
             return enumerator.Current;
         }
 
-        public static int GetPosition(this IEnumerable items, object item)
-        {
-            if (items == null)
-                return -1;
-            if (items is IList list)
-                return list.IndexOf(item);
-            var position = 0;
-            foreach (var current in items)
-            {
-                if (Equals(current, item))
-                    return position;
-                position++;
-            }
-            return -1;
-        }
     }
 }

@@ -4,12 +4,10 @@ namespace MvvmCross.Plugin.Messenger
 {
     public abstract class MvxMessage
     {
+        /// <param name="sender">The publisher (read by no subscriber here).</param>
         protected MvxMessage(object sender)
         {
-            Sender = sender ?? throw new ArgumentNullException(nameof(sender));
         }
-
-        public object Sender { get; }
     }
 
     public enum MvxReference

@@ -11,22 +11,14 @@ namespace MvvmCross.Plugin.Messenger
             where TMessage : MvxMessage;
         MvxSubscriptionToken SubscribeOnMainThread<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null, bool isSticky = false)
             where TMessage : MvxMessage;
-        MvxSubscriptionToken SubscribeOnThreadPoolThread<TMessage>(Action<TMessage> deliveryAction, MvxReference reference = MvxReference.Weak, string tag = null, bool isSticky = false)
-            where TMessage : MvxMessage;
         void Unsubscribe<TMessage>(MvxSubscriptionToken mvxSubscriptionId) where TMessage : MvxMessage;
-        bool HasSubscriptionsFor<TMessage>() where TMessage : MvxMessage;
-        int CountSubscriptionsFor<TMessage>() where TMessage : MvxMessage;
-        bool HasSubscriptionsForTag<TMessage>(string tag) where TMessage : MvxMessage;
-        int CountSubscriptionsForTag<TMessage>(string tag) where TMessage : MvxMessage;
-        IList<string> GetSubscriptionTagsFor<TMessage>() where TMessage : MvxMessage;
         void Publish<TMessage>(TMessage message, bool isSticky = false) where TMessage : MvxMessage;
-        void Publish(MvxMessage message, bool isSticky = false);
-        void Publish(MvxMessage message, Type messageType, bool isSticky = false);
-        void RequestPurge(Type messageType);
-        void RequestPurgeAll();
-        void RemoveSticky<TMessage>() where TMessage : MvxMessage;
     }
 
+    /// <summary>
+    /// Besides IMvxMessenger, the members the app's own IMvxMessenger (AndroidMessengerHub) passes its calls to:
+    /// thread-pool delivery, tags, sticky messages, counting and purging.
+    /// </summary>
     public class MvxMessengerHub : IMvxMessenger
     {
         private enum Delivery
@@ -71,13 +63,8 @@ namespace MvvmCross.Plugin.Messenger
 
         public void Unsubscribe<TMessage>(MvxSubscriptionToken mvxSubscriptionId) where TMessage : MvxMessage
         {
-            if (mvxSubscriptionId == null)
-                return;
-            lock (_lock)
-            {
-                if (_subscriptions.TryGetValue(typeof(TMessage), out var byId))
-                    byId.Remove(mvxSubscriptionId.Id);
-            }
+            if (mvxSubscriptionId != null)
+                Unsubscribe<TMessage>(mvxSubscriptionId.Id);
         }
 
         public bool HasSubscriptionsFor<TMessage>() where TMessage : MvxMessage => CountSubscriptionsFor<TMessage>() > 0;

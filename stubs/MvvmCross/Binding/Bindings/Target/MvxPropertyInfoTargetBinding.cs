@@ -81,13 +81,4 @@ namespace MvvmCross.Binding.Bindings.Target
             base.Dispose(isDisposing);
         }
     }
-
-    public class MvxPropertyInfoTargetBinding<T> : MvxPropertyInfoTargetBinding where T : class
-    {
-        public MvxPropertyInfoTargetBinding(object target, PropertyInfo targetPropertyInfo) : base(target, targetPropertyInfo)
-        {
-        }
-
-        protected T View => Target as T;
-    }
 }

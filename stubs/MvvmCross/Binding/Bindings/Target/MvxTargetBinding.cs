@@ -71,8 +71,11 @@ namespace MvvmCross.Binding.Bindings.Target
             var target = Target;
             if (target == null)
                 return;
-            SetValueImpl(target, MvxValueConversion.MakeSafeValue(TargetValueType, value));
+            SetValueImpl(target, ConvertValue(value));
         }
+
+        /// <summary>Makes the incoming value fit TargetValueType.</summary>
+        protected virtual object ConvertValue(object value) => MvxValueConversion.MakeSafeValue(TargetValueType, value);
 
         protected abstract void SetValueImpl(TTarget target, object value);
     }

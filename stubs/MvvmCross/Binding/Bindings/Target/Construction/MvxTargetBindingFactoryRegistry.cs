@@ -1,6 +1,6 @@
 // Stand-in for MvvmCross Binding: how a target binding is found for (target object, target name)
 // (MvvmCross.Binding.Bindings.Target.Construction): custom factories registered by the platform layer or
-// the app's setup, else a plain property, else an event that runs a command.
+// the app's setup, else a plain property.
 using System.Reflection;
 
 namespace MvvmCross.Binding.Bindings.Target.Construction
@@ -60,27 +60,14 @@ namespace MvvmCross.Binding.Bindings.Target.Construction
                     return true;
             }
 
-            var type = target.GetType();
-            var property = type.GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
+            var property = target.GetType().GetProperty(targetName, BindingFlags.Public | BindingFlags.Instance);
             if (property != null)
-            {
                 binding = new MvxPropertyInfoTargetBinding(target, property);
-                return true;
-            }
-
-            var eventInfo = type.GetEvent(targetName, BindingFlags.Public | BindingFlags.Instance);
-            if (eventInfo != null && eventInfo.EventHandlerType.GetMethod("Invoke").GetParameters().Length == 2)
-            {
-                binding = new MvxEventNameTargetBinding(target, eventInfo);
-                return true;
-            }
-            return false;
+            return binding != null;
         }
 
         private static int Depth(Type type)
         {
-            if (type.IsInterface)
-                return 0;
             var depth = 0;
             for (var t = type; t != null; t = t.BaseType)
                 depth++;
@@ -115,11 +102,6 @@ namespace MvvmCross.Binding.Bindings.Target.Construction
                 for (var t = type; t != null; t = t.BaseType)
                 {
                     if (_names.TryGetValue(t, out name))
-                        return true;
-                }
-                foreach (var @interface in type.GetInterfaces())
-                {
-                    if (_names.TryGetValue(@interface, out name))
                         return true;
                 }
             }
