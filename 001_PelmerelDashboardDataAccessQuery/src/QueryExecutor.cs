@@ -329,6 +329,21 @@ namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite
         }
 
         /// <summary>
+        /// Copies the row's numbers by column name, all but exceptColumn's; NULL and text are left out.
+        /// </summary>
+        protected static void CopyNumbers(IReadOnlyDictionary<string, object?> row, IDictionary<string, double> valuesByColumnName,
+            string? exceptColumn = null)
+        {
+            foreach (var (column, value) in row)
+            {
+                if (value is double number && column != exceptColumn)
+                {
+                    valuesByColumnName[column] = number;
+                }
+            }
+        }
+
+        /// <summary>
         /// Binds the values to the statement's ? parameters, the first value to the first parameter.
         /// </summary>
         private static void Bind(sqlite3_stmt statement, IReadOnlyList<object> parameters)

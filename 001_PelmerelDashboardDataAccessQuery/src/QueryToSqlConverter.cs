@@ -81,15 +81,27 @@ namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite
         }
 
         /// <summary>
-        /// The grouped and aggregated rows of a KPI query (see KpiQueryToSqlConverter), which the other
-        /// converters select from; null when the query asks for nothing.
+        /// A builder selecting from the grouped and aggregated rows of a KPI query (see
+        /// KpiQueryToSqlConverter), which the other converters build on; null when the query asks for nothing.
         /// </summary>
-        protected string? ConvertKpiQuery(KpiQuery kpiQuery)
+        protected SqliteSqlBuilder? SelectFromKpiQuery(KpiQuery kpiQuery)
         {
             var converter = new KpiQueryToSqlConverter(kpiQuery, SqlScalarExecutor, Logger);
             var sql = converter.Convert();
             Parameters.AddRange(converter.Parameters);
-            return sql;
+            return sql == null ? null : new SqliteSqlBuilder().FromTable($"({sql})");
+        }
+
+        /// <summary>
+        /// Keeps the rows of the allowed elements of the grouping structure; all rows when null.
+        /// </summary>
+        protected void WhereStructureElementAllowed(SqliteSqlBuilder builder, IList<string>? allowedStructureElements)
+        {
+            if (allowedStructureElements != null)
+            {
+                builder.WithWhere(KpiQueryToSqlConverter.StructureElementIdAlias, ParameterList(allowedStructureElements),
+                    SqliteComparisonOperator.In, SqliteConditionalLogicalOperator.And, false);
+            }
         }
 
         public const string PeriodAlias = "Period";
@@ -109,7 +121,7 @@ namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite
             foreach (var period in value.GetPeriods())
             {
                 var periodParameter = Parameter(period.Id);
-                var kpiSql = ConvertKpiQuery(new KpiQuery
+                var builder = SelectFromKpiQuery(new KpiQuery
                 {
                     Kpi = value.ValueGroup.Kpi,
                     ValueGroupIds = [value.ValueGroup.Id],
@@ -117,21 +129,16 @@ namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite
                     GroupByStructureId = groupByStructureId,
                     SelectedPeriodId = period.Id
                 });
-                if (kpiSql == null)
+                if (builder == null)
                 {
                     return null;
                 }
 
-                var builder = new SqliteSqlBuilder().FromTable($"({kpiSql})")
-                    .WithColumn(periodParameter, alias: PeriodAlias);
+                builder.WithColumn(periodParameter, alias: PeriodAlias);
                 if (isGrouped)
                 {
                     builder.WithColumn(KpiQueryToSqlConverter.StructureElementIdAlias);
-                    if (allowedStructureElements != null)
-                    {
-                        builder.WithWhere(KpiQueryToSqlConverter.StructureElementIdAlias, ParameterList(allowedStructureElements),
-                            SqliteComparisonOperator.In, SqliteConditionalLogicalOperator.And, false);
-                    }
+                    WhereStructureElementAllowed(builder, allowedStructureElements);
                 }
 
                 parts.Add(builder.WithColumn(alias, alias: ValueAlias).Build());

@@ -20,23 +20,21 @@ public class CurrentDataQueryToSqlConverter : QueryToSqlConverter<CurrentDataQue
 
     protected override string ConvertInternal()
     {
-        var kpiSql = ConvertKpiQuery(new KpiQuery
+        var builder = SelectFromKpiQuery(new KpiQuery
         {
             Kpi = Query.Kpi,
             ValueGroupIds = Query.ValueGroupIds ?? [],
             StructureFilters = Query.StructureFilters,
             GroupByStructureId = Query.GroupByStructureId
         });
-        if (kpiSql == null)
+        if (builder == null)
         {
             return null;
         }
 
-        var builder = new SqliteSqlBuilder().FromTable($"({kpiSql})");
-        if (Query.AllowedStructureElements != null && Query.Kpi.GetStructure(Query.GroupByStructureId) != null)
+        if (Query.Kpi.GetStructure(Query.GroupByStructureId) != null)
         {
-            builder.WithWhere(KpiQueryToSqlConverter.StructureElementIdAlias, ParameterList(Query.AllowedStructureElements),
-                SqliteComparisonOperator.In, SqliteConditionalLogicalOperator.And, false);
+            WhereStructureElementAllowed(builder, Query.AllowedStructureElements);
         }
 
         return builder.Build();

@@ -21,20 +21,19 @@ public class DrillAggregationsQueryToSqlConverter : QueryToSqlConverter<DrillAgg
 
     protected override string ConvertInternal()
     {
-        var kpiSql = ConvertKpiQuery(new KpiQuery
+        var builder = SelectFromKpiQuery(new KpiQuery
         {
             Kpi = Query.Kpi,
             ValueGroupIds = Query.ValueGroupIds,
             StructureFilters = Query.StructureFilters,
             GroupByStructureId = Query.GroupByStructureId
         });
-        if (kpiSql == null)
+        if (builder == null)
         {
             return null;
         }
 
-        var builder = new SqliteSqlBuilder().FromTable($"({kpiSql})")
-            .WithColumn("*", SqliteAggregationType.Count, alias: TotalCountAlias);
+        builder.WithColumn("*", SqliteAggregationType.Count, alias: TotalCountAlias);
         foreach (var value in Query.Kpi.GetValuesByGroupIds(Query.ValueGroupIds))
         {
             var alias = value.GetMeasureColumnNameAndAlias().MeasureColumnAlias;
@@ -69,14 +68,8 @@ public class DrillAggregationsQueryExecutor : QueryExecutor<DrillAggregationsQue
         }
 
         var result = new DrillAggregationsQueryResult { TotalCount = (int)(Number(row, DrillAggregationsQueryToSqlConverter.TotalCountAlias) ?? 0) };
-        foreach (var (column, value) in row)
-        {
-            // Aggregates over no rows are NULL and are left out.
-            if (column != DrillAggregationsQueryToSqlConverter.TotalCountAlias && value is double number)
-            {
-                result.ValuesByColumnName[column] = number;
-            }
-        }
+        // Aggregates over no rows are NULL and are left out.
+        CopyNumbers(row, result.ValuesByColumnName, DrillAggregationsQueryToSqlConverter.TotalCountAlias);
 
         return result;
     }

@@ -1,4 +1,3 @@
-using Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite.Sql;
 using Pelmerel.Dashboard.Domain.QueryEngine.QueryService.Model;
 using Pelmerel.Dashboard.Domain.QueryEngine.QueryService.Queries;
 using Pelmerel.Data.SQLitePCL;
@@ -27,27 +26,22 @@ public class DynamicColorQueryToSqlConverter : QueryToSqlConverter<DynamicColorQ
             return value == null ? null : ConvertHistory(value, Query.StructureFilters, Query.GroupByStructureId, Query.AllowedStructureElements);
         }
 
-        var kpiSql = ConvertKpiQuery(new KpiQuery
+        var builder = SelectFromKpiQuery(new KpiQuery
         {
             Kpi = Query.Kpi,
             ValueGroupIds = colorValues.Where(v => v.Value != null).Select(v => v.Id.GroupId).Distinct().ToArray(),
             StructureFilters = Query.StructureFilters,
             GroupByStructureId = Query.GroupByStructureId
         });
-        if (kpiSql == null)
+        if (builder == null)
         {
             return null;
         }
 
-        var builder = new SqliteSqlBuilder().FromTable($"({kpiSql})");
         if (Query.Kpi.GetStructure(Query.GroupByStructureId) != null)
         {
             builder.WithColumn(KpiQueryToSqlConverter.StructureElementIdAlias);
-            if (Query.AllowedStructureElements != null)
-            {
-                builder.WithWhere(KpiQueryToSqlConverter.StructureElementIdAlias, ParameterList(Query.AllowedStructureElements),
-                    SqliteComparisonOperator.In, SqliteConditionalLogicalOperator.And, false);
-            }
+            WhereStructureElementAllowed(builder, Query.AllowedStructureElements);
         }
 
         foreach (var (id, value) in colorValues)
@@ -97,13 +91,7 @@ public class DynamicColorQueryExecutor : QueryExecutor<DynamicColorQuery, Dynami
                     continue;
                 }
 
-                foreach (var (column, value) in row)
-                {
-                    if (value is double number && column != KpiQueryToSqlConverter.StructureElementIdAlias)
-                    {
-                        resultRow.ValuesByColumnName[column] = number;
-                    }
-                }
+                CopyNumbers(row, resultRow.ValuesByColumnName, KpiQueryToSqlConverter.StructureElementIdAlias);
             }
 
             result.Rows.Add(resultRow);

@@ -23,7 +23,7 @@ public class ElementNameSearchQueryToSqlConverter : QueryToSqlConverter<ElementN
         var parts = new List<string>();
         foreach (var structure in Query.Kpi.Structures.Where(s => s.IsVisible))
         {
-            var kpiSql = ConvertKpiQuery(new KpiQuery
+            var builder = SelectFromKpiQuery(new KpiQuery
             {
                 Kpi = Query.Kpi,
                 ValueGroupIds = [Query.SelectedValueGroupId],
@@ -33,13 +33,12 @@ public class ElementNameSearchQueryToSqlConverter : QueryToSqlConverter<ElementN
                 SelectedPeriodId = Query.SelectedPeriodId,
                 Language = Query.Language
             });
-            if (kpiSql == null)
+            if (builder == null)
             {
                 continue;
             }
 
-            var builder = new SqliteSqlBuilder().FromTable($"({kpiSql})")
-                .WithColumn(parts.Count.ToString(System.Globalization.CultureInfo.InvariantCulture), alias: "StructureIndex")
+            builder.WithColumn(parts.Count.ToString(System.Globalization.CultureInfo.InvariantCulture), alias: "StructureIndex")
                 .WithColumn(structure.Id.ToString(System.Globalization.CultureInfo.InvariantCulture), alias: "StructureId")
                 .WithColumn(KpiQueryToSqlConverter.StructureElementIdAlias, alias: "ElementId")
                 .WithColumn(KpiQueryToSqlConverter.ElementDisplayNameAlias, alias: "ElementName")

@@ -24,7 +24,7 @@ public class HistoricDrillAggregationsQueryToSqlConverter : QueryToSqlConverter<
         var perPeriod = new List<string>();
         for (var periodIndex = 0; periodIndex < periods.Count; periodIndex++)
         {
-            var kpiSql = ConvertKpiQuery(new KpiQuery
+            var builder = SelectFromKpiQuery(new KpiQuery
             {
                 Kpi = Query.Kpi,
                 ValueGroupIds = [Query.Value.ValueGroup.Id],
@@ -32,13 +32,13 @@ public class HistoricDrillAggregationsQueryToSqlConverter : QueryToSqlConverter<
                 GroupByStructureId = Query.GroupByStructureId,
                 SelectedPeriodId = periods[periodIndex].Id
             });
-            if (kpiSql == null)
+            if (builder == null)
             {
                 return null;
             }
 
             var (averageAlias, minimumAlias, maximumAlias) = periods[periodIndex].GetAggregationColumnsAliases(periodIndex);
-            perPeriod.Add("(" + new SqliteSqlBuilder().FromTable($"({kpiSql})")
+            perPeriod.Add("(" + builder
                 .WithColumn(alias, SqliteAggregationType.Average, alias: averageAlias)
                 .WithColumn(alias, SqliteAggregationType.Minimum, alias: minimumAlias)
                 .WithColumn(alias, SqliteAggregationType.Maximum, alias: maximumAlias)
@@ -71,13 +71,7 @@ public class HistoricDrillAggregationsQueryExecutor : QueryExecutor<HistoricDril
         }
 
         var result = new HistoricDrillAggregationsQueryResult();
-        foreach (var (column, value) in row)
-        {
-            if (value is double number)
-            {
-                result.ValuesByColumnName[column] = number;
-            }
-        }
+        CopyNumbers(row, result.ValuesByColumnName);
 
         return result;
     }
