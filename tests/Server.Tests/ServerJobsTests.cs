@@ -29,15 +29,17 @@ public class ServerJobsTests
     }
 
     [Fact]
-    public async Task Oidc_sign_in_gives_user_info_until_sign_out_and_an_unknown_tenant_is_told()
+    public async Task Oidc_sign_in_is_stored_by_Save_and_gives_user_info_until_sign_out_and_an_unknown_tenant_is_told()
     {
         using var server = new DeltaAppServerProcess("--ApiSettings:AuthenticationMode=IdentityServer");
         using var app = new AppUnderTest();
         var setting = new ServerSetting { Name = "OIDC", Host = server.Host, ServerAuthType = ServerAuthType.IdentityServer, Tenant = "acme", System = "production" };
-        app.Servers.CreateOrUpdateServerSetting(setting);
 
         Assert.Equal(ServerAuthType.IdentityServer, await app.Servers.GetServerAuthTypeAsync(setting));
+        // A new setting keeps its tokens but is stored only by Save.
         Assert.Equal(RequestResult.Ok, await app.Servers.LoginAsync(setting));
+        Assert.DoesNotContain(app.Servers.GetServerSettings(), s => s.Name == "OIDC");
+        app.Servers.CreateOrUpdateServerSetting(setting);
         Assert.Equal("alice", (await app.Servers.GetUserInfoAsync(app.Servers.GetServerSetting(setting.Id)!))?.Name);
         Assert.Equal(RequestResult.Ok, await app.Servers.LogoutAsync(setting));
         Assert.Null(await app.Servers.GetUserInfoAsync(app.Servers.GetServerSetting(setting.Id)!));

@@ -106,12 +106,13 @@ public class ServerManagementService : IServerManagementService
         var service = _deltaAppServiceFactory.Create(setting);
 
         // Tokens refreshed during a call live on the mapped copy, so they are copied back to the
-        // caller's object and saved; this also raises an Update event.
+        // caller's object and, once the setting is stored, saved; this also raises an Update event.
         service.TokensChanged += (_, _) =>
         {
             // restore possibly refreshed OIDC data
             settingDto.OidcData = OidcDataMapping.MapOidcDataToOidcDataDto(setting.OidcData);
-            CreateOrUpdateServerSetting(settingDto);
+            if (settingDto.Id != Guid.Empty) // a new setting is only saved through Save
+                CreateOrUpdateServerSetting(settingDto);
         };
 
         return service;
