@@ -153,6 +153,10 @@ namespace Android.Views
             {
                 view.Visibility = ViewStates.Gone;
             }
+            if (view is TextView textView && Android("text") is { } text)
+            {
+                textView.Text = text;
+            }
             if (view is LinearLayout linearLayout && Android("orientation") is { } orientation)
             {
                 linearLayout.Orientation = orientation == "vertical" ? Orientation.Vertical : Orientation.Horizontal;
