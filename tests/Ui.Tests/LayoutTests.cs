@@ -1,5 +1,6 @@
 using Android.Content;
 using Android.Views;
+using Android.Widget;
 using R = Pelmerel.Mobile.DeltaMasterLight.Ui.Resource;
 
 namespace Ui.Tests;
@@ -62,13 +63,7 @@ public class LayoutTests
     [MemberData(nameof(Layouts))]
     public void Layout_holds_the_views_the_code_looks_up(string layout, string ids)
     {
-        // The inflater finds view classes among the loaded assemblies.
-        _ = typeof(R).Assembly;
-        _ = typeof(MvvmCross.DroidX.RecyclerView.MvxRecyclerView).Assembly;
-
-        // Views read the application context (display metrics), which the host creates first.
-        var context = Android.App.ActivityThread.Application ?? Android.App.ActivityThread.CreateApplication(typeof(Android.App.Application));
-        var root = LayoutInflater.From(context).Inflate(Value(typeof(R.Layout), layout), null);
+        var root = Inflate(layout);
 
         var missing = ids.Split(' ', StringSplitOptions.RemoveEmptyEntries)
             .Where(id => root.FindViewById(Value(typeof(R.Id), id)) == null);
@@ -85,6 +80,34 @@ public class LayoutTests
             new[] { R.Layout.kpizelle_kpi_fragment, R.Layout.kpizelle_elements, R.Layout.kpizelle_structures, R.Layout.kpizelle_search_result,
                 R.Layout.kpizelle_kpi_dummy, R.Layout.kpizelle_element, R.Layout.kpizelle_info_item, R.Layout.kpizelle_kpi_group_show_more,
                 R.Layout.kpizelle_structure, R.Layout.NavigationBarDashboardsCollectionItem });
+    }
+
+    [Fact]
+    public void Layouts_start_as_the_view_models_start()
+    {
+        // Before DashboardsVm's UpdateButtons reaches the bar: CommonButtons only.
+        var bar = Inflate("NavigationBarView");
+        var shown = new[] { "NavigationBarApplicationManagementBarButton", "NavigationBarShareButton", "NavigationBarEditButton", "NavigationBarOkButton",
+                "NavigationBarCancelButton", "NavigationBarSparklinesButton", "NavigationBarSettingsButton" }
+            .Where(id => bar.FindViewById(Value(typeof(R.Id), id))!.Visibility == ViewStates.Visible);
+        Assert.Equal(new[] { "NavigationBarApplicationManagementBarButton", "NavigationBarSettingsButton" }, shown);
+
+        // PasswordDialogView sets no captions; the application cell's spinner shows only when busy.
+        var dialog = Inflate("dialog_password");
+        Assert.Equal("Cancel", dialog.FindViewById<Button>(R.Id.passwordDialogCancelButton)!.Text);
+        Assert.Equal("OK", dialog.FindViewById<Button>(R.Id.passwordDialogOkButton)!.Text);
+        Assert.Equal(ViewStates.Gone, Inflate("applicationmanagement_application_cell").FindViewById(R.Id.activityIndicatorView)!.Visibility);
+    }
+
+    private static View Inflate(string layout)
+    {
+        // The inflater finds view classes among the loaded assemblies.
+        _ = typeof(R).Assembly;
+        _ = typeof(MvvmCross.DroidX.RecyclerView.MvxRecyclerView).Assembly;
+
+        // Views read the application context (display metrics), which the host creates first.
+        var context = Android.App.ActivityThread.Application ?? Android.App.ActivityThread.CreateApplication(typeof(Android.App.Application));
+        return LayoutInflater.From(context).Inflate(Value(typeof(R.Layout), layout), null);
     }
 
     private static int Value(Type resourceClass, string name) =>
