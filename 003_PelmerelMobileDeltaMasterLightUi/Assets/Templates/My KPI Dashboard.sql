@@ -40,13 +40,13 @@ CREATE TABLE T_APPDEF_DashboardKpiValues (DashboardID INT, KpiID INT, KpiValueGr
  Format TEXT, HistoryData INT, HistoryDataLength INT, [Column] TEXT, Expression TEXT, IsStatusKpi INT,
  StatusStructureTable TEXT, CaseStructureExpression TEXT, KpiSwitchExpression TEXT, AggregationType INT);
 INSERT INTO T_APPDEF_DashboardKpiValues VALUES
- (1, 1, 1, 1, 'Sales', '#,##0', 1, 4, '[Sales]', NULL, 0, NULL, NULL, NULL, 1),
- (1, 1, 1, 2, 'Plan', '#,##0', 0, 0, '[Plan]', NULL, 0, NULL, NULL, NULL, 1),
- (1, 1, 2, 1, 'Δ Plan', '#,##0', 0, 0, '[DevPlan]', '[Sales]-[Plan]', 0, NULL, NULL, NULL, NULL),
- (1, 2, 1, 1, 'Returns', '#,##0', 0, 0, '[Returns]', NULL, 0, NULL, NULL, NULL, 1),
+ (1, 1, 1, 1, 'Sales', '#', 1, 4, '[Sales]', NULL, 0, NULL, NULL, NULL, 1),
+ (1, 1, 1, 2, 'Plan', '#', 0, 0, '[Plan]', NULL, 0, NULL, NULL, NULL, 1),
+ (1, 1, 2, 1, 'Δ Plan', '#', 0, 0, '[DevPlan]', '[Sales]-[Plan]', 0, NULL, NULL, NULL, NULL),
+ (1, 2, 1, 1, 'Returns', '#', 0, 0, '[Returns]', NULL, 0, NULL, NULL, NULL, 1),
  (1, 2, 1, 2, 'Status', NULL, 0, 0, '[Status]', NULL, 1, '[S_Status]', NULL, NULL, 4),
  (1, 3, 1, 1, 'Score', NULL, 1, 4, '[Score]', NULL, 0, NULL, NULL, NULL, 5),
- (2, 1, 1, 1, 'Orders', '#,##0', 0, 0, '[Orders]', NULL, 0, NULL, NULL, NULL, 1);
+ (2, 1, 1, 1, 'Orders', '#', 0, 0, '[Orders]', NULL, 0, NULL, NULL, NULL, 1);
 
 CREATE TABLE T_APPDEF_DashboardKpiStructures (DashboardID INT, KpiID INT, StructureID INT, SortID INT, StructureName TEXT,
  [Column] TEXT, StructureTable TEXT, Visibility INT, StructureHasTotalElement INT, IsCaseStructure INT, StructureDrill INT);
