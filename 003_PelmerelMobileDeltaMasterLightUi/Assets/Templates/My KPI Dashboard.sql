@@ -1,7 +1,8 @@
 -- Sample dashboard model "My KPI Dashboard": the bundled template, turned into "My KPI Dashboard.DB"
 -- with sqlite3. Dashboard 1 "Sales": KPI 1 Revenue (fact F_Revenue for the current month, history
 -- H_Revenue over four months, structures Region and Product, groups Actual and Deviation, coloured by
--- the hidden KPI 3), KPI 2 Quality (a status value). Dashboard 2 "Operations": KPI 1 Orders.
+-- the hidden KPI 3), KPI 2 Quality (a status value). Dashboard 2 "Operations": KPI 1 Orders, editable: its
+-- value is stored in its single-row source table F_Orders (plain names, as the model writer expects).
 CREATE TABLE T_System (Version TEXT);
 INSERT INTO T_System VALUES ('3.0.0');
 
@@ -29,12 +30,12 @@ INSERT INTO T_APPDEF_DashboardKpis VALUES
  (1, 1, 1, 'Revenue', 1, NULL, 0, 1, 1, '[F_Revenue]', '[H_Revenue]', '[T_Month]', '[MonthID]', 3, 0, -1, 1, 1, 3, 1, 0, NULL),
  (1, 2, 2, 'Quality', -1, NULL, 0, 2, 1, '[F_Quality]', NULL, NULL, NULL, 0, NULL, NULL, NULL, 0, 0, 1, 0, NULL),
  (1, 3, 3, 'Revenue colour', 1, NULL, 0, 3, 1, '[F_Revenue]', '[H_Revenue]', '[T_Month]', '[MonthID]', 3, NULL, NULL, NULL, 0, 0, 0, 0, NULL),
- (2, 1, 1, 'Orders', 1, NULL, 0, 1, 1, '[F_Orders]', NULL, NULL, NULL, 0, NULL, NULL, NULL, 0, 0, 1, 1, NULL);
+ (2, 1, 1, 'Orders', 1, NULL, 0, 1, 1, 'F_Orders', NULL, NULL, NULL, 0, NULL, NULL, NULL, 0, 0, 1, 1, NULL);
 
 CREATE TABLE T_APPDEF_DashboardKpiValueGroups (DashboardID INT, KpiID INT, KpiValueGroupID INT, SortID INT, Visibility INT, PeriodView TEXT);
 INSERT INTO T_APPDEF_DashboardKpiValueGroups VALUES
  (1, 1, 1, 1, 1, 'CurrentMonth'), (1, 1, 2, 2, 1, 'CurrentMonth'), (1, 2, 1, 1, 1, NULL),
- (1, 3, 1, 1, 1, 'CurrentMonth'), (2, 1, 1, 1, 1, NULL);
+ (1, 3, 1, 1, 1, 'CurrentMonth'), (2, 1, 1, 1, 1, 'OrdersMonth');
 
 CREATE TABLE T_APPDEF_DashboardKpiValues (DashboardID INT, KpiID INT, KpiValueGroupID INT, KpiValueID INT, Name TEXT,
  Format TEXT, HistoryData INT, HistoryDataLength INT, [Column] TEXT, Expression TEXT, IsStatusKpi INT,
@@ -46,18 +47,17 @@ INSERT INTO T_APPDEF_DashboardKpiValues VALUES
  (1, 2, 1, 1, 'Returns', '#', 0, 0, '[Returns]', NULL, 0, NULL, NULL, NULL, 1),
  (1, 2, 1, 2, 'Status', NULL, 0, 0, '[Status]', NULL, 1, '[S_Status]', NULL, NULL, 4),
  (1, 3, 1, 1, 'Score', NULL, 1, 4, '[Score]', NULL, 0, NULL, NULL, NULL, 5),
- (2, 1, 1, 1, 'Orders', '#', 0, 0, '[Orders]', NULL, 0, NULL, NULL, NULL, 1);
+ (2, 1, 1, 1, 'Orders', '#', 0, 0, 'Orders', NULL, 0, NULL, NULL, NULL, 1);
 
 CREATE TABLE T_APPDEF_DashboardKpiStructures (DashboardID INT, KpiID INT, StructureID INT, SortID INT, StructureName TEXT,
  [Column] TEXT, StructureTable TEXT, Visibility INT, StructureHasTotalElement INT, IsCaseStructure INT, StructureDrill INT);
 INSERT INTO T_APPDEF_DashboardKpiStructures VALUES
  (1, 1, 1, 1, 'Region', '[Region]', '[S_Region]', 1, 0, 0, 0), (1, 1, 2, 2, 'Product', '[Product]', '[S_Product]', 1, 0, 0, 0),
  (1, 2, 1, 1, 'Region', '[Region]', '[S_Region]', 1, 0, 0, 0),
- (1, 3, 1, 1, 'Region', '[Region]', '[S_Region]', 1, 0, 0, 0), (1, 3, 2, 2, 'Product', '[Product]', '[S_Product]', 1, 0, 0, 0),
- (2, 1, 1, 1, 'Region', '[Region]', '[S_Region]', 1, 0, 0, 0);
+ (1, 3, 1, 1, 'Region', '[Region]', '[S_Region]', 1, 0, 0, 0), (1, 3, 2, 2, 'Product', '[Product]', '[S_Product]', 1, 0, 0, 0);
 
 CREATE TABLE T_D_PeriodView (PeriodView TEXT, TimeStructureId TEXT, CurrentValue TEXT);
-INSERT INTO T_D_PeriodView VALUES ('CurrentMonth', '2024-04', '2024-04');
+INSERT INTO T_D_PeriodView VALUES ('CurrentMonth', '2024-04', '2024-04'), ('OrdersMonth', NULL, '2024-04');
 
 CREATE TABLE T_Month (MonthID TEXT, Name TEXT, name_en TEXT, name_de TEXT, SortID INT);
 INSERT INTO T_Month VALUES ('2024-01', 'Jan 2024', 'Jan 2024', 'Jan. 2024', 1), ('2024-02', 'Feb 2024', 'Feb 2024', 'Feb. 2024', 2),
@@ -85,5 +85,5 @@ INSERT INTO H_Revenue VALUES
 CREATE TABLE F_Quality (Region TEXT, Product TEXT, Returns REAL, Status INT);
 INSERT INTO F_Quality VALUES ('N', 'A', 3, 1), ('S', 'A', 1, 2), ('E', 'B', 5, 3);
 
-CREATE TABLE F_Orders (Region TEXT, Orders REAL);
-INSERT INTO F_Orders VALUES ('N', 12), ('S', 7);
+CREATE TABLE F_Orders (Orders REAL);
+INSERT INTO F_Orders VALUES (19);
