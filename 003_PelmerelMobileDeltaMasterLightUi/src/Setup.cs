@@ -21,6 +21,7 @@ using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManagemen
 using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManagement.DeltaAppService;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManagement.ServerSettingImport;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.Dashboard;
+using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.Diagnostic;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.FileSystemMigrations;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.Language;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.Notifications;
@@ -33,6 +34,7 @@ using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Management
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Sparklines;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.NavigationBar;
 using Pelmerel.Mobile.DeltaMasterLight.DataAccess.ApplicationManagement.DeltaAppService;
+using Pelmerel.Mobile.DeltaMasterLight.Diagnostics;
 using Pelmerel.Mobile.DeltaMasterLight.Domain.Services.Language;
 using Pelmerel.Mobile.DeltaMasterLight.Domain.Services.Notifications;
 using Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Mvx;
@@ -55,6 +57,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui
         protected override ILoggerFactory CreateLogFactory() =>
             LoggerFactory.Create(builder => builder
                 .AddSimpleConsole(options => options.SingleLine = true)
+                .AddProvider(new FileLoggerProvider(new DiagnosticService(new FileStore(FileSystem.AppDataDirectory)).GetLogFilePath()))
                 .SetMinimumLevel(LogLevel.Information));
 
         protected override void InitializeFirstChance(IMvxIoCProvider iocProvider)
