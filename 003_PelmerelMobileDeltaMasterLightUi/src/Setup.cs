@@ -33,6 +33,7 @@ using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Management;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Sparklines;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.NavigationBar;
+using Pelmerel.Mobile.DeltaMasterLight.Core.Utils;
 using Pelmerel.Mobile.DeltaMasterLight.DataAccess.ApplicationManagement.DeltaAppService;
 using Pelmerel.Mobile.DeltaMasterLight.Diagnostics;
 using Pelmerel.Mobile.DeltaMasterLight.Domain.Services.Language;
@@ -62,6 +63,12 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui
 
         protected override void InitializeFirstChance(IMvxIoCProvider iocProvider)
         {
+#if DEBUG
+            // A Debug build is a development build; a Release build keeps the defaults.
+            BuildConfiguration.Debug = true;
+            BuildConfiguration.Profile = Profile.Development;
+#endif
+
             base.InitializeFirstChance(iocProvider);
 
             iocProvider.LazyConstructAndRegisterSingleton<IMvxMessenger, AndroidMessengerHub>();
