@@ -1,9 +1,17 @@
 using Android.OS;
+using Android.Widget;
+using Microsoft.Extensions.Logging;
 using MvvmCross;
 using MvvmCross.DroidX.RecyclerView;
+using MvvmCross.Navigation;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManagement;
+using Pelmerel.Mobile.DeltaMasterLight.Core.Localization;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.ApplicationManagement;
+using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.Settings;
+using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.Settings.Diagnostics;
 using Pelmerel.Mobile.DeltaMasterLight.Ui;
+using Pelmerel.Mobile.DeltaMasterLight.Ui.Settings;
+using Pelmerel.Mobile.DeltaMasterLight.Ui.Settings.Diagnostics;
 using ActivityThread = Android.App.ActivityThread;
 using R = Pelmerel.Mobile.DeltaMasterLight.Ui.Resource;
 
@@ -15,21 +23,15 @@ namespace Ui.Tests;
 
 /// <summary>
 /// The app started as the README starts it: AndroidHost's Main with a data folder and the stand-in
-/// server's settings file, standard input open until the test ends.
+/// server's settings file, standard input open until the class's tests end.
 /// </summary>
-public class AppStartTests
+public class AppStartTests(AppStartTests.RunningApp app) : IClassFixture<AppStartTests.RunningApp>
 {
+    private readonly Thread _host = app.Host;
+
     [Fact]
     public async Task Start_shows_DashboardsVm_with_the_local_applications_and_the_servers_of_the_database()
     {
-        var data = Directory.CreateTempSubdirectory("ui-tests-").FullName;
-        var settings = Path.Combine(RepositoryRoot(), "stubs", "DeltaAppServer", "data", "servers.dbsettings");
-        var input = new OpenInput();
-        Console.SetIn(input);
-        var exitCode = -1;
-        var host = new Thread(() => exitCode = AndroidHost.Program.Main(new[] { "--data", data, "--open", settings }));
-        host.Start();
-
         // Shown: DashboardsView is on top, its layout bound to DashboardsVm (after the window insets),
         // and the imported settings have reached the servers of the database.
         var (items, list, servers) = await WaitOnMainThread(() =>
@@ -45,17 +47,39 @@ public class AppStartTests
                 return default;
             }
             return (vm.ApplicationManagementVm.Items.Select(i => i.ModelObject).ToArray(), itemsSource, settingsOfDatabase);
-        }, host);
+        }, _host);
 
         Assert.IsType<LocalApplicationsEntryVm>(items[0]);
         Assert.Equal(servers.Select(s => s.Name).Order(), items.OfType<ServerEntryVm>().Select(s => s.Name).Order());
         Assert.NotEmpty(servers);
         Assert.Equal(items.Length, list.Cast<object>().Count());
+    }
 
-        input.Close();
-        host.Join(TimeSpan.FromSeconds(30));
-        Assert.Equal(0, exitCode);
-        Directory.Delete(data, true);
+    /// <summary>
+    /// The settings pages of a Debug build: the default theme has coloured the dashboards, the log
+    /// page shows a line logged through the app's logger factory, and About shows its version.
+    /// </summary>
+    [Fact]
+    public async Task Settings_pages_show_the_log_and_About_and_the_default_theme_colours_the_app()
+    {
+        var dashboards = await WaitOnMainThread(() => ActivityThread.CurrentActivity as DashboardsView, _host);
+        var vm = dashboards.ViewModel;
+        Assert.All(new[] { vm.BackgroundColor, vm.BarBorderColor, vm.NavigationBarVm.TitleFontColor, vm.StatusBarVm.BackgroundColor },
+            color => Assert.NotEqual(System.Drawing.Color.Empty, color));
+
+        var line = $"logged for the log page {Guid.NewGuid():N}";
+        Mvx.IoCProvider.Resolve<ILoggerFactory>().CreateLogger<AppStartTests>().LogWarning(line);
+        var navigation = Mvx.IoCProvider.Resolve<IMvxNavigationService>();
+        await WaitOnMainThread(() => dashboards.FindViewById(R.Id.NavigationBarSettingsButton).PerformClick(), _host);
+        var settings = await WaitOnMainThread(() => ActivityThread.CurrentActivity as SettingsView, _host);
+        await WaitOnMainThread(() => navigation.Navigate<LogVm>(), _host);
+        var log = await WaitOnMainThread(() => settings.SupportFragmentManager.Fragments.OfType<LogView>().SingleOrDefault(), _host);
+        Assert.Contains(line, log.View.FindViewById<TextView>(R.Id.logText).Text);
+
+        await WaitOnMainThread(() => settings.ViewModel.Items.OfType<SelectableLabelItemVm>().Single(i => i.Title == Strings.About).SelectCommand.ExecuteAsync(), _host);
+        var about = await WaitOnMainThread(() => ActivityThread.CurrentActivity as AboutView, _host);
+        Assert.Matches(@"^\d+\.\d+\.\d+-Dev \(", about.FindViewById<TextView>(R.Id.AboutVersionDetails).Text);
+        await WaitOnMainThread(() => about.ViewModel.CloseCommand.ExecuteAsync(), _host);
     }
 
     /// <summary>Runs the probe on the app's main thread until it gives a value (30 s at most).</summary>
@@ -82,7 +106,7 @@ public class AppStartTests
                 return value;
             }
         }
-        throw new TimeoutException("DashboardsVm was not shown with its application list");
+        throw new TimeoutException("The probe gave no value within 30 s, or the app stopped");
     }
 
     private static string RepositoryRoot()
@@ -93,6 +117,35 @@ public class AppStartTests
             directory = directory.Parent!;
         }
         return directory.FullName;
+    }
+
+    /// <summary>
+    /// The app, started once for the class; at the end standard input closes and the app must stop
+    /// with exit code 0.
+    /// </summary>
+    public sealed class RunningApp : IDisposable
+    {
+        private readonly string _data = Directory.CreateTempSubdirectory("ui-tests-").FullName;
+        private readonly OpenInput _input = new();
+        private int _exitCode = -1;
+
+        public RunningApp()
+        {
+            var settings = Path.Combine(RepositoryRoot(), "stubs", "DeltaAppServer", "data", "servers.dbsettings");
+            Console.SetIn(_input);
+            Host = new Thread(() => _exitCode = AndroidHost.Program.Main(new[] { "--data", _data, "--open", settings }));
+            Host.Start();
+        }
+
+        public Thread Host { get; }
+
+        public void Dispose()
+        {
+            _input.Close();
+            Host.Join(TimeSpan.FromSeconds(30));
+            Directory.Delete(_data, true);
+            Assert.Equal(0, _exitCode);
+        }
     }
 
     /// <summary>Standard input that stays open until closed.</summary>
