@@ -5,7 +5,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Common.DataStructures
 {
     /// <summary>
     /// A tree of items under an invisible, expanded root. VisibleItems is the pre-order list of the
-    /// items that expanded parents show; it is rebuilt only by UpdateVisibleItems.
+    /// items that expanded parents show; it is rebuilt by UpdateVisibleItems and SetItemExpanded.
     /// </summary>
     public class Tree
     {
@@ -29,6 +29,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Common.DataStructures
         public void SetItemExpanded(TreeItem item, bool expanded)
         {
             item.Expanded = expanded;
+            UpdateVisibleItems();
         }
 
         public void UpdateVisibleItems()

@@ -1,0 +1,68 @@
+using MvvmCross;
+using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManagement;
+using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard;
+using Pelmerel.Mobile.DeltaMasterLight.Ui;
+using ActivityThread = Android.App.ActivityThread;
+
+namespace Ui.Tests;
+
+/// <summary>
+/// The sample model in the running app: a local application made from the bundled template and opened,
+/// its dashboard "Sales" driven on the main thread through the commands the cells bind. Revenue's Sales
+/// by region: North 150 (Apples 100, Bananas 50), South 120, East 20; its Plan: North 160, South 110, East 25.
+/// </summary>
+[Collection(nameof(RunningApp))]
+public class KpisDashboardTests(RunningApp app)
+{
+    [Fact]
+    public async Task Drilled_element_opens_and_the_structure_sorts_and_shows_percentages()
+    {
+        var (dashboard, revenue) = await OpenSampleAsync();
+
+        // The first tap on Revenue's value sorts by value, the second drills it by region.
+        await Tap(dashboard, revenue.InformationValueSelectionCommand.Execute, waitForRows: false);
+        Assert.Equal("North 150 | South 120 | East 20", await Tap(dashboard, revenue.InformationValueSelectionCommand.Execute));
+
+        Assert.Equal("North 150 | Apples 100 | Bananas 50 | South 120 | East 20",
+            await Tap(dashboard, () => Element(dashboard, "North").SelectCommand.Execute()));
+        Assert.Equal("South 120 | North 150 | East 20",
+            await Tap(dashboard, () => Element(dashboard, "South").Parent.SortByStructureCommand.Execute()));
+        Assert.Equal("North 150 | South 120 | East 20",
+            await Tap(dashboard, () => Element(dashboard, "South").Parent.SortByInformationValueCommand.Execute()));
+        Assert.Equal("North 51.7 | South 41.4 | East 6.9",
+            await Tap(dashboard, () => Element(dashboard, "North").ShowInformationValuePercentageCommand.Execute()));
+    }
+
+    /// <summary>As the local-applications entry does: a new application from the template, its model loaded.</summary>
+    private async Task<(KpisDashboardVm, KpiValueGroupVm)> OpenSampleAsync()
+    {
+        var screen = await app.WaitOnMainThread(() => (ActivityThread.CurrentActivity as DashboardsView)?.ViewModel);
+        await await app.WaitOnMainThread(() =>
+        {
+            var applications = Mvx.IoCProvider.Resolve<IApplicationManagementService>();
+            var template = applications.GetTemplates().Single(t => t.Name == "My KPI Dashboard");
+            var id = applications.CreateLocalApplicationFromTemplate(template.Id, $"Sample {Guid.NewGuid():N}")!.Value;
+            return screen.LoadDashboardAsync(applications.GetLocalApplication(id)!.OfflineFile);
+        });
+        var dashboard = screen.KpisDashboardVm;
+        var revenue = await app.WaitOnMainThread(() => dashboard.IsBusy ? null
+            : dashboard.VisibleItems?.Select(i => i.ModelObject).OfType<KpiVm>().FirstOrDefault()?.SelectedKpiValueGroup);
+        return (dashboard, revenue);
+    }
+
+    /// <summary>Taps on the main thread and gives the element rows once the dashboard has changed them.</summary>
+    private async Task<string?> Tap(KpisDashboardVm dashboard, Action tap, bool waitForRows = true)
+    {
+        var before = await app.WaitOnMainThread(() => Rows(dashboard));
+        await app.WaitOnMainThread(() => { tap(); return true; });
+        return waitForRows ? await app.WaitOnMainThread(() => dashboard.IsBusy || Rows(dashboard) == before ? null : Rows(dashboard)) : null;
+    }
+
+    private static ElementVm[] Elements(KpisDashboardVm dashboard) =>
+        dashboard.VisibleItems!.Select(i => i.ModelObject).OfType<ElementsVm>().Select(e => e.SelectedElement).OfType<ElementVm>().ToArray();
+
+    private static ElementVm Element(KpisDashboardVm dashboard, string name) => Elements(dashboard).Single(e => e.ElementName == name);
+
+    private static string Rows(KpisDashboardVm dashboard) =>
+        string.Join(" | ", Elements(dashboard).Select(e => $"{e.ElementName} {e.InformationValue.DisplayedValue}"));
+}
