@@ -33,6 +33,15 @@ public class KpisDashboardTests(RunningApp app)
             await Tap(dashboard, () => Element(dashboard, "North").ShowInformationValuePercentageCommand.Execute()));
     }
 
+    [Fact]
+    public async Task Drill_after_the_plan_sort_orders_the_regions_by_plan()
+    {
+        var (dashboard, revenue) = await OpenSampleAsync();
+
+        await Tap(dashboard, revenue.DeviationValueSelectionCommand.Execute, waitForRows: false);
+        Assert.Equal("North 150 | South 120 | East 20", await Tap(dashboard, revenue.DeviationValueSelectionCommand.Execute));
+    }
+
     /// <summary>As the local-applications entry does: a new application from the template, its model loaded.</summary>
     private async Task<(KpisDashboardVm, KpiValueGroupVm)> OpenSampleAsync()
     {

@@ -718,15 +718,15 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
         if (gesture == Gesture.Selection)
         {
           // With a plain selection, the order follows the global scale mode. Percentile scaling
-          // uses navigation order when deviation index 0 is selected and evaluation order
+          // uses evaluation order when deviation index 0 is selected and navigation order
           // otherwise.
           structuresVm.OrderType = _globalScaleMode switch
           {
             ScaleMode.Structure => OrderType.BySortId,
             ScaleMode.Information => OrderType.ByInformationValue,
             ScaleMode.Deviation => item.GetSelectedKpiValueGroup().IndexOfSelectedDeviationValue == 0
-                                                   ? OrderType.ByNavigationValue
-                                                   : OrderType.ByEvaluationValue,
+                                                   ? OrderType.ByEvaluationValue
+                                                   : OrderType.ByNavigationValue,
             _ => OrderType.ByEvaluationValue
           };
         }
