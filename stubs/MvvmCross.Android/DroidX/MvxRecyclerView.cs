@@ -159,9 +159,15 @@ namespace MvvmCross.DroidX.RecyclerView
             base.OnViewDetachedFromWindow(holder);
         }
 
+        /// <summary>A recycled holder gives up its data context and this adapter's click handlers: pools are shared between adapters.</summary>
         public override void OnViewRecycled(AndroidRecyclerView.ViewHolder holder)
         {
-            (holder as MvxRecyclerViewHolder)?.OnViewRecycled();
+            if (holder is MvxRecyclerViewHolder viewHolder)
+            {
+                viewHolder.Click -= OnItemViewClick;
+                viewHolder.LongClick -= OnItemViewLongClick;
+                viewHolder.OnViewRecycled();
+            }
             base.OnViewRecycled(holder);
         }
 
