@@ -85,7 +85,7 @@ public class SearchEngine : ISearchEngine, IDisposable
 
         var kpis = targetKpi is not null
             ? new ItemEnumerable<Kpi>(targetKpi)
-            : dashboard.Kpis;
+            : dashboard.Kpis.Where(k => k.IsVisible);
 
         var elementsAsDto = await SearchElementsInKpisAsync(kpis, normalizedSearchParameters, cancellationToken).ConfigureAwait(false);
 
@@ -208,7 +208,7 @@ public class SearchEngine : ISearchEngine, IDisposable
         // A KpiId that is not found yields no structures and so an empty list.
         var structuresAllTables = searchParameters.KpiId.HasValue
             ? dashboard.GetKpi(searchParameters.KpiId.Value)?.Structures ?? Enumerable.Empty<Structure>()
-            : dashboard.Kpis.SelectMany(k => k.Structures);
+            : dashboard.Kpis.Where(k => k.IsVisible).SelectMany(k => k.Structures);
 
         // Keeps one structure per "StructureTableName" value, the first in KPI order, and drops
         // structures without that value.

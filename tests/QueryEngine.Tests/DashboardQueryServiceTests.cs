@@ -162,6 +162,8 @@ public sealed class DashboardQueryServiceTests : IDisposable
         var match = await service.SearchAsync(Search("bananas", SearchOperator.Match, En));
         Assert.Equal(["B"], match.ElementSets.Single().Elements.Select(e => e.StructureElement.Id));
         Assert.Empty((await service.SearchAsync(Search("banana", SearchOperator.Match, En))).ElementSets.Single().Elements);
+        // Without a KpiId the visible KPIs are searched, not the hidden colour KPI 3.
+        Assert.Equal([1, 2], (await service.SearchAsync(Search("north", SearchOperator.Match, En) with { KpiId = null })).ElementSets.Select(s => s.KpiId));
 
         // Suggestions come from the structure tables (West has no data but is suggested).
         var suggestions = await service.GetSearchSuggestions(Search("e", SearchOperator.Contains, En) with { KpiId = null, Limit = 5 });
