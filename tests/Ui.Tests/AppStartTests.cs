@@ -22,71 +22,38 @@ using R = Pelmerel.Mobile.DeltaMasterLight.Ui.Resource;
 namespace Ui.Tests;
 
 /// <summary>
-/// The app started as the README starts it: AndroidHost's Main with a data folder and the stand-in
-/// server's settings file, standard input open until the class's tests end.
+/// The app started once for the tests as the README starts it: AndroidHost's Main with a data folder
+/// and the stand-in server's settings file, standard input open until the tests end; then it stops
+/// with exit code 0.
 /// </summary>
-public class AppStartTests(AppStartTests.RunningApp app) : IClassFixture<AppStartTests.RunningApp>
+public sealed class RunningApp : IDisposable
 {
-    private readonly Thread _host = app.Host;
+    private readonly string _data = Directory.CreateTempSubdirectory("ui-tests-").FullName;
+    private readonly OpenInput _input = new();
+    private readonly Thread _host;
+    private int _exitCode = -1;
 
-    [Fact]
-    public async Task Start_shows_DashboardsVm_with_the_local_applications_and_the_servers_of_the_database()
+    public RunningApp()
     {
-        // Shown: DashboardsView is on top, its layout bound to DashboardsVm (after the window insets),
-        // and the imported settings have reached the servers of the database.
-        var (items, list, servers) = await WaitOnMainThread(() =>
-        {
-            if (ActivityThread.CurrentActivity is not DashboardsView { ViewModel: { } vm } view
-                || view.FindViewById(R.Id.applicationManagementTableView) is not MvxRecyclerView { ItemsSource: { } itemsSource })
-            {
-                return default;
-            }
-            var settingsOfDatabase = Mvx.IoCProvider.Resolve<IServerManagementService>().GetServerSettings().ToArray();
-            if (settingsOfDatabase.Any(s => !s.Host.StartsWith("localhost", StringComparison.Ordinal)))
-            {
-                return default;
-            }
-            return (vm.ApplicationManagementVm.Items.Select(i => i.ModelObject).ToArray(), itemsSource, settingsOfDatabase);
-        }, _host);
-
-        Assert.IsType<LocalApplicationsEntryVm>(items[0]);
-        Assert.Equal(servers.Select(s => s.Name).Order(), items.OfType<ServerEntryVm>().Select(s => s.Name).Order());
-        Assert.NotEmpty(servers);
-        Assert.Equal(items.Length, list.Cast<object>().Count());
+        var settings = Path.Combine(RepositoryRoot(), "stubs", "DeltaAppServer", "data", "servers.dbsettings");
+        Console.SetIn(_input);
+        _host = new Thread(() => _exitCode = AndroidHost.Program.Main(new[] { "--data", _data, "--open", settings }));
+        _host.Start();
     }
 
-    /// <summary>
-    /// The settings pages of a Debug build: the default theme has coloured the dashboards, the log
-    /// page shows a line logged through the app's logger factory, and About shows its version.
-    /// </summary>
-    [Fact]
-    public async Task Settings_pages_show_the_log_and_About_and_the_default_theme_colours_the_app()
+    public void Dispose()
     {
-        var dashboards = await WaitOnMainThread(() => ActivityThread.CurrentActivity as DashboardsView, _host);
-        var vm = dashboards.ViewModel;
-        Assert.All(new[] { vm.BackgroundColor, vm.BarBorderColor, vm.NavigationBarVm.TitleFontColor, vm.StatusBarVm.BackgroundColor },
-            color => Assert.NotEqual(System.Drawing.Color.Empty, color));
-
-        var line = $"logged for the log page {Guid.NewGuid():N}";
-        Mvx.IoCProvider.Resolve<ILoggerFactory>().CreateLogger<AppStartTests>().LogWarning(line);
-        var navigation = Mvx.IoCProvider.Resolve<IMvxNavigationService>();
-        await WaitOnMainThread(() => dashboards.FindViewById(R.Id.NavigationBarSettingsButton).PerformClick(), _host);
-        var settings = await WaitOnMainThread(() => ActivityThread.CurrentActivity as SettingsView, _host);
-        await WaitOnMainThread(() => navigation.Navigate<LogVm>(), _host);
-        var log = await WaitOnMainThread(() => settings.SupportFragmentManager.Fragments.OfType<LogView>().SingleOrDefault(), _host);
-        Assert.Contains(line, log.View.FindViewById<TextView>(R.Id.logText).Text);
-
-        await WaitOnMainThread(() => settings.ViewModel.Items.OfType<SelectableLabelItemVm>().Single(i => i.Title == Strings.About).SelectCommand.ExecuteAsync(), _host);
-        var about = await WaitOnMainThread(() => ActivityThread.CurrentActivity as AboutView, _host);
-        Assert.Matches(@"^\d+\.\d+\.\d+-Dev \(", about.FindViewById<TextView>(R.Id.AboutVersionDetails).Text);
-        await WaitOnMainThread(() => about.ViewModel.CloseCommand.ExecuteAsync(), _host);
+        _input.Close();
+        _host.Join(TimeSpan.FromSeconds(30));
+        Directory.Delete(_data, true);
+        Assert.Equal(0, _exitCode);
     }
 
     /// <summary>Runs the probe on the app's main thread until it gives a value (30 s at most).</summary>
-    private static async Task<T> WaitOnMainThread<T>(Func<T> probe, Thread host)
+    public async Task<T> WaitOnMainThread<T>(Func<T> probe)
     {
         var handler = new Handler(Looper.MainLooper);
-        for (var deadline = DateTime.UtcNow.AddSeconds(30); DateTime.UtcNow < deadline && host.IsAlive; await Task.Delay(100))
+        for (var deadline = DateTime.UtcNow.AddSeconds(30); DateTime.UtcNow < deadline && _host.IsAlive; await Task.Delay(100))
         {
             var result = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
             handler.Post(() =>
@@ -106,7 +73,7 @@ public class AppStartTests(AppStartTests.RunningApp app) : IClassFixture<AppStar
                 return value;
             }
         }
-        throw new TimeoutException("The probe gave no value within 30 s, or the app stopped");
+        throw new TimeoutException("The app did not come to the state awaited");
     }
 
     private static string RepositoryRoot()
@@ -117,35 +84,6 @@ public class AppStartTests(AppStartTests.RunningApp app) : IClassFixture<AppStar
             directory = directory.Parent!;
         }
         return directory.FullName;
-    }
-
-    /// <summary>
-    /// The app, started once for the class; at the end standard input closes and the app must stop
-    /// with exit code 0.
-    /// </summary>
-    public sealed class RunningApp : IDisposable
-    {
-        private readonly string _data = Directory.CreateTempSubdirectory("ui-tests-").FullName;
-        private readonly OpenInput _input = new();
-        private int _exitCode = -1;
-
-        public RunningApp()
-        {
-            var settings = Path.Combine(RepositoryRoot(), "stubs", "DeltaAppServer", "data", "servers.dbsettings");
-            Console.SetIn(_input);
-            Host = new Thread(() => _exitCode = AndroidHost.Program.Main(new[] { "--data", _data, "--open", settings }));
-            Host.Start();
-        }
-
-        public Thread Host { get; }
-
-        public void Dispose()
-        {
-            _input.Close();
-            Host.Join(TimeSpan.FromSeconds(30));
-            Directory.Delete(_data, true);
-            Assert.Equal(0, _exitCode);
-        }
     }
 
     /// <summary>Standard input that stays open until closed.</summary>
@@ -160,5 +98,66 @@ public class AppStartTests(AppStartTests.RunningApp app) : IClassFixture<AppStar
         }
 
         public override void Close() => _closed.Set();
+    }
+}
+
+[CollectionDefinition(nameof(RunningApp))]
+public class RunningAppCollection : ICollectionFixture<RunningApp>;
+
+[Collection(nameof(RunningApp))]
+public class AppStartTests(RunningApp app)
+{
+    [Fact]
+    public async Task Start_shows_DashboardsVm_with_the_local_applications_and_the_servers_of_the_database()
+    {
+        // Shown: DashboardsView is on top, its layout bound to DashboardsVm (after the window insets),
+        // and the imported settings have reached the servers of the database.
+        var (items, list, servers) = await app.WaitOnMainThread(() =>
+        {
+            if (ActivityThread.CurrentActivity is not DashboardsView { ViewModel: { } vm } view
+                || view.FindViewById(R.Id.applicationManagementTableView) is not MvxRecyclerView { ItemsSource: { } itemsSource })
+            {
+                return default;
+            }
+            var settingsOfDatabase = Mvx.IoCProvider.Resolve<IServerManagementService>().GetServerSettings().ToArray();
+            if (settingsOfDatabase.Any(s => !s.Host.StartsWith("localhost", StringComparison.Ordinal)))
+            {
+                return default;
+            }
+            return (vm.ApplicationManagementVm.Items.Select(i => i.ModelObject).ToArray(), itemsSource, settingsOfDatabase);
+        });
+
+        Assert.IsType<LocalApplicationsEntryVm>(items[0]);
+        Assert.Equal(servers.Select(s => s.Name).Order(), items.OfType<ServerEntryVm>().Select(s => s.Name).Order());
+        Assert.NotEmpty(servers);
+        Assert.Equal(items.Length, list.Cast<object>().Count());
+    }
+
+    /// <summary>
+    /// The settings pages of a Debug build: the default theme has coloured the dashboards, the log
+    /// page shows a line logged through the app's logger factory, and About shows its version.
+    /// </summary>
+    [Fact]
+    public async Task Settings_pages_show_the_log_and_About_and_the_default_theme_colours_the_app()
+    {
+        var dashboards = await app.WaitOnMainThread(() => ActivityThread.CurrentActivity as DashboardsView);
+        var vm = dashboards.ViewModel;
+        Assert.All(new[] { vm.BackgroundColor, vm.BarBorderColor, vm.NavigationBarVm.TitleFontColor, vm.StatusBarVm.BackgroundColor },
+            color => Assert.NotEqual(System.Drawing.Color.Empty, color));
+
+        var line = $"logged for the log page {Guid.NewGuid():N}";
+        Mvx.IoCProvider.Resolve<ILoggerFactory>().CreateLogger<AppStartTests>().LogWarning(line);
+        var navigation = Mvx.IoCProvider.Resolve<IMvxNavigationService>();
+        await app.WaitOnMainThread(() => dashboards.FindViewById(R.Id.NavigationBarSettingsButton).PerformClick());
+        var settings = await app.WaitOnMainThread(() => ActivityThread.CurrentActivity as SettingsView);
+        await app.WaitOnMainThread(() => navigation.Navigate<LogVm>());
+        var log = await app.WaitOnMainThread(() => settings.SupportFragmentManager.Fragments.OfType<LogView>().SingleOrDefault());
+        Assert.Contains(line, log.View.FindViewById<TextView>(R.Id.logText).Text);
+
+        await app.WaitOnMainThread(() => settings.ViewModel.Items.OfType<SelectableLabelItemVm>().Single(i => i.Title == Strings.About).SelectCommand.ExecuteAsync());
+        var about = await app.WaitOnMainThread(() => ActivityThread.CurrentActivity as AboutView);
+        Assert.Matches(@"^\d+\.\d+\.\d+-Dev \(", about.FindViewById<TextView>(R.Id.AboutVersionDetails).Text);
+        await app.WaitOnMainThread(() => about.ViewModel.CloseCommand.ExecuteAsync());
+        await app.WaitOnMainThread(() => ActivityThread.CurrentActivity as DashboardsView);
     }
 }
