@@ -151,8 +151,9 @@ public class AppStartTests(RunningApp app)
         await app.WaitOnMainThread(() => dashboards.FindViewById(R.Id.NavigationBarSettingsButton).PerformClick());
         var settings = await app.WaitOnMainThread(() => ActivityThread.CurrentActivity as SettingsView);
         await app.WaitOnMainThread(() => navigation.Navigate<LogVm>());
-        var log = await app.WaitOnMainThread(() => settings.SupportFragmentManager.Fragments.OfType<LogView>().SingleOrDefault());
-        Assert.Contains(line, log.View.FindViewById<TextView>(R.Id.logText).Text);
+        // The page reads the file after it is shown.
+        await app.WaitOnMainThread(() => settings.SupportFragmentManager.Fragments.OfType<LogView>().SingleOrDefault()?
+            .View.FindViewById<TextView>(R.Id.logText).Text.Contains(line) == true);
 
         await app.WaitOnMainThread(() => settings.ViewModel.Items.OfType<SelectableLabelItemVm>().Single(i => i.Title == Strings.About).SelectCommand.ExecuteAsync());
         var about = await app.WaitOnMainThread(() => ActivityThread.CurrentActivity as AboutView);

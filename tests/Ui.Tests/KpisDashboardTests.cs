@@ -1,8 +1,12 @@
+using Android.Widget;
+using Microsoft.Data.Sqlite;
 using MvvmCross;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManagement;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard;
 using Pelmerel.Mobile.DeltaMasterLight.Ui;
+using Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard.Editors;
 using ActivityThread = Android.App.ActivityThread;
+using R = Pelmerel.Mobile.DeltaMasterLight.Ui.Resource;
 
 namespace Ui.Tests;
 
@@ -42,8 +46,45 @@ public class KpisDashboardTests(RunningApp app)
         Assert.Equal("North 150 | South 120 | East 20", await Tap(dashboard, revenue.DeviationValueSelectionCommand.Execute));
     }
 
+    [Fact]
+    public async Task Edited_value_is_shown_and_stored_by_OK_and_kept_by_Cancel()
+    {
+        var file = "";
+        var (dashboard, _) = await OpenSampleAsync(f => file = f);
+        var view = await app.WaitOnMainThread(() => ActivityThread.CurrentActivity as DashboardsView);
+        var bar = view.ViewModel.NavigationBarVm;
+        await app.WaitOnMainThread(() => bar.SelectedDashboard = bar.Dashboards.Single(d => d.Name == "Operations"));
+
+        // Edit, tap the KPI's title, type the value and Apply in the editor (the dashboard shows it),
+        // then OK or Cancel on the bar.
+        KpiValueGroupVm? Orders() => dashboard.IsBusy ? null
+            : dashboard.VisibleItems?.Select(i => i.ModelObject).OfType<KpiVm>().SingleOrDefault(k => k.SelectedKpiValueGroup.Title == "Orders")?.SelectedKpiValueGroup;
+        async Task<string?> EditAsync(int barButton)
+        {
+            await app.WaitOnMainThread(() => Orders() != null && view.FindViewById(R.Id.NavigationBarEditButton).PerformClick());
+            await app.WaitOnMainThread(() => dashboard.DashboardEditingService != null && Orders()?.IsEditable == true);
+            await app.WaitOnMainThread(() => { Orders()!.TitleTouchCommand.Execute(); return true; });
+            var editor = await app.WaitOnMainThread(() => ActivityThread.CurrentActivity as KpiValueGroupEditorView);
+            await app.WaitOnMainThread(() => editor.FindViewById<EditText>(R.Id.KpiValueGroupEditor_ValueField)!.Text = "555");
+            await app.WaitOnMainThread(() => editor.FindViewById(R.Id.KpiValueGroupEditor_OkButton).PerformClick());
+            await app.WaitOnMainThread(() => ActivityThread.CurrentActivity == view && Orders()?.InformationValue.DisplayedValue == "555");
+            await app.WaitOnMainThread(() => view.FindViewById(barButton).PerformClick());
+            return await app.WaitOnMainThread(() => dashboard.DashboardEditingService != null ? null : Orders()?.InformationValue.DisplayedValue);
+        }
+
+        Assert.Equal(("19", 19d), (await EditAsync(R.Id.NavigationBarCancelButton), StoredOrders(file)));
+        Assert.Equal(("555", 555d), (await EditAsync(R.Id.NavigationBarOkButton), StoredOrders(file)));
+    }
+
+    private static double StoredOrders(string file)
+    {
+        using var connection = new SqliteConnection($"Data Source={file};Mode=ReadOnly;Pooling=False");
+        connection.Open();
+        return (double)new SqliteCommand("SELECT Orders FROM F_Orders", connection).ExecuteScalar()!;
+    }
+
     /// <summary>As the local-applications entry does: a new application from the template, its model loaded.</summary>
-    private async Task<(KpisDashboardVm, KpiValueGroupVm)> OpenSampleAsync()
+    private async Task<(KpisDashboardVm, KpiValueGroupVm)> OpenSampleAsync(Action<string>? opened = null)
     {
         var screen = await app.WaitOnMainThread(() => (ActivityThread.CurrentActivity as DashboardsView)?.ViewModel);
         await await app.WaitOnMainThread(() =>
@@ -51,6 +92,7 @@ public class KpisDashboardTests(RunningApp app)
             var applications = Mvx.IoCProvider.Resolve<IApplicationManagementService>();
             var template = applications.GetTemplates().Single(t => t.Name == "My KPI Dashboard");
             var id = applications.CreateLocalApplicationFromTemplate(template.Id, $"Sample {Guid.NewGuid():N}")!.Value;
+            opened?.Invoke(applications.GetLocalApplication(id)!.OfflineFile);
             return screen.LoadDashboardAsync(applications.GetLocalApplication(id)!.OfflineFile);
         });
         var dashboard = screen.KpisDashboardVm;
