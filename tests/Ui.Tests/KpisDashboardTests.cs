@@ -12,8 +12,9 @@ namespace Ui.Tests;
 
 /// <summary>
 /// The sample model in the running app: a local application made from the bundled template and opened,
-/// its dashboard "Sales" driven on the main thread through the commands the cells bind. Revenue's Sales
-/// by region: North 150 (Apples 100, Bananas 50), South 120, East 20; its Plan: North 160, South 110, East 25.
+/// its dashboards driven on the main thread through the views and the commands the cells bind. Revenue's
+/// Sales by region: North 150 (Apples 100, Bananas 50), South 120, East 20; its Plan: North 160, South 110,
+/// East 25. Operations' Orders (19) is the value the editor stores.
 /// </summary>
 [Collection(nameof(RunningApp))]
 public class KpisDashboardTests(RunningApp app)
