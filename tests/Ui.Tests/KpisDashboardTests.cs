@@ -1,4 +1,6 @@
+using Android.Views.InputMethods;
 using Android.Widget;
+using AndroidX.RecyclerView.Widget;
 using Microsoft.Data.Sqlite;
 using MvvmCross;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManagement;
@@ -75,6 +77,34 @@ public class KpisDashboardTests(RunningApp app)
 
         Assert.Equal(("19", 19d), (await EditAsync(R.Id.NavigationBarCancelButton), StoredOrders(file)));
         Assert.Equal(("555", 555d), (await EditAsync(R.Id.NavigationBarOkButton), StoredOrders(file)));
+    }
+
+    [Fact]
+    public async Task Displayed_search_result_is_scrolled_to_and_highlighted()
+    {
+        var (dashboard, _) = await OpenSampleAsync();
+        var view = await app.WaitOnMainThread(() => ActivityThread.CurrentActivity as DashboardsView);
+        var table = view.FindViewById<RecyclerView>(R.Id.kpiTableView)!;
+
+        // Type and submit the search, then tap the result and its Display button.
+        await app.WaitOnMainThread(() =>
+        {
+            var field = view.FindViewById<AutoCompleteTextView>(R.Id.search_src_text)!;
+            field.Text = "Bananas";
+            field.OnEditorAction(ImeAction.Done);
+            return true;
+        });
+        var result = await app.WaitOnMainThread(() => Enumerable.Range(0, table.ChildCount).Select(table.GetChildAt).FirstOrDefault(v => v.FindViewById<TextView>(R.Id.tvElementName)?.Text?.Contains("Bananas") == true));
+        await app.WaitOnMainThread(() => result.FindViewById(R.Id.btItem).PerformClick());
+        await app.WaitOnMainThread(() => result.FindViewById(R.Id.btDisplayElement).PerformClick());
+
+        // The table scrolls to Bananas' row (Revenue, the structure, Apples, Bananas); after the blink
+        // its title keeps the highlight colour.
+        var elements = await app.WaitOnMainThread(() => !dashboard.IsBusy && table.ScrollState == RecyclerView.ScrollStateIdle
+            && Elements(dashboard) is { Length: 3 } shown && shown[1].TitleColor == System.Drawing.Color.Blue ? shown : null);
+        Assert.Equal(("Apples Bananas Cherries", 3), (string.Join(" ", elements.Select(e => e.ElementName)),
+            ((LinearLayoutManager)table.GetLayoutManager()).FindFirstVisibleItemPosition()));
+        Assert.All(new[] { elements[0], elements[2] }, e => Assert.NotEqual(System.Drawing.Color.Blue, e.TitleColor));
     }
 
     private static double StoredOrders(string file)

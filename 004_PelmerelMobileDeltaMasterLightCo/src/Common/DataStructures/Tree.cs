@@ -5,7 +5,8 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Common.DataStructures
 {
     /// <summary>
     /// A tree of items under an invisible, expanded root. VisibleItems is the pre-order list of the
-    /// items that expanded parents show; it is rebuilt by UpdateVisibleItems and SetItemExpanded.
+    /// items that expanded parents show; it is rebuilt by UpdateVisibleItems and SetItemExpanded,
+    /// which give each visible item its index there as Row.
     /// </summary>
     public class Tree
     {
@@ -35,6 +36,10 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Common.DataStructures
         public void UpdateVisibleItems()
         {
             VisibleItems = RootItem.GetVisibleDescendants().ToList();
+            for (var row = 0; row < VisibleItems.Count; row++)
+            {
+                VisibleItems[row].Row = row;
+            }
         }
     }
 }
