@@ -332,7 +332,9 @@ namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite
                 _structureColumnNameToGroupBy != null)
             {
                 _dataSqlBuilder.WithWhere(
-                    Column(_tableName, _structureColumnNameToGroupBy),
+                    _shouldShowAllElements
+                        ? Column(_structureTableName, "[ID]")
+                        : Column(_tableName, _structureColumnNameToGroupBy),
                     StructureTotalElementId,
                     SqliteComparisonOperator.NotEqual,
                     SqliteConditionalLogicalOperator.And);
@@ -490,10 +492,10 @@ namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite
 
         private void AddRowNumberByValue()
         {
-            // Without a resolvable sort value, no row number column is added, and the later steps
-            // that reference it then have no such column.
+            // Without a resolvable sort value, the rows are numbered by element id instead.
             if (Query.SortParameter.ValueId == null)
             {
+                AddRowNumberByElementId();
                 return;
             }
 
@@ -502,6 +504,7 @@ namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite
 
             if (sortValue == null)
             {
+                AddRowNumberByElementId();
                 return;
             }
 
@@ -516,6 +519,14 @@ namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite
                 sortValueAlias,
                 sqliteSortType,
                 NumberNullReplacementValue);
+        }
+
+        private void AddRowNumberByElementId()
+        {
+            _rowNumberSqlBuilder.WithWindowFunctionColumn(
+                StructureElementIdAlias,
+                RowNumberAlias, SqliteWindowFunction.RowNumber, StructureElementIdAlias,
+                SqliteSortType.Ascending);
         }
 
         /// <summary>

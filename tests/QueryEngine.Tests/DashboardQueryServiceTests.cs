@@ -128,6 +128,18 @@ public sealed class DashboardQueryServiceTests : IDisposable
     }
 
     [Fact]
+    public async Task DrillKpi_ShowsAllElementsOfAStructureWithATotalElement()
+    {
+        var service = await CreateServiceAsync("INSERT INTO T_APP_Info VALUES ('StructureTotalElementId', '#'); " +
+            "UPDATE T_APPDEF_DashboardKpiStructures SET StructureHasTotalElement = 1, StructureDrill = 1 WHERE KpiID = 1 AND StructureID = 1;");
+
+        var page = await DrillAsync(service, KpiDrillSortParameterDto.CreateForSortByStructure(Dtos.SortType.ByNameAscending), 1, null);
+
+        // West has no data but is shown.
+        Assert.Equal(["E", "N", "S", "W"], page.Rows.Select(r => r.StructureElement.Id));
+    }
+
+    [Fact]
     public async Task GetElements_GivesDisplayNamesForIds()
     {
         var service = await CreateServiceAsync();
@@ -191,9 +203,9 @@ public sealed class DashboardQueryServiceTests : IDisposable
         }))!;
     }
 
-    private async Task<DashboardQueryService> CreateServiceAsync()
+    private async Task<DashboardQueryService> CreateServiceAsync(string changes = "")
     {
-        var (result, model) = await ReadModelAsync();
+        var (result, model) = await ReadModelAsync(changes);
         Assert.Equal(ModelReaderResult.Ok, result);
         _service = (DashboardQueryService)new DashboardQueryServiceFactory(NullLoggerFactory.Instance)
             .CreateService(model!, _path, new QueryCache(NullLoggerFactory.Instance));
