@@ -51,9 +51,9 @@ internal static class ModelValidator
                 }
 
                 // The index of each visible group picks the group at the same position in the
-                // leading KPI. If this KPI has more visible groups than the leading one, that
-                // lookup goes past the end of the leading array.
-                if (kpi.VisibleValueGroups.Where((valueGroup, valueGroupIndex) => valueGroup.Values.Count() != leadingValueGroups[valueGroupIndex].Values.Count()).Any())
+                // leading KPI. Groups beyond the end of the leading array are not compared here,
+                // since the count mismatch above already covers them.
+                if (kpi.VisibleValueGroups.Where((valueGroup, valueGroupIndex) => valueGroupIndex < leadingValueGroups.Length && valueGroup.Values.Count() != leadingValueGroups[valueGroupIndex].Values.Count()).Any())
                 {
                     errors.Add($"The number of visible KpiValues of Kpi {kpi.Name} in dashboard {kpi.Dashboard.Name} is not consistent with other KPIs of ScaleGroup {scaleGroupId}.");
                 }
