@@ -496,7 +496,7 @@ namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite.Model
             var entries = _localizations.Where(lr => lr.Type.Equals(type, StringComparison.OrdinalIgnoreCase) && lr.DashboardId == dashboardId && lr.KpiId == kpiId && lr.KpiValueGroupId == kpiValueGroupId && lr.KpiValueId == kpiValueId && lr.StructureId == structureId)
                                         .Select(lr => new LocalizationEntry()
                                         {
-                                            Type = MapLocalizationType(lr.Type),
+                                            Type = MapLocalizationType(type),
                                             LanguageCode = lr.LanguageCode.ToLowerInvariant(),
                                             Value = lr.Text
                                         }).ToList();
