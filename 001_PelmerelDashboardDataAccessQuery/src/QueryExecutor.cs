@@ -131,7 +131,8 @@ namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite
                         switch(SQLite3.ColumnType(statement, 0))
                         {
                             case SQLite3.ColType.Integer:
-                                return SQLite3.ColumnInt(statement, 0);
+                                var integerValue = SQLite3.ColumnInt64(statement, 0);
+                                return integerValue >= int.MinValue && integerValue <= int.MaxValue ? (object)(int)integerValue : integerValue;
                             case SQLite3.ColType.Float:
                                 return SQLite3.ColumnDouble(statement, 0);
                             case SQLite3.ColType.Null:
@@ -197,7 +198,7 @@ namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite
                             case SQLite3.ColType.Integer:
                                 // Invariant culture keeps numbers culture-independent, for example
                                 // 1.5 becomes "1.5" and never "1,5".
-                                result.Add(SQLite3.ColumnInt(statement, 0).ToString(CultureInfo.InvariantCulture));
+                                result.Add(SQLite3.ColumnInt64(statement, 0).ToString(CultureInfo.InvariantCulture));
                                 break;
                             case SQLite3.ColType.Float:
                                 result.Add(SQLite3.ColumnDouble(statement, 0).ToString(CultureInfo.InvariantCulture));

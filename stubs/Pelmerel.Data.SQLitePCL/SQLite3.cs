@@ -36,6 +36,8 @@ public static class SQLite3
 
     public static int ColumnInt(sqlite3_stmt stmt, int index) => SQLite.SQLite3.ColumnInt(stmt, index);
 
+    public static long ColumnInt64(sqlite3_stmt stmt, int index) => SQLite.SQLite3.ColumnInt64(stmt, index);
+
     public static double ColumnDouble(sqlite3_stmt stmt, int index) => SQLite.SQLite3.ColumnDouble(stmt, index);
 
     public static string ColumnText(sqlite3_stmt stmt, int index) => SQLite.SQLite3.ColumnText(stmt, index);
