@@ -66,6 +66,11 @@ internal class SqliteConditionInfoSubClause : SqliteConditionInfoBase
         _whereInfos.Add(info);
     }
 
+    private bool HasContent()
+    {
+        return _whereInfos.Exists(i => i is not SqliteConditionInfoSubClause sub || sub.HasContent());
+    }
+
     /// <summary>
     /// An operator missing from this map throws KeyNotFoundException while rendering.
     /// </summary>
@@ -80,7 +85,7 @@ internal class SqliteConditionInfoSubClause : SqliteConditionInfoBase
     public override void AddStatement(StringBuilder builder)
     {
         // An empty group writes nothing at all: no keyword and no brackets.
-        if (_whereInfos.Count == 0)
+        if (!HasContent())
         {
             return;
         }
@@ -89,6 +94,11 @@ internal class SqliteConditionInfoSubClause : SqliteConditionInfoBase
 
         foreach (var info in _whereInfos)
         {
+            if (info is SqliteConditionInfoSubClause sub && !sub.HasContent())
+            {
+                continue;
+            }
+
             if (!firstInfo)
             {
                 // Top-level groups open with their keyword. Nested groups have an empty keyword
