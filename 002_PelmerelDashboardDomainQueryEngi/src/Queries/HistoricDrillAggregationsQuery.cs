@@ -59,9 +59,11 @@ public record HistoricDrillAggregationsQuery : Query
     public override int GetHashCode()
     {
         return HashCode.Combine(
-            Kpi,
-            Value,
-            StructureFilters,
+            Kpi.Dashboard.Id,
+            Kpi.Id,
+            Value.Id,
+            Value.ValueGroup.Id,
+            StructureFilters.Count,
             GroupByStructureId);
     }
 
