@@ -37,7 +37,7 @@ public sealed class QueryResultCache<TQuery, TResult>
                 {
                     try
                     {
-                        return await factory(key, state, cancellationToken);
+                        return await factory(key, state, CancellationToken.None);
                     }
                     finally
                     {
@@ -50,8 +50,8 @@ public sealed class QueryResultCache<TQuery, TResult>
             );
 
             // A caller that loses the GetOrAdd race discards its own Lazy and awaits the winner's
-            // task, including the winner's cancellation token.
-            return _inflight.GetOrAdd(key, lazy).Value;
+            // task, stopping only its own wait when its own token is cancelled.
+            return _inflight.GetOrAdd(key, lazy).Value.WaitAsync(cancellationToken);
         }
     }
 
@@ -64,6 +64,12 @@ public sealed class QueryResultCache<TQuery, TResult>
     /// name.
     /// </summary>
     private readonly string _queryTypePrefix = typeof(TQuery).Name;
+
+    /// <summary>
+    /// Each query that is not equal to an earlier one gets a key of its own, so two unequal queries
+    /// never share an entry, even when their hash codes are the same.
+    /// </summary>
+    private readonly ConcurrentDictionary<TQuery, string> _keys = new();
 
     public QueryResultCache(QueryCache cache, ILogger logger)
     {
@@ -80,6 +86,7 @@ public sealed class QueryResultCache<TQuery, TResult>
     /// </summary>
     public async Task ClearAsync()
     {
+        _keys.Clear();
         await _cache.SetStringAsync(CachePrefixKey, _queryTypePrefix, Guid.NewGuid().ToString());
     }
 
@@ -142,9 +149,7 @@ public sealed class QueryResultCache<TQuery, TResult>
         try
         {
             var prefix = await GetCachePrefixAsync();
-            // The key uses only GetHashCode, so two unequal queries with the same hash share one
-            // entry.
-            var key = $@"{_queryTypePrefix}-{query.GetHashCode()}";
+            var key = $@"{_queryTypePrefix}-{_keys.GetOrAdd(query, _ => Guid.NewGuid().ToString())}";
             var value = JsonSerializer.Serialize(result);
 
             await _cache.SetStringAsync(prefix, key, value);
@@ -162,7 +167,7 @@ public sealed class QueryResultCache<TQuery, TResult>
         {
             var prefix = await GetCachePrefixAsync();
 
-            var key = $@"{_queryTypePrefix}-{query.GetHashCode()}";
+            var key = $@"{_queryTypePrefix}-{_keys.GetOrAdd(query, _ => Guid.NewGuid().ToString())}";
             var value = await _cache.GetStringAsync(prefix, key);
             return value == null ? null : JsonSerializer.Deserialize<TResult>(value);
         }
