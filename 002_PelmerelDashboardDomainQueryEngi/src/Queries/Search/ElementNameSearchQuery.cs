@@ -59,8 +59,8 @@ public record ElementNameSearchQuery : Query
                                                            && SelectedPeriodId == other.SelectedPeriodId);
     }
 
-    public override int GetHashCode() => HashCode.Combine(Kpi, SearchTerm, SelectedValueGroupId, ResultLimit,
-        StructureFilters, SearchOperator, Language, SelectedPeriodId);
+    public override int GetHashCode() => HashCode.Combine(Kpi.Dashboard.Id, Kpi.Id, SearchTerm,
+        SelectedValueGroupId, ResultLimit, SearchOperator, Language, SelectedPeriodId);
 
     public override string ToString()
     {
