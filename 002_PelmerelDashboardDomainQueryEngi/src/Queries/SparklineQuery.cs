@@ -50,7 +50,8 @@ public record SparklineQuery : Query, IEquatable<SparklineQuery>
     {
         return HashCode.Combine(Kpi.Dashboard.Id,
             Kpi.Id,
-            Value,
+            Value.Id,
+            Value.ValueGroup.Id,
             StructureFilters.GetSequenceHashCode(),
             GroupByStructureId,
             AllowedStructureElements.GetSequenceHashCode());
