@@ -260,8 +260,8 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Adapters
                 // font size. Note that it is compared against the largest cached height value, not
                 // the largest cached size.
                 return textSizeAccordingToFontScaling > ViewHeightsTextHeights.AsEnumerable().Select(s => s.Value).Distinct().Max()
-                    ? ViewHeightsTextHeights[MaxFontSizeAccordingToFontScaling]
-                    : ViewHeightsTextHeights[MinFontSizeAccordingToFontScaling];
+                    ? ViewHeightsTextHeights[(int)Math.Round(Commons.Util.GetPxFromDp(MaxFontSizeAccordingToFontScaling))]
+                    : ViewHeightsTextHeights[(int)Math.Round(Commons.Util.GetPxFromDp(MinFontSizeAccordingToFontScaling))];
             }
         }
 
