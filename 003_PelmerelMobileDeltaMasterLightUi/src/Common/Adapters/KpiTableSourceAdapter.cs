@@ -95,11 +95,16 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Adapters
                 case ElementsVm elements: return elements.Id;
                 case SearchResultVm searchRes:
                     return Util.Concat(
-                        int.Parse(string.Concat(searchRes.KpiId == -1 ? 0 : searchRes.KpiId,
+                        ParseOrHash(string.Concat(searchRes.KpiId == -1 ? 0 : searchRes.KpiId,
                                                 searchRes.SearchResult.StructureId < 0 ? 0 : searchRes.SearchResult.StructureId)),
                         searchRes.SearchResult.StructureElement.Id.GetHashCode());
                 default: return -1;
             }
+        }
+
+        private static int ParseOrHash(string digits)
+        {
+            return int.TryParse(digits, out var value) ? value : digits.GetHashCode();
         }
 
         protected override void Dispose(bool disposing)
