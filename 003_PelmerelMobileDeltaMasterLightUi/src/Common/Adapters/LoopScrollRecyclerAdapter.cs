@@ -79,7 +79,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Adapters
         /// </summary>
         public int GetCorrectedPosition(int index)
         {
-            if (index == -1)
+            if (index == -1 || _itemCount < 2)
                 return index;
             else if (index == 0)
                 return _itemCount - 2;
