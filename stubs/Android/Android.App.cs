@@ -442,6 +442,7 @@ namespace Android.Content
     {
         public bool Handled { get; set; }
         public Keycode KeyCode { get; }
+        public KeyEvent Event { get; }
     }
 
     /// <summary>Content of local files: content:// and file:// uris name a path on this machine.</summary>

@@ -54,6 +54,17 @@ namespace Android.Views
         Back = 4,
     }
 
+    public enum KeyEventActions
+    {
+        Down = 0,
+        Up = 1,
+    }
+
+    public class KeyEvent : Java.Lang.Object
+    {
+        public KeyEventActions Action { get; }
+    }
+
     public enum MotionEventActions
     {
         Down = 0,

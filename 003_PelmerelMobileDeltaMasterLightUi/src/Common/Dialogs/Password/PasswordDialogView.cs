@@ -65,13 +65,13 @@ public class PasswordDialogView : BaseDialogFragment<PasswordDialogVm>
     private void DialogOnKeyPress(object? sender, DialogKeyEventArgs e)
     {
         // Back routes through CancelCommand so the view model sees the dismissal.
-        if (e.KeyCode == Keycode.Back)
+        if (e.KeyCode == Keycode.Back && e.Event?.Action == KeyEventActions.Up)
         {
             ViewModel.CancelCommand.Execute();
         }
 
-        // Leaving the event unhandled lets the default back behaviour run as well.
-        e.Handled = false;
+        // Back is handled here. Other keys stay unhandled so their default behaviour runs.
+        e.Handled = e.KeyCode == Keycode.Back;
     }
 
     private void CreateLayout()
@@ -101,11 +101,11 @@ public class PasswordDialogView : BaseDialogFragment<PasswordDialogVm>
 
     protected override void Dispose(bool disposing)
     {
-        base.Dispose(disposing);
-        if (disposing)
+        if (disposing && Dialog != null)
         {
             // Unhooks the key handler so the dialog no longer refers to this fragment.
-            Dialog!.KeyPress -= DialogOnKeyPress;
+            Dialog.KeyPress -= DialogOnKeyPress;
         }
+        base.Dispose(disposing);
     }
 }
