@@ -76,7 +76,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.CommonViews
             get
             {
                 // Stays null until an ILoggerFactory is registered; the catch blocks call Logger
-                // before that point and would throw.
+                // with null-conditional access so they still work before that point.
                 if (_logger == null)
                 {
                     if (Mvx.IoCProvider.CanResolve<ILoggerFactory>())
@@ -216,7 +216,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.CommonViews
             }
             catch (Exception e)
             {
-                Logger.LogError(e, "Could not get typeface by fontname. Default typeface used ({FontName})", MediumTypeFaceName);
+                Logger?.LogError(e, "Could not get typeface by fontname. Default typeface used ({FontName})", MediumTypeFaceName);
                 // If DefaultTypeface itself fails during static initialization, this path returns
                 // a field that is not yet set.
                 return DefaultTypeface;
@@ -236,17 +236,20 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.CommonViews
 
             try
             {
-                // Each call overwrites the same "cacheFont" file, so the file only holds the most
-                // recent font data.
-                var cacheFontPath = System.IO.Path.Combine(FilesHelper.GetDocumentCacheDir(ApplicationContext.Context).AbsolutePath, "cacheFont");
-                System.IO.File.WriteAllBytes(cacheFontPath, data);
+                // Each distinct font has its own "cacheFont" file, named by its content, so a file
+                // that backs a typeface in use is never rewritten and a font reuses its file.
+                var cacheFontPath = System.IO.Path.Combine(FilesHelper.GetDocumentCacheDir(ApplicationContext.Context).AbsolutePath, "cacheFont" + Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(data)));
+                if (!System.IO.File.Exists(cacheFontPath))
+                {
+                    System.IO.File.WriteAllBytes(cacheFontPath, data);
+                }
                 // Android can create a typeface from a file path but not directly from bytes, so
                 // the data goes through a temporary file.
                 result = Typeface.CreateFromFile(new Java.IO.File(cacheFontPath));
             }
             catch (Exception e)
             {
-                Logger.LogError(e, "Could not create typeface from raw data. Default typeface used ({FontName})", MediumTypeFaceName);
+                Logger?.LogError(e, "Could not create typeface from raw data. Default typeface used ({FontName})", MediumTypeFaceName);
                 return DefaultTypeface;
             }
 
