@@ -233,9 +233,9 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui
                     _statusBarHeight + Resources.GetDimensionPixelSize(Resource.Dimension.pelmerelbar_height);
                 if (_navigationBarViewBackground != null)
                 {
-                    // The navigation bar background color is applied to the status bar view here,
-                    // not to the navigation bar view.
-                    StatusBar.View.SetBackgroundColor((Color) _navigationBarViewBackground);
+                    // Reapplies a navigation bar background that arrived through binding before
+                    // the view was resolved.
+                    _navigationBarView.View.SetBackgroundColor((Color) _navigationBarViewBackground);
                 }
             }
         }
@@ -542,9 +542,10 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui
                         appearance_flags & (int) ~(WindowInsetsControllerAppearance.LightStatusBars);
                 }
 
-                // The mask equals the value, so only bits already set are updated. Clearing
-                // LightStatusBars drops it from the mask too, which leaves that bit unchanged.
-                windowInsetsController.SetSystemBarsAppearance(appearance_flags, appearance_flags);
+                // The mask is the value plus LightStatusBars, so that bit is always updated along
+                // with the bits already set.
+                windowInsetsController.SetSystemBarsAppearance(appearance_flags,
+                    appearance_flags | (int) (WindowInsetsControllerAppearance.LightStatusBars));
                 return;
             }
 
