@@ -697,7 +697,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard
             base.OnAttachedToWindow();
             // On reattach, the deviation selection is reapplied so the recycled pager scrolls back
             // to it. This only happens if deviations existed when the parent last bound the row.
-            if (DataContext?.ModelObject is KpiValueGroupVm kpiValueGroupVm && _hasDeviationValue)
+            if ((DataContext?.ModelObject as KpiVm)?.SelectedKpiValueGroup is KpiValueGroupVm kpiValueGroupVm && _hasDeviationValue)
             {
                 SelectedDeviationValue = kpiValueGroupVm.SelectedDeviationValue;
             }
@@ -715,10 +715,11 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard
                 _valueGroupsRecycler.ScrollChange -= ValueGroupsRecylcerViewScrollChange;
                 _deviationScrollMessage.Dispose();
                 _deviationsRecyclerView.ScrollChange -= DeviationsRecyclerViewScrollChange;
-                // The animatable bindings are disposed so they stop observing the selected group.
-                _animatableTitleLabelBinding.Dispose();
-                _animatableBackgroundColorBinding.Dispose();
-                _animatableValueCaptionBorderTrailingConstraintBinding.Dispose();
+                // The animatable bindings are disposed so they stop observing the selected group. They
+                // are still null if the cell is disposed before a data context was bound.
+                _animatableTitleLabelBinding?.Dispose();
+                _animatableBackgroundColorBinding?.Dispose();
+                _animatableValueCaptionBorderTrailingConstraintBinding?.Dispose();
             }
 
             base.Dispose(disposing);
