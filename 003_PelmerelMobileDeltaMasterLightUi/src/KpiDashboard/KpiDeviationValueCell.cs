@@ -164,13 +164,14 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard
 
         protected override void Dispose(bool disposing)
         {
-            // The event handler is removed and the animation binding disposed only on an explicit
+            // The event handlers are removed and the animation binding disposed only on an explicit
             // Dispose.
             base.Dispose(disposing);
 
             if (disposing)
             {
                 this.BindingContext.DataContextChanged -= OnDataContextChanged;
+                HideContentInteraction = null;
                 _animatableFontHeightAndDisplayedValueBinding?.Dispose();
             }
         }
