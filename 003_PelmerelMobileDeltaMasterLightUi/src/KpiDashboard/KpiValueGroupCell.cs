@@ -167,10 +167,10 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard
             if (disposing)
             {
                 BindingContext.DataContextChanged -= OnDataContextChanged;
-                // This assumes CreateBindings has run. If the cell is disposed before a data
-                // context was bound, these fields are still null.
-                _animatableFontHeightAndDisplayedValueBinding.Dispose();
-                _animatableNumberFormatBinding.Dispose();
+                // If the cell is disposed before a data context was bound, CreateBindings has not
+                // run and these fields are still null.
+                _animatableFontHeightAndDisplayedValueBinding?.Dispose();
+                _animatableNumberFormatBinding?.Dispose();
             }
 
             base.Dispose(disposing);
