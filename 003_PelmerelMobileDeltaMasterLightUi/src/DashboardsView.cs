@@ -34,6 +34,8 @@ using Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Controls;
 using Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Mvx;
 using Pelmerel.Mobile.DeltaMasterLight.Ui.Common.TemplateSelectors;
 using Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Converters;
+using Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard;
+using Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard.Sparklines;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Bindings;
 using MvvmCross;
 using MvvmCross.Binding.BindingContext;
@@ -779,6 +781,12 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui
         {
             base.OnDestroy();
             UnregisterReceiver(_exitAppReceiver);
+            // The shared cell pools are static, so their spare views would keep this activity alive.
+            KpiCell.ClearViewHolderPools();
+            KpiStructuresCell.ClearViewHolderPool();
+            KpiElementsCell.ClearViewHolderPool();
+            ElementCell.ClearViewHolderPool();
+            Sparkline.ClearBarsViewPool();
         }
 
         private void InterfaceLockViewTouch(object sender, View.TouchEventArgs e)

@@ -215,6 +215,11 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard
             _commonPool.SetMaxRecycledViews(Resource.Layout.l_Kpi_framework_table_element_deviation_cell, 2048);
         }
 
+        /// <summary>
+        /// Drops the spare views, which hold the activity they were inflated in.
+        /// </summary>
+        public static void ClearViewHolderPool() => _commonPool.Clear();
+
         void CreateLayout()
         {
             _tableItem_Element = ItemView.FindViewById<ConstraintLayout>(Resource.Id.KpiFrameworkTable_panel_Element);

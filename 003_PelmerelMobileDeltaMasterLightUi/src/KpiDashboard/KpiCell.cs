@@ -193,6 +193,16 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard
             ValueGroupCellsPool.SetMaxRecycledViews(Resource.Layout.KpiValueGroupHeader, CellsPoolSize);
         }
 
+        /// <summary>
+        /// Drops the spare views, which hold the activity they were inflated in.
+        /// </summary>
+        public static void ClearViewHolderPools()
+        {
+            DeviationCellsPool.Clear();
+            PeriodCellsPool.Clear();
+            ValueGroupCellsPool.Clear();
+        }
+
 
         public KpiCell(View itemView, MvxAndroidBindingContext context) : base(itemView, context)
         {

@@ -91,6 +91,11 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard
             _commonPool.SetMaxRecycledViews(Resource.Layout.kpi_cell_element, 2048);
         }
 
+        /// <summary>
+        /// Drops the spare views, which hold the activity they were inflated in.
+        /// </summary>
+        public static void ClearViewHolderPool() => _commonPool.Clear();
+
         public bool IsEnabled
         {
             get => isEnabled;

@@ -91,6 +91,11 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard
             _commonPool.SetMaxRecycledViews(2131427507, 256);
         }
 
+        /// <summary>
+        /// Drops the spare views, which hold the activity they were inflated in.
+        /// </summary>
+        public static void ClearViewHolderPool() => _commonPool.Clear();
+
         protected override void AddDescendantBindings()
         {
             var set = this.CreateBindingSet<KpiStructuresCell, TreeItem>();

@@ -367,6 +367,11 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard.Sparklines
             }
         }
 
+        /// <summary>
+        /// Drops the spare bars, which hold the activity they were inflated in.
+        /// </summary>
+        public static void ClearBarsViewPool() => BarsViewPool.Clear();
+
         protected override void Dispose(bool disposing)
         {
             base.Dispose(disposing);
