@@ -54,7 +54,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard.Sparklines
             var csSparklineView =
                 _deviceIdiom == DeviceIdiom.Tablet ? Util.GetPxFromDp(435f) : CommonViews.Ui.ScreenWidth;
             var tableVerticalBordersWidthInPx = Util.GetPxFromDp(1f);
-            var marginInPx = Application.Context.Resources.GetDimension(2131099737);
+            var marginInPx = Application.Context.Resources.GetDimension(Resource.Dimension.kpidashboard_kpi_table_margin);
 
             // Same as the value group sizing but removes 23% of the area.
             var availableWidth = csSparklineView - csSparklineView * 0.23 -
