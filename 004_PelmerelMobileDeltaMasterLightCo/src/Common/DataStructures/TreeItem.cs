@@ -57,6 +57,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Common.DataStructures
             child.OwnerTree = OwnerTree;
             RaisePropertyChanged("HasChildren");
             RaisePropertyChanged("Children");
+            RaisePropertyChanged("ChildrenAvailable");
             RaisePropertyChanged("VisibleDescendantAndSelfCount");
             RaisePropertyChanged("VisibleDescendantsCount");
         }
