@@ -65,6 +65,7 @@ public class SqliteModelReaderAndWriter : SqliteModelReader, IModelReaderAndWrit
             catch (Exception ex)
             {
                 Logger.LogError(ex, "Cannot commit transaction.");
+                throw;
             }
         });
     }

@@ -344,7 +344,16 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
     public async Task CompleteEditingAsync()
     {
       SetToEditing(false);
-      await DashboardEditingService!.CommitTransactionAsync();
+      try
+      {
+        await DashboardEditingService!.CommitTransactionAsync();
+      }
+      catch (Exception ex)
+      {
+        // A failed commit is rolled back, so the model is reloaded to show the stored values.
+        _logger.LogError(ex, "Cannot save the edited values.");
+        await DashboardEditingService!.RollbackTransactionAsync();
+      }
       CleanupAfterEditing();
     }
 
