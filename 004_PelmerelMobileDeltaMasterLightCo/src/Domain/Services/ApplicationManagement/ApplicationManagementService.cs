@@ -308,9 +308,14 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManag
 
             var destFile = _fileStore.GetOfflineFilePath(localApp.Id);
 
-            // The file is moved, with overwrite, before the row is saved. The move result is not
-            // checked.
-            _fileStore.TryMoveFile(tempFile, destFile, true);
+            // The file is moved, with overwrite, before the row is saved. The row is only saved
+            // when the move succeeds.
+            if (!_fileStore.TryMoveFile(tempFile, destFile, true))
+            {
+                _logger.LogError("Cannot move downloaded offline file to destination on disk.");
+                _fileStore.TryDeleteFile(tempFile);
+                return (DeltaAppService.RequestResult.ServiceRequestFailed, null);
+            }
 
             _repository.CreateOrUpdate(localApp);
 
