@@ -163,7 +163,7 @@ public class ThemeProvider : IThemeProvider
             {
                 using (var reader = new StreamReader(themeFile))
                 {
-                    theme = JsonConvert.DeserializeObject<Theme>(reader.ReadToEnd(), new ColorJsonConverter());
+                    theme = JsonConvert.DeserializeObject<Theme>(reader.ReadToEnd(), new ColorJsonConverter()) ?? new Theme();
                 }
             }
         }
