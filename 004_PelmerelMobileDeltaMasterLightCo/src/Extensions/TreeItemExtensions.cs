@@ -21,12 +21,12 @@ public static class TreeItemExtensions
         // Inserting at i keeps the dummies in front of the real element, in order.
         for (var i = 0; i < ((StructuresVm)item.Parent.ModelObject).IndexOfSelectedStructure; i++)
         {
-            elementsVm.Elements.Insert(i, new DummyElementVm(structuresVm.SelectedStructure) { IsLastItem = elementsVm.SelectedElement.IsLastItem });
+            elementsVm.Elements.Insert(i, new DummyElementVm(structuresVm.Structures.ElementAt(i)) { IsLastItem = elementsVm.SelectedElement.IsLastItem });
         }
 
         for (var i = ((StructuresVm)item.Parent.ModelObject).IndexOfSelectedStructure + 1; i < structuresVm.Structures.Count; i++)
         {
-            elementsVm.Elements.Add(new DummyElementVm(structuresVm.SelectedStructure) { IsLastItem = elementsVm.SelectedElement.IsLastItem });
+            elementsVm.Elements.Add(new DummyElementVm(structuresVm.Structures.ElementAt(i)) { IsLastItem = elementsVm.SelectedElement.IsLastItem });
         }
     }
 
