@@ -1112,10 +1112,9 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
         _structureFiltersByDashboardId[DashboardId] = [];
       }
 
-      var kpis = await GetKpisAsync();
-
       try
       {
+        var kpis = await GetKpisAsync();
         SearchVm?.Dispose();
         SearchVm = new SearchVm(this, _dashboardService!, kpis);
         await CreateDashboardAsync(kpis);
@@ -2105,7 +2104,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
 
     /// <summary>
     /// Copies the deviation index, limited to 0 through 2, to every other group with at least two
-    /// deviation values. Groups with fewer values are skipped.
+    /// deviation values. Groups with fewer values, or without a value at that index, are skipped.
     /// </summary>
     private void SynchronizeKpiDeviationValueSelection(TreeItem leadingKpiItem)
     {
@@ -2116,7 +2115,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
       var index = leadingKpiVm.SelectedKpiValueGroup.IndexOfSelectedDeviationValue;
       if (index is < 0 or > 2) return;
 
-      foreach (var kpiValueGroup in GetAllKpiValueGroups()!.Where(g => g != leadingKpiVm.SelectedKpiValueGroup && g.DeviationValues.Count > 1))
+      foreach (var kpiValueGroup in GetAllKpiValueGroups()!.Where(g => g != leadingKpiVm.SelectedKpiValueGroup && g.DeviationValues.Count > 1 && g.DeviationValues.Count > index))
       {
         kpiValueGroup.SetSelectedDeviationValue(kpiValueGroup.DeviationValues[index], false);
       }
