@@ -532,8 +532,8 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
     }
 
     /// <summary>
-    /// This is async void on a timer thread. An exception from GetSearchSuggestions is not caught
-    /// here, and Suggestions is set from that thread.
+    /// This is async void on a timer thread. An exception from GetSearchSuggestions is caught and
+    /// logged here, and Suggestions is set from that thread.
     /// </summary>
     private async void SuggestionsTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
     {
@@ -544,10 +544,17 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
         return;
       }
 
-      // Timer has elapsed with no changes since - initiate search.
-      var searchParameters = CreateSearchParameters(SearchText, SearchOperator.Contains, 5);
-      IReadOnlyList<string> searchSuggestions = await _dashboardService.GetSearchSuggestions(searchParameters);
-      Suggestions = searchSuggestions;
+      try
+      {
+        // Timer has elapsed with no changes since - initiate search.
+        var searchParameters = CreateSearchParameters(SearchText, SearchOperator.Contains, 5);
+        IReadOnlyList<string> searchSuggestions = await _dashboardService.GetSearchSuggestions(searchParameters);
+        Suggestions = searchSuggestions;
+      }
+      catch (Exception ex)
+      {
+        _logger.LogError(ex, "Search suggestions failed");
+      }
     }
 
     /// <summary>
