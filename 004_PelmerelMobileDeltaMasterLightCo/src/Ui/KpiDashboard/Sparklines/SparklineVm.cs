@@ -211,8 +211,8 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Sparklines
             }
 
             // Missing values count as zero here, so gaps pull the average towards zero.
-            AverageValue = Bars.Average(v => v.Value ?? 0);
-            _maxDistanceToAverage = Bars.Select(v => Math.Abs((v.Value ?? 0) - AverageValue)).Max();
+            AverageValue = Bars.Select(v => v.Value ?? 0).DefaultIfEmpty().Average();
+            _maxDistanceToAverage = Bars.Select(v => Math.Abs((v.Value ?? 0) - AverageValue)).DefaultIfEmpty().Max();
 
             // Falls back to 1 when no bar has a value, so later divisions by this maximum never
             // divide by zero.
