@@ -148,11 +148,11 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.Settings.Notifications
 
         private async Task Close(NotificationSettingsResult result)
         {
-            // The callback runs after navigation has closed the screen; if no callback is set, the
-            // null-conditional leaves nothing to await.
+            // The callback runs after navigation has closed the screen; if no callback is set,
+            // nothing is awaited.
             await _navigationService.Close(this);
 
-            await _onFinished?.Invoke(result);
+            if (_onFinished != null) await _onFinished(result);
         }
     }
 }
