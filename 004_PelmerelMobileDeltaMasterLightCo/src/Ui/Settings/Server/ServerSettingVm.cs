@@ -262,13 +262,17 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.Settings.Server
 
         public override void ViewDestroy(bool viewFinishing = true)
         {
-            // Detach every handler attached in RegisterEvents, so a pending timer tick or a field
-            // change cannot reach a view model that is closing.
-            _timer.Elapsed -= CheckServerAuthType;
-            _hostItem.PropertyChanged -= HostItemPropertyChanged;
+            // When the view is finishing, every handler attached in RegisterEvents is detached, so a
+            // pending timer tick or a field change cannot reach a view model that is closing. A view
+            // that is only recreated keeps this view model and its handlers.
+            if (viewFinishing)
+            {
+                _timer.Elapsed -= CheckServerAuthType;
+                _hostItem.PropertyChanged -= HostItemPropertyChanged;
 
-            _tenantItem.PropertyChanged -= IdsSettingsPropertyChanged;
-            _systemItem.PropertyChanged -= IdsSettingsPropertyChanged;
+                _tenantItem.PropertyChanged -= IdsSettingsPropertyChanged;
+                _systemItem.PropertyChanged -= IdsSettingsPropertyChanged;
+            }
 
             base.ViewDestroy(viewFinishing);
         }
