@@ -264,6 +264,8 @@ namespace Java.IO
 
         public Task WriteAsync(byte[] buffer, int offset, int count) => _stream.WriteAsync(buffer, offset, count);
 
+        public void Flush() => _stream.Flush();
+
         public void Close() => _stream.Dispose();
     }
 }

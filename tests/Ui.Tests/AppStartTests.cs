@@ -1,9 +1,11 @@
+using Android.Content;
 using Android.OS;
 using Android.Widget;
 using Microsoft.Extensions.Logging;
 using MvvmCross;
 using MvvmCross.DroidX.RecyclerView;
 using MvvmCross.Navigation;
+using Pelmerel.Mobile.Commons.File;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.ApplicationManagement;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Localization;
 using Pelmerel.Mobile.DeltaMasterLight.Core.Ui.ApplicationManagement;
@@ -131,6 +133,8 @@ public class AppStartTests(RunningApp app)
         Assert.Equal(servers.Select(s => s.Name).Order(), items.OfType<ServerEntryVm>().Select(s => s.Name).Order());
         Assert.NotEmpty(servers);
         Assert.Equal(items.Length, list.Cast<object>().Count());
+        // A start through a VIEW intent without data opens no file.
+        Assert.False(FilesHelper.IsMatchingIntentType(new Intent(Intent.ActionView)));
     }
 
     /// <summary>

@@ -63,7 +63,7 @@ public static class FilesHelper
 	public static Boolean IsMatchingIntentType(Intent intent)
 	{
 		// Only VIEW intents with a file or content scheme qualify.
-		return intent != null && intent.Action != null && intent.Action.Equals("android.intent.action.VIEW") && (intent.Scheme.Equals("file") || intent.Scheme.Equals("content"));
+		return intent != null && intent.Action != null && intent.Action.Equals("android.intent.action.VIEW") && ("file".Equals(intent.Scheme) || "content".Equals(intent.Scheme));
 	}
 
 	public static String CacheFileData(Uri uri, Context context)
@@ -245,6 +245,7 @@ public static class FilesHelper
 				await bos.WriteAsync(buffer, 0, len);
 			}
 
+			bos.Flush();
 			return true;
 		}
 		catch (Exception e)
