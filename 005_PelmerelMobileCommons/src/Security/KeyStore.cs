@@ -7,7 +7,7 @@ namespace Pelmerel.Mobile.Commons.Security;
 
 public class KeyStore : IKeyStore
 {
-	public void AddKey(String keyName, String value) => SecureStorage.SetAsync(keyName, value);
+	public void AddKey(String keyName, String value) => SecureStorage.SetAsync(keyName, value).GetAwaiter().GetResult();
 
 	/// <summary>
 	/// Blocks the calling thread until SecureStorage returns the value.
