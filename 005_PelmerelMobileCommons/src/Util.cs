@@ -128,9 +128,9 @@ public static class Util
 	/// <summary>
 	/// Not really needed on Droid, just using as reference for what we need on iOS
 	/// </summary>
-	private const Int64 longUpperHalf = 2147483648L;
+	private const Int64 longUpperHalf = 4294967296L;
 	/// <summary>
-	/// Worked example: a = 1, b = 5 gives 2147483648 + 5 = 2147483653.
+	/// Worked example: a = 1, b = 5 gives 4294967296 + 5 = 4294967301.
 	/// </summary>
 	public static Int64 Concat(Int32 a, Int32 b) => longUpperHalf * a + b;
 
