@@ -239,7 +239,7 @@ public static class EnumerableExtensions
 		if (collection is IList<T> list)
 		{
 			// For example, skip 2 and take 3 on a 4-item list yields indexes 2 and 3.
-			for (var c = skipCount; c < skipCount + takeCount && c < list.Count; ++c)
+			for (var c = skipCount; c - skipCount < takeCount && c < list.Count; ++c)
 			{
 				yield return list[c];
 			}
