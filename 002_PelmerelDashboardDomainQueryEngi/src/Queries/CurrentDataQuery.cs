@@ -45,7 +45,8 @@ public record CurrentDataQuery : Query
     /// </summary>
     public override int GetHashCode()
         => HashCode.Combine(
-            Kpi,
+            Kpi.Dashboard.Id,
+            Kpi.Id,
             ValueGroupIds?.GetSequenceHashCode(),
             StructureFilters.GetSequenceHashCode(),
             GroupByStructureId,
