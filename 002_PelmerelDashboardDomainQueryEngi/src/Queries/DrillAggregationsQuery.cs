@@ -59,7 +59,8 @@ public record DrillAggregationsQuery : Query
     public override int GetHashCode()
     {
         return HashCode.Combine(
-            Kpi,
+            Kpi?.Dashboard.Id,
+            Kpi?.Id,
             ValueGroupIds.GetSequenceHashCode(),
             StructureFilters.GetSequenceHashCode(),
             GroupByStructureId);
