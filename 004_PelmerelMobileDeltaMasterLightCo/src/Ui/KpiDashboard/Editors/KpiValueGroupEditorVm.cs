@@ -78,13 +78,16 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Editors
 
             InitValidationRules();
             // Any validation change re-evaluates whether OK can run; the handler is removed again
-            // in ViewDestroy.
+            // in ViewDestroy when the view is finishing.
             ErrorsChanged += KpiValueGroupEditorVm_ErrorsChanged;
         }
 
         public override void ViewDestroy(bool viewFinishing = true)
         {
-            ErrorsChanged -= KpiValueGroupEditorVm_ErrorsChanged;
+            if (viewFinishing)
+            {
+                ErrorsChanged -= KpiValueGroupEditorVm_ErrorsChanged;
+            }
             base.ViewDestroy(viewFinishing);
         }
 
