@@ -163,5 +163,14 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.ApplicationManagement
         /// Left empty, as this cell holds no edit state to end before reuse.
         /// </summary>
         protected override void BeforeResetView(AndroidX.RecyclerView.Widget.RecyclerView.ViewHolder? currentViewHolder) { }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                BusyChangedInteraction = null;
+            }
+            base.Dispose(disposing);
+        }
     }
 }
