@@ -232,7 +232,7 @@ public sealed class DashboardQueryServiceTests : IDisposable
     {
         for (var dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
         {
-            var path = Path.Combine(dir.FullName, "003_PelmerelMobileDeltaMasterLightUi", "Assets", "Templates", "My KPI Dashboard.sql");
+            var path = Path.Combine(dir.FullName, "Pelmerel.Mobile.DeltaMasterLight.Ui", "Assets", "Templates", "My KPI Dashboard.sql");
             if (File.Exists(path))
             {
                 return path;

@@ -48,7 +48,7 @@ namespace MvvmCross.Platforms.Android.Binding.BindingContext
 
 namespace MvvmCross.Platforms.Android.Binding.Binders
 {
-    /// <summary>The namespace, imported by 003 and otherwise unused.</summary>
+    /// <summary>The namespace, imported by the Ui project and otherwise unused.</summary>
     internal static class NamespaceMarker
     {
     }

@@ -1,4 +1,4 @@
-// Stand-in for MvvmCross: the namespace MvvmCross.Presenters.Results, imported by 004 and otherwise unused.
+// Stand-in for MvvmCross: the namespace MvvmCross.Presenters.Results, imported by the Core project and otherwise unused.
 namespace MvvmCross.Presenters.Results
 {
     internal static class NamespaceMarker

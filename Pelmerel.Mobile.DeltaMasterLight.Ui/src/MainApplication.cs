@@ -16,7 +16,7 @@ using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.UniversalLinks;
 namespace Pelmerel.Mobile.DeltaMasterLight.Ui
 {
     /// <summary>
-    /// The app's process: names Setup and 004's App for MvvmCross, and hands the intents SplashActivity
+    /// The app's process: names Setup and the Core project's App for MvvmCross, and hands the intents SplashActivity
     /// received to the core services, which import them when DashboardsVm becomes active.
     /// </summary>
     [Application]

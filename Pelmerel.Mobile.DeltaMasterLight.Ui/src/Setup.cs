@@ -47,7 +47,7 @@ using Timer = Pelmerel.Mobile.Commons.Net.Timer;
 namespace Pelmerel.Mobile.DeltaMasterLight.Ui
 {
     /// <summary>
-    /// Registers what 004's App does not (App registers only its classes ending in "Service"): the
+    /// Registers what the Core project's App does not (App registers only its classes ending in "Service"): the
     /// platform classes, the EF database (created and migrated under the data folder), the classes
     /// named otherwise and the view models DashboardsVm is made of.
     /// </summary>
