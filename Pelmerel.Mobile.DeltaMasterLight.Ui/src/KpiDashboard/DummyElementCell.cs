@@ -38,7 +38,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard
         public DummyElementCell(View itemView, IMvxAndroidBindingContext context)
             : base(itemView, context)
         {
-            _tableItem_DummyElement = itemView.FindViewById<LinearLayout>(2131230948);
+            _tableItem_DummyElement = itemView.FindViewById<LinearLayout>(Resource.Id.dummyElementsCellLayout);
             _dummyElementsCellIndent = _tableItem_DummyElement.FindViewById<Android.Widget.Space>(Resource.Id.dummyElementsCellIndentation);
             _dummyElementsCellBackground = _tableItem_DummyElement.FindViewById<BaseView>(Resource.Id.dummyElementsCellBackground);
 

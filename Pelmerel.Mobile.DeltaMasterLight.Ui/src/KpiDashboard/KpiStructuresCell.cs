@@ -88,7 +88,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard
         public static void InitViewHolderPool()
         {
             // Maximum value has to correspond to maximum number of structures inside one visible structure block
-            _commonPool.SetMaxRecycledViews(2131427507, 256);
+            _commonPool.SetMaxRecycledViews(Resource.Layout.kpizelle_structure, 256);
         }
 
         /// <summary>

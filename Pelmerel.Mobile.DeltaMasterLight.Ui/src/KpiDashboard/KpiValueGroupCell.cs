@@ -55,16 +55,16 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard
 
         private void CreateLayout()
         {
-            _valueCaptionLabel = ItemView.FindViewById<DeltaTextView>(2131231470);
+            _valueCaptionLabel = ItemView.FindViewById<DeltaTextView>(Resource.Id.KpiValueGroupCell_Caption);
             _valueCaptionLabel.Typeface = CommonViews.Ui.LightTypeFace;
 
-            _valueLabel = ItemView.FindViewById<DeltaTextView>(2131231471);
+            _valueLabel = ItemView.FindViewById<DeltaTextView>(Resource.Id.KpiValueGroupCell_Value);
             _valueLabel.Typeface = CommonViews.Ui.RegularTypeFace;
 
-            _valueNumberFormatLabel = ItemView.FindViewById<DeltaTextView>(2131231467);
+            _valueNumberFormatLabel = ItemView.FindViewById<DeltaTextView>(Resource.Id.KpiValueGroupCell_Format);
             _valueNumberFormatLabel.Typeface = CommonViews.Ui.LightTypeFace;
 
-            _valueBorder = ItemView.FindViewById<View>(2131231468);
+            _valueBorder = ItemView.FindViewById<View>(Resource.Id.KpiValueGroupCell_Border);
         }
 
         private void CreateBindings()

@@ -35,10 +35,10 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.KpiDashboard
         public MoreElementCell(View itemView, IMvxAndroidBindingContext context) : base(itemView, context)
         {
             // Initialization of GUI components and savings
-            _tableItem_MoreElement = itemView.FindViewById<LinearLayout>(2131231157);
-            _moreBtn = _tableItem_MoreElement.FindViewById<Button>(2131231155);
+            _tableItem_MoreElement = itemView.FindViewById<LinearLayout>(Resource.Id.moreElementsCellLayout);
+            _moreBtn = _tableItem_MoreElement.FindViewById<Button>(Resource.Id.moreElementsCellButton);
             _moreBtn.Typeface = CommonViews.Ui.RegularTypeFace;
-            _moreElementsCellIndent = _tableItem_MoreElement.FindViewById<Space>(2131231156);
+            _moreElementsCellIndent = _tableItem_MoreElement.FindViewById<Space>(Resource.Id.moreElementsCellIndent);
 
             BindingContext.DataContextChanged += BindingContext_DataContextChanged;
             this.DelayBind(ComposeWithBindingSet);

@@ -17,7 +17,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.NavigationBar
         public DashboardCell(View itemView, IMvxAndroidBindingContext context)
             : base(itemView, context)
         {
-            _dashboardTitle = ItemView.FindViewById<DeltaTextView>(2131230896)!;
+            _dashboardTitle = ItemView.FindViewById<DeltaTextView>(Resource.Id.NavigationBarDashboardsCollectionItemTitle)!;
             CreateBindings();
         }
 

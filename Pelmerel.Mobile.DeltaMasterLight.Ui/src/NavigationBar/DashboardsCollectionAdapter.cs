@@ -32,7 +32,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.NavigationBar
             switch (viewType)
             {
                 // This item layout is the only supported view type. Any other view type throws.
-                case 2131427363:
+                case Resource.Layout.NavigationBarDashboardsCollectionItem:
                     return new DashboardCell(itemView, bindingContext);
             }
 

@@ -21,7 +21,7 @@ public abstract class InsetSafeMvxAppCompatActivity<T> : MvxActivity<T>, IOnAppl
 
     protected abstract int StatusBarHeight { get; set; }
 
-    protected int ActivityLayoutId => 2131427412;
+    protected int ActivityLayoutId => Resource.Layout.main_view;
 
     protected override void OnCreate(Bundle? bundle)
     {
@@ -30,7 +30,7 @@ public abstract class InsetSafeMvxAppCompatActivity<T> : MvxActivity<T>, IOnAppl
         // The content view must be set before FindViewById, or the frame lookup returns null.
         SetContentView(ActivityLayoutId);
 
-        _mainFrame = FindViewById<ViewGroup>(2131231112)!;
+        _mainFrame = FindViewById<ViewGroup>(Resource.Id.main_frame)!;
 
         ViewCompat.SetOnApplyWindowInsetsListener(_mainFrame, this);
     }

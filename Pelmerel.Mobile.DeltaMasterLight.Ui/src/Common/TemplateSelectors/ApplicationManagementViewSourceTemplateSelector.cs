@@ -20,12 +20,12 @@ public class ApplicationManagementViewSourceTemplateSelector : IMvxTemplateSelec
         // matched.
         _mapping = new Dictionary<Type, int>
         {
-            { typeof(ServerEntryVm), 2131427400 },
-            { typeof(ActivityIndicatorVm), 2131427396 },
-            { typeof(ApplicationEntryVm), 2131427397 },
-            { typeof(UrlApplicationEntryVm), 2131427401 },
-            { typeof(LocalApplicationsEntryVm), 2131427399 },
-            { typeof(LocalApplicationEntryVm), 2131427398 }
+            { typeof(ServerEntryVm), Resource.Layout.applicationmanagement_server_cell },
+            { typeof(ActivityIndicatorVm), Resource.Layout.applicationmanagement_activityindicator_cell },
+            { typeof(ApplicationEntryVm), Resource.Layout.applicationmanagement_application_cell },
+            { typeof(UrlApplicationEntryVm), Resource.Layout.applicationmanagement_urlapplication_cell },
+            { typeof(LocalApplicationsEntryVm), Resource.Layout.applicationmanagement_localapplications_cell },
+            { typeof(LocalApplicationEntryVm), Resource.Layout.applicationmanagement_localapplication_cell }
         };
     }
 

@@ -18,11 +18,11 @@ public class KpiViewElementTemplateSelector : IMvxTemplateSelector
         // Each value is both the view type and the layout id. Only exact types match.
         _mapping = new Dictionary<Type, int>
         {
-            { typeof(StructureVm), 2131427507 },
-            { typeof(ElementVm), 2131427502 },
-            { typeof(DummyElementVm), 2131427501 },
-            { typeof(MoreElementVm), 2131427505 },
-            { typeof(InfoElementVm), 2131427504 }
+            { typeof(StructureVm), Resource.Layout.kpizelle_structure },
+            { typeof(ElementVm), Resource.Layout.kpizelle_element },
+            { typeof(DummyElementVm), Resource.Layout.kpizelle_kpi_dummy },
+            { typeof(MoreElementVm), Resource.Layout.kpizelle_kpi_group_show_more },
+            { typeof(InfoElementVm), Resource.Layout.kpizelle_info_item }
         };
     }
 

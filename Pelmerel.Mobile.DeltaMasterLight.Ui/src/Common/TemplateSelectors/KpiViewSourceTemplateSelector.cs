@@ -18,10 +18,10 @@ public class KpiViewSourceTemplateSelector : IMvxTemplateSelector
         // Each number is both the view type and the layout id that GetItemLayoutId hands back.
         _mapping = new Dictionary<Type, int>
         {
-            { typeof(KpiVm), 2131427390 },
-            { typeof(StructuresVm), 2131427392 },
-            { typeof(ElementsVm), 2131427391 },
-            { typeof(SearchResultVm), 2131427506 }
+            { typeof(KpiVm), Resource.Layout.kpizelle_kpi_fragment },
+            { typeof(StructuresVm), Resource.Layout.kpizelle_structures },
+            { typeof(ElementsVm), Resource.Layout.kpizelle_elements },
+            { typeof(SearchResultVm), Resource.Layout.kpizelle_search_result }
         };
     }
 

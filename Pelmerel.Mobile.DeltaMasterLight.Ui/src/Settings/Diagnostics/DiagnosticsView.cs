@@ -33,7 +33,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Settings.Diagnostics
     /// Same presentation as the language screen: shown in the settings host's container, added to
     /// the back stack, with enter, exit and pop animations.
     /// </summary>
-    [MvxFragmentPresentation(typeof(SettingsVm), 2131231327, true, 2130772015, 2130772017, 2130772014, 2130772016)]
+    [MvxFragmentPresentation(typeof(SettingsVm), Resource.Id.settingsFragmentFrame, true, Resource.Animation.mvx_framework_default_app_exit_anim, Resource.Animation.mvx_framework_default_app_pop_exit_anim, Resource.Animation.mvx_framework_default_app_enter_anim, Resource.Animation.mvx_framework_default_app_pop_enter_anim)]
     public class DiagnosticsView : MvxFragment<DiagnosticsVm>, IOnBackPressedFragment
     {
         private MvxRecyclerView _buttonList;
@@ -45,7 +45,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Settings.Diagnostics
         {
             base.OnCreateView(inflater, container, savedInstanceState);
             // Inflated without a parent; the fragment manager attaches the returned view.
-            var view = this.BindingInflate(2131427385, null);
+            var view = this.BindingInflate(Resource.Layout.view_settings_diagnostics, null);
             CreateLayout(view);
             // Must follow CreateLayout, because the bindings use the fields it sets.
             CreateBindings();
@@ -54,14 +54,14 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Settings.Diagnostics
 
         void CreateLayout(View inflatedView)
         {
-            _diagnosticsAppBarText = inflatedView.FindViewById<DeltaTextView>(2131230912)!;
+            _diagnosticsAppBarText = inflatedView.FindViewById<DeltaTextView>(Resource.Id.diagnosticsAppBarText)!;
             _diagnosticsAppBarText.Typeface = CommonViews.Ui.MediumTypeFace!;
             _diagnosticsAppBarText.Text = Strings.Diagnostics;
 
-            _diagnosticsAppBarButton = inflatedView.FindViewById<ImageView>(2131230911)!;
-            _diagnosticsAppBarButton.SetImageResource(2131165307);
+            _diagnosticsAppBarButton = inflatedView.FindViewById<ImageView>(Resource.Id.diagnosticsAppBarButton)!;
+            _diagnosticsAppBarButton.SetImageResource(Resource.Drawable.back_arrow);
 
-            _buttonList = inflatedView.FindViewById<MvxRecyclerView>(2131230914)!;
+            _buttonList = inflatedView.FindViewById<MvxRecyclerView>(Resource.Id.diagnosticsList)!;
 
             _buttonList.SetLayoutManager(new LinearLayoutManager(Application.Context, LinearLayoutManager.Vertical, false));
             // Rows bind through this fragment's binding context, with the settings template
@@ -74,7 +74,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Settings.Diagnostics
 
             // The divider's default drawable is replaced by an app drawable shown between rows.
             _divider = new DividerItemDecoration(_buttonList?.Context, LinearLayoutManager.Vertical);
-            _divider.Drawable = ContextCompat.GetDrawable(Application.Context, 2131165337);
+            _divider.Drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.divider);
             _buttonList.AddItemDecoration(_divider);
         }
 

@@ -20,7 +20,7 @@ using MvvmCross.Platforms.Android.Views;
 
 namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Settings.Diagnostics
 {
-    [MvxFragmentPresentation(typeof(SettingsVm), 2131231327, true, 2130772015, 2130772017, 2130772014, 2130772016)]
+    [MvxFragmentPresentation(typeof(SettingsVm), Resource.Id.settingsFragmentFrame, true, Resource.Animation.mvx_framework_default_app_exit_anim, Resource.Animation.mvx_framework_default_app_pop_exit_anim, Resource.Animation.mvx_framework_default_app_enter_anim, Resource.Animation.mvx_framework_default_app_pop_enter_anim)]
     public class LogView : MvxFragment<LogVm>, IOnBackPressedFragment
     {
         private DeltaTextView _logAppBarText;
@@ -51,7 +51,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Settings.Diagnostics
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
-            var view = this.BindingInflate(2131427405, null);
+            var view = this.BindingInflate(Resource.Layout.view_settings_log, null);
             CreateLayout(view);
             // Must follow CreateLayout, which creates the busy dialog the IsBusy binding uses.
             CreateBindings();
@@ -61,20 +61,20 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Settings.Diagnostics
         void CreateLayout(View inflatedView)
         {
 
-            inflatedView.FindViewById<DeltaTextView>(2131231106).Text = "Log";
+            inflatedView.FindViewById<DeltaTextView>(Resource.Id.logAppBarText).Text = "Log";
             
-            _logAppBarText = inflatedView.FindViewById<DeltaTextView>(2131231106)!;
+            _logAppBarText = inflatedView.FindViewById<DeltaTextView>(Resource.Id.logAppBarText)!;
             _logAppBarText.Typeface = CommonViews.Ui.MediumTypeFace!;
 
-            _doneButton = inflatedView.FindViewById<Button>(2131231104)!;
+            _doneButton = inflatedView.FindViewById<Button>(Resource.Id.logDoneButton)!;
             _doneButton.Text = Strings.Done;
             _doneButton.Typeface = CommonViews.Ui.RegularTypeFace!;
             
-            _sendEmailButton = inflatedView.FindViewById<Button>(2131231105)!;
+            _sendEmailButton = inflatedView.FindViewById<Button>(Resource.Id.logSendButton)!;
             _sendEmailButton.Text = Strings.SendAsMail;
             _sendEmailButton.Typeface = CommonViews.Ui.RegularTypeFace!;
 
-            _logTextView = inflatedView.FindViewById<DeltaTextView>(2131231107)!;
+            _logTextView = inflatedView.FindViewById<DeltaTextView>(Resource.Id.logText)!;
 
             // The dialog is built on the current top activity resolved from the container, not on
             // this fragment's own context.

@@ -33,7 +33,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Settings.Language
     /// Presented in the settings host's container and added to the back stack, with enter, exit and
     /// pop animations given as resource ids.
     /// </summary>
-    [MvxFragmentPresentation(typeof(SettingsVm), 2131231327, true, 2130772015, 2130772017, 2130772014, 2130772016)]
+    [MvxFragmentPresentation(typeof(SettingsVm), Resource.Id.settingsFragmentFrame, true, Resource.Animation.mvx_framework_default_app_exit_anim, Resource.Animation.mvx_framework_default_app_pop_exit_anim, Resource.Animation.mvx_framework_default_app_enter_anim, Resource.Animation.mvx_framework_default_app_pop_enter_anim)]
     public class LanguageView : MvxFragment<LanguageSettingsVm>, IOnBackPressedFragment
     {
         private MvxRecyclerView _buttonList;
@@ -47,7 +47,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Settings.Language
             base.OnCreateView(inflater, container, savedInstanceState);
             // Inflated with no parent, so the view is not attached to the container here; the
             // fragment manager attaches the returned view.
-            var view = this.BindingInflate(2131427395, null);
+            var view = this.BindingInflate(Resource.Layout.view_settings_language, null);
             CreateLayout(view);
             // Bindings target the fields set in CreateLayout, so layout must run first.
             CreateBindings();
@@ -56,14 +56,14 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Settings.Language
 
         void CreateLayout(View inflatedView)
         {
-            _appBarText = inflatedView.FindViewById<DeltaTextView>(2131231078)!;
+            _appBarText = inflatedView.FindViewById<DeltaTextView>(Resource.Id.languageAppBarText)!;
             _appBarText.Typeface = CommonViews.Ui.MediumTypeFace!;
             _appBarText.Text = Strings.Language;
 
-            _appBarBackButton = inflatedView.FindViewById<ImageView>(2131231077)!;
-            _appBarBackButton.SetImageResource(2131165307);
+            _appBarBackButton = inflatedView.FindViewById<ImageView>(Resource.Id.languageAppBarButton)!;
+            _appBarBackButton.SetImageResource(Resource.Drawable.back_arrow);
 
-            _buttonList = inflatedView.FindViewById<MvxRecyclerView>(2131231080)!;
+            _buttonList = inflatedView.FindViewById<MvxRecyclerView>(Resource.Id.languageList)!;
 
             _buttonList.SetLayoutManager(new LinearLayoutManager(Application.Context, LinearLayoutManager.Vertical, false));
             // The adapter shares this fragment's binding context so rows bind against it; the cast
@@ -75,7 +75,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Settings.Language
             _buttonList.SetItemAnimator(new DefaultItemAnimator());
 
             _divider = new DividerItemDecoration(_buttonList?.Context, LinearLayoutManager.Vertical);
-            _divider.Drawable = ContextCompat.GetDrawable(Application.Context, 2131165337);
+            _divider.Drawable = ContextCompat.GetDrawable(Application.Context, Resource.Drawable.divider);
             _buttonList.AddItemDecoration(_divider);
         }
 

@@ -36,19 +36,19 @@ public class PasswordDialogView : BaseDialogFragment<PasswordDialogVm>
     {
     }
 
-    protected override int FragmentLayoutId => 2131427384;
+    protected override int FragmentLayoutId => Resource.Layout.dialog_password;
 
     public override View? OnCreateView(LayoutInflater inflater, ViewGroup? container, Bundle? savedInstanceState)
     {
         // The base call inflates FragmentLayoutId. The lookups below depend on that layout.
         View view = base.OnCreateView(inflater, container, savedInstanceState)!;
 
-        _titleLabel = view.FindViewById<DeltaTextView>(2131230928)!;
-        _messageLabel = view.FindViewById<DeltaTextView>(2131230925)!;
-        _passwordField = view.FindViewById<EnchancedEditText>(2131230923)!;
-        _checkboxButton = view.FindViewById<CheckBox>(2131230921)!;
-        _cancelButton = view.FindViewById<Button>(2131230920)!;
-        _okButton = view.FindViewById<Button>(2131230924)!;
+        _titleLabel = view.FindViewById<DeltaTextView>(Resource.Id.passwordDialogTitle)!;
+        _messageLabel = view.FindViewById<DeltaTextView>(Resource.Id.passwordDialogMessage)!;
+        _passwordField = view.FindViewById<EnchancedEditText>(Resource.Id.passwordDialogPasswordField)!;
+        _checkboxButton = view.FindViewById<CheckBox>(Resource.Id.passwordDialogCheckbox)!;
+        _cancelButton = view.FindViewById<Button>(Resource.Id.passwordDialogCancelButton)!;
+        _okButton = view.FindViewById<Button>(Resource.Id.passwordDialogOkButton)!;
 
         // The fields must be assigned before layout setup and bindings, because both read them.
         CreateLayout();
