@@ -8,7 +8,7 @@ using Pelmerel.Mobile.DeltaMasterLight.Core.Domain.Services.Dashboard.Dtos;
 namespace Server.Tests;
 
 /// <summary>
-/// The app's jobs against its server (issue 6), each against the server stand-in on a free
+/// The app's jobs against its server, each against the server stand-in on a free
 /// localhost port.
 /// </summary>
 public class ServerJobsTests

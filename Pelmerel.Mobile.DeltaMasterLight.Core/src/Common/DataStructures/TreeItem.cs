@@ -147,7 +147,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Common.DataStructures
             }
         }
 
-        public IEnumerable<TreeItem> GetVisibleChildren()
+        public IEnumerable<TreeItem> GetExpandedChildren()
         {
             return Children.Where(c => c.Expanded);
         }

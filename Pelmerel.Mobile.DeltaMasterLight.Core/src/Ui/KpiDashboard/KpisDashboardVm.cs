@@ -497,7 +497,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
             var numberOfItemsToRemove = selectedItem.Children.Count;
             // Expanded elements are collapsed first, so that only one row per child sits after the
             // structure when rows are replaced by count.
-            Collapse(selectedItem.GetVisibleChildren());
+            Collapse(selectedItem.GetExpandedChildren());
 
             await DrillItemAsync(selectedItem, gesture);
             ReplaceDummyElements(selectedItem, numberOfItemsToRemove);
@@ -1910,11 +1910,11 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard
           return;
         case StructuresVm:
           // Scrolling content of the KPI column -> collapse structures and element if they are expanded
-          Collapse(msg.ScrollingItem.GetVisibleChildren());
+          Collapse(msg.ScrollingItem.GetExpandedChildren());
           return;
         case ElementsVm:
           // Scrolling content of an expanded structure column -> collapse structure after scrolling below that structure
-          Collapse(msg.ScrollingItem.Parent.GetVisibleChildren());
+          Collapse(msg.ScrollingItem.Parent.GetExpandedChildren());
           return;
       }
     }

@@ -106,7 +106,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Manage
                 AnimationPartType.SparklineState
             };
 
-            var kpiValueFontScalingList = new List<AnimationPartType>
+            var scaledColumnChangeList = new List<AnimationPartType>
             {
                 AnimationPartType.TableViewCollapse
             };
@@ -115,7 +115,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.Ui.KpiDashboard.Animation.Manage
             _animationTypeToAnimationPartTypes.Add(AnimationType.KpiValueScaling, valueScalingList);
             _animationTypeToAnimationPartTypes.Add(AnimationType.AddFilterCaptions, addFilterCaptionList);
             _animationTypeToAnimationPartTypes.Add(AnimationType.SparklineStateChange, sparklineStateChangeList);
-            _animationTypeToAnimationPartTypes.Add(AnimationType.ScaledColumnChange, kpiValueFontScalingList);
+            _animationTypeToAnimationPartTypes.Add(AnimationType.ScaledColumnChange, scaledColumnChangeList);
         }
 
         public void AddAnimations(params AnimationData[] animationDatas)
