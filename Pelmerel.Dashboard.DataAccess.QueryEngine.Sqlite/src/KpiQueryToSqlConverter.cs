@@ -483,10 +483,7 @@ namespace Pelmerel.Dashboard.DataAccess.QueryEngine.Sqlite
             }
             else
             {
-                _rowNumberSqlBuilder.WithWindowFunctionColumn(
-                    StructureElementIdAlias,
-                    RowNumberAlias, SqliteWindowFunction.RowNumber, StructureElementIdAlias,
-                    SqliteSortType.Ascending);
+                AddRowNumberByElementId();
             }
         }
 
