@@ -10,7 +10,7 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Common
     /// Dialog fragment that covers the whole screen, status bar included. It hides the keyboard of
     /// its own window, which the activity cannot reach.
     /// </summary>
-    public abstract class BaseFullscreenDialogFragment<T> : BaseDialogFragment<T> where T : class, IMvxViewModel
+    public abstract class BaseFullscreenDialogFragment<T> : BaseDialogFragment<T>, IFullscreenDialogFragment where T : class, IMvxViewModel
     {
         protected BaseFullscreenDialogFragment()
         {
@@ -36,5 +36,14 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Common
                 focusedView?.ClearFocus();
             }
         }
+    }
+
+    /// <summary>
+    /// A fullscreen dialog fragment of any view model type, as a field finds it among the activity's
+    /// fragments.
+    /// </summary>
+    public interface IFullscreenDialogFragment
+    {
+        void HideSoftKeyboard(bool clearFocus);
     }
 }

@@ -59,11 +59,11 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Ui.Common.Controls
                 // A missing activity or a fragment with a null View throws here, and the catch
                 // falls back to the activity's keyboard hiding.
                 var fragment = activity.SupportFragmentManager.Fragments.FirstOrDefault(w => w.View.HasFocus);
-                if (fragment is BaseFullscreenDialogFragment<IMvxViewModel>)
+                if (fragment is IFullscreenDialogFragment fullscreenFragment)
                 {
                     // A focused fullscreen dialog fragment hides its own keyboard instead of the
                     // activity.
-                    HideSoftKeyboard = () => (fragment as BaseFullscreenDialogFragment<IMvxViewModel>).HideSoftKeyboard(true);
+                    HideSoftKeyboard = () => fullscreenFragment.HideSoftKeyboard(true);
                 }
                 else
                 {

@@ -380,10 +380,6 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.DataAccess.ApplicationManagement
         /// </summary>
         private void SetAndSaveTokens(string accessToken, string refreshToken, string idToken, string username = null, string systemId = null)
         {
-            // This runs before OidcData is replaced, so the system id header comes from the stored
-            // data, not from the systemId argument. On a first login that adds no X-System-ID
-            // header until a later call.
-            AddHeadersToClient(accessToken);
             _setting.OidcData = new OidcData()
             {
                 AccessToken = accessToken,
@@ -392,6 +388,8 @@ namespace Pelmerel.Mobile.DeltaMasterLight.Core.DataAccess.ApplicationManagement
                 Username = username ?? _setting.OidcData?.Username ?? string.Empty,
                 SystemId = systemId ?? _setting.OidcData?.SystemId ?? string.Empty
             };
+            // Runs after OidcData is replaced, so the system id header is the one just stored.
+            AddHeadersToClient(accessToken);
 
             TokensChanged?.Invoke(this, EventArgs.Empty);
         }
